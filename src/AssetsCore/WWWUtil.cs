@@ -1,0 +1,122 @@
+using UnityEngine;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using AssetsCore;
+
+namespace AssetsCore
+{
+	public static class WWWUtil
+	{
+		/// <summary>
+		/// With a version, If-None-Match lets the server answer 304 when the content is unchanged;
+		/// caller headers override it.
+		/// </summary>
+		public static WWW CachedWWW(string url, string version, Dictionary<string, string> header = null)
+		{
+			var www = new Dictionary<string, string>();
+
+			if (!string.IsNullOrEmpty(version))
+			{
+				www.Add("If-None-Match", version);
+			}
+
+			if (header != null)
+			{
+				foreach (var item in header)
+				{
+					www[item.Key] = item.Value;
+				}
+			}
+
+			var data = new WWW(url, null, www);
+			return data;
+		}
+
+		/// <summary>
+		/// Calls error and stops only while nothing has been received when time runs out; once
+		/// bytes arrive there is no timeout.
+		/// </summary>
+		public static IEnumerator Wait(WWW www, float time = 1, Action error = null, Action startDownload = null)
+		{
+			var download = false;
+			while (!www.isDone)
+			{
+				if (time <= 0 && www.bytesDownloaded == 0)
+				{
+					if (error != null)
+					{
+						error();
+					}
+
+					yield break;
+				}
+
+				// Drops by one frame's delta each pass, even when the pass also waits 0.15 seconds
+				// below.
+				time -= Time.deltaTime;
+				
+				if (startDownload != null)
+				{
+					yield return new WaitForSeconds(0.05f);
+				}
+
+				// startDownload fires once, after more than 2048 bytes.
+				if (!download && startDownload != null && www.bytesDownloaded > 2*1024)
+				{
+					download = true;
+					startDownload();
+				}
+
+				if (startDownload != null)
+				{
+					yield return new WaitForSeconds(0.1f);
+				}
+				else
+				{
+					yield return new WaitForEndOfFrame();
+				}
+			}
+		}
+
+		public static WWW CachedWWW(string url, WWWForm form, string version)
+		{
+			// Without a version, this is a plain form post with no cache header.
+			if (string.IsNullOrEmpty(version))
+			{
+				return new WWW(url, form);
+			}
+
+			var header = new Dictionary<string,string>() { { "If-None-Match", version } };
+
+			foreach (var item in form.headers)
+			{
+				header[item.Key] = item.Value;
+			}
+
+			var data = new WWW(url, form.data, header);
+			return data;
+		}
+
+		public static WWW Create(string url, WWWForm form, Dictionary<string, string> header)
+		{
+			// Adds the form headers into the dictionary passed in, which must not be null.
+			foreach (var item in form.headers)
+			{
+				header[item.Key] = item.Value;
+			}
+
+			var data = new WWW(url, form.data, header);
+			return data;
+		}
+
+		public static void Version(WWW www, ref string version)
+		{
+			// version is left unchanged when the response has no ETAG.
+			if (www.responseHeaders.ContainsKey("ETAG"))
+			{
+				version = www.responseHeaders["ETAG"];
+			}
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class HelpToFuckTheLineForever : MonoBehaviour 
+{
+	// Update is called once per frame
+	void Update () 
+	{
+		// Rebuilds the mesh every frame, so moved waypoints show at once.
+		var fuckme = GetComponent<FUCKTHELINE>();
+
+		if (fuckme)
+			fuckme.Build();
+	}
+}

@@ -1,0 +1,32 @@
+using System;
+namespace ICode.Actions.UnityAnimation {
+	[HelpUrl("http://docs.unity3d.com/ScriptReference/Animation.GetClipCount.html"), Tooltip("Get the number of clips currently assigned to this animation."), Category(Category.Animation), System.Serializable]
+	public class GetClipCount : AnimationAction
+	{
+		[Tooltip("Store the result."), Shared]
+		public FsmInt store;
+
+		[Tooltip("Execute the action every frame.")]
+		public bool everyFrame;
+		public GetClipCount()
+		{
+		}
+
+		public override void OnEnter()
+		{
+			base.OnEnter();
+			// Stores the count once on enter. Without everyFrame the action finishes here;
+			// otherwise OnUpdate refreshes it each frame.
+			this.store.Value = this.animation.GetClipCount();
+			if (!this.everyFrame)
+			{
+				this.Finish();
+			}
+		}
+
+		public override void OnUpdate()
+		{
+			this.store.Value = this.animation.GetClipCount();
+		}
+	}
+}
