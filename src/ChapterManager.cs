@@ -765,7 +765,7 @@ public class ChapterManager : MonoBehaviour
         return _projectModel.include.Contains(chapter.id);
     }
 
-    public static string FilePath(Chapter chapter, string fileName)
+    public static string FilePath(Chapter chapter, string fileName = "")
     {
         return FileUtil.Path(chapter.path + "/" + fileName);
     }

@@ -9,6 +9,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
 using Image = UnityEngine.UI.Image;
+using Button = UnityEngine.UI.Button;
 
 public class PaintGame : AbstractGame
 {

@@ -21,7 +21,7 @@ public class PuzzleGame : AbstractGame {
 	protected override IEnumerator DoLoad ()
 	{
 		// _model must hold a "texture" URL string and an int "size", which is the row count.
-		WWW www = new WWW (_model ["texture"] as string);
+		WWW www = new WWW ((string)_model ["texture"]);
 		yield return www;
 		size = ((int)_model ["size"]);
 		_win = false;

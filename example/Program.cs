@@ -1,0 +1,122 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// The host's part: sets the engine stand-in up, registers the scenes, opens scene 0 and then
+/// runs the commands read from standard input.
+/// </summary>
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		if (args.Length < 2)
+		{
+			Console.Error.WriteLine("usage: Example CONTENT DATA");
+			return 1;
+		}
+		var content = Path.GetFullPath(args[0]);
+		var data = Path.GetFullPath(args[1]);
+		Directory.CreateDirectory(data);
+		Host.SetPaths(content + "/Assets", content, data);
+		Host.SetScreen(1024, 768);
+		Scenes.Register();
+		Application.LoadLevel(0);
+		Host.Frame();
+
+		string line;
+		while ((line = Console.ReadLine()) != null)
+		{
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#")) continue;
+			Console.WriteLine("> " + line);
+			try
+			{
+				Execute(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("error: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e).Message);
+			}
+		}
+		return 0;
+	}
+
+	private static void Execute(string[] a)
+	{
+		switch (a[0])
+		{
+			case "load": Application.LoadLevel(a[1]); Host.Frame(); break;
+			case "run": Host.Run(float.Parse(a[1], CultureInfo.InvariantCulture)); break;
+			case "tap": EasyTouch.HostTap(Find(a[1])); break;
+			case "drag": EasyTouch.HostDrag(a[1] == "-" ? null : Find(a[1]), new Vector2(Number(a[2]), Number(a[3]))); break;
+			case "call": Call(Find(a[1]), a[2], a[3], a.Skip(4).ToArray()); Host.Frame(); break;
+			case "dump": Console.Write(Host.Dump(a.Length > 1 ? Find(a[1]) : null)); break;
+			default: throw new Exception("unknown command " + a[0]);
+		}
+	}
+
+	private static float Number(string s)
+	{
+		return float.Parse(s, CultureInfo.InvariantCulture);
+	}
+
+	/// <summary>
+	/// "Root/Child/Grandchild": the first name through GameObject.Find, the rest through the
+	/// children, so inactive children are found too (a button may activate them).
+	/// </summary>
+	public static GameObject Find(string path)
+	{
+		var names = path.Split('/');
+		var go = GameObject.Find(names[0]);
+		for (var i = 1; go != null && i < names.Length; i++)
+		{
+			Transform t = go.transform, next = null;
+			for (var c = 0; c < t.childCount && next == null; c++)
+			{
+				if (t.GetChild(c).name == names[i]) next = t.GetChild(c);
+			}
+			go = next != null ? next.gameObject : null;
+		}
+		if (go == null) throw new Exception("no object " + path);
+		return go;
+	}
+
+	private static void Call(GameObject go, string component, string method, string[] args)
+	{
+		object target = component == "GameObject" ? go
+			: go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == component || c.GetType().FullName == component);
+		if (target == null) throw new Exception("no component " + component + " on " + go.name);
+		var m = target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+			.FirstOrDefault(it => it.Name == method && it.GetParameters().Length == args.Length);
+		if (m == null) throw new Exception("no method " + method + "(" + args.Length + " args) on " + component);
+		var ps = m.GetParameters();
+		m.Invoke(target, ps.Select((p, i) => Convert(args[i], p.ParameterType)).ToArray());
+	}
+
+	private static object Convert(string s, Type type)
+	{
+		if (type == typeof(string)) return s;
+		if (type == typeof(GameObject)) return Find(s);
+		if (type.IsEnum) return Enum.Parse(type, s, true);
+		return System.Convert.ChangeType(s, type, CultureInfo.InvariantCulture);
+	}
+
+	/// <summary>
+	/// Sets a field as the scene file would, private [SerializeField] ones included.
+	/// </summary>
+	public static void Set(object target, string field, object value)
+	{
+		for (var t = target.GetType(); t != null; t = t.BaseType)
+		{
+			var f = t.GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+			if (f == null) continue;
+			f.SetValue(target, value);
+			return;
+		}
+		throw new MissingFieldException(target.GetType().Name, field);
+	}
+}

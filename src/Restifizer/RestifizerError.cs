@@ -1,0 +1,11 @@
+namespace Restifizer
+{
+	/// <summary>
+	/// The error of a failed REST reply.
+	/// </summary>
+	public class RestifizerError
+	{
+		public int Status;
+		public string Message;
+	}
+}
