@@ -42,6 +42,7 @@ public static class Program
 				Console.WriteLine("error: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e).Message);
 			}
 		}
+		Application.Quit();
 		return 0;
 	}
 
@@ -50,7 +51,7 @@ public static class Program
 		switch (a[0])
 		{
 			case "load": Application.LoadLevel(a[1]); Host.Frame(); break;
-			case "run": Host.Run(float.Parse(a[1], CultureInfo.InvariantCulture)); break;
+			case "run": Host.Run(Number(a[1])); break;
 			case "tap": EasyTouch.HostTap(Find(a[1])); break;
 			case "drag": EasyTouch.HostDrag(a[1] == "-" ? null : Find(a[1]), new Vector2(Number(a[2]), Number(a[3]))); break;
 			case "call": Call(Find(a[1]), a[2], a[3], a.Skip(4).ToArray()); Host.Frame(); break;
@@ -90,11 +91,29 @@ public static class Program
 		object target = component == "GameObject" ? go
 			: go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == component || c.GetType().FullName == component);
 		if (target == null) throw new Exception("no component " + component + " on " + go.name);
-		var m = target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
-			.FirstOrDefault(it => it.Name == method && it.GetParameters().Length == args.Length);
-		if (m == null) throw new Exception("no method " + method + "(" + args.Length + " args) on " + component);
-		var ps = m.GetParameters();
-		m.Invoke(target, ps.Select((p, i) => Convert(args[i], p.ParameterType)).ToArray());
+		foreach (var m in target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
+		{
+			object[] values;
+			if (m.Name != method || m.GetParameters().Length != args.Length || !TryConvert(args, m.GetParameters(), out values)) continue;
+			var result = m.Invoke(target, values);
+			if (m.ReturnType != typeof(void)) Console.WriteLine("= " + result);
+			return;
+		}
+		throw new Exception("no method " + method + " taking " + string.Join(" ", args) + " on " + component);
+	}
+
+	private static bool TryConvert(string[] args, ParameterInfo[] ps, out object[] values)
+	{
+		values = new object[args.Length];
+		try
+		{
+			for (var i = 0; i < args.Length; i++) values[i] = Convert(args[i], ps[i].ParameterType);
+			return true;
+		}
+		catch (Exception e) when (e is FormatException || e is InvalidCastException || e is ArgumentException || e is OverflowException)
+		{
+			return false;
+		}
 	}
 
 	private static object Convert(string s, Type type)

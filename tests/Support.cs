@@ -24,6 +24,10 @@ static class Support
 		return dir;
 	}
 
+	/// <summary>
+	/// Starts the server stand-in on a free port and points the build config's URLs at it (a server that a
+	/// person runs may hold the config's own port).
+	/// </summary>
 	public static void StartServer()
 	{
 		if (_serverStarted)
@@ -31,7 +35,16 @@ static class Support
 			return;
 		}
 		Directory.CreateDirectory(ServerRoot);
-		Program.Start(ServerRoot, 8085);
+		var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		probe.Start();
+		var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		Program.Start(ServerRoot, port);
+		var parameters = BuildConfigLoader.LoadConfiguration().Parameters;
+		foreach (var key in new System.Collections.Generic.List<string>(parameters.Keys))
+		{
+			parameters[key] = parameters[key].Replace("127.0.0.1:8085", "127.0.0.1:" + port);
+		}
 		_serverStarted = true;
 	}
 
