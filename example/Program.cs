@@ -52,12 +52,22 @@ public static class Program
 		{
 			case "load": Application.LoadLevel(a[1]); Host.Frame(); break;
 			case "run": Host.Run(Number(a[1])); break;
-			case "tap": EasyTouch.HostTap(Find(a[1])); break;
+			case "tap": Tap(Find(a[1]), a); break;
+			case "pinch": EasyTouch.HostPinch(Number(a[1]), a.Length > 2 ? Find(a[2]) : null); break;
 			case "drag": EasyTouch.HostDrag(a[1] == "-" ? null : Find(a[1]), new Vector2(Number(a[2]), Number(a[3]))); break;
 			case "call": Call(Find(a[1]), a[2], a[3], a.Skip(4).ToArray()); Host.Frame(); break;
 			case "dump": Console.Write(Host.Dump(a.Length > 1 ? Find(a[1]) : null)); break;
 			default: throw new Exception("unknown command " + a[0]);
 		}
+	}
+
+	/// <summary>
+	/// "tap OBJECT [X Y]": a touch on the object, at its position or at the world point X Y.
+	/// </summary>
+	private static void Tap(GameObject go, string[] a)
+	{
+		var p = go.transform.position;
+		EasyTouch.HostTap(go, a.Length > 3 ? new Vector3(Number(a[2]), Number(a[3]), p.z) : p);
 	}
 
 	private static float Number(string s)
@@ -67,7 +77,7 @@ public static class Program
 
 	/// <summary>
 	/// "Root/Child/Grandchild": the first name through GameObject.Find, the rest through the
-	/// children, so inactive children are found too (a button may activate them).
+	/// children (or "#N", the Nth child), so inactive children are found too (a button may activate them).
 	/// </summary>
 	public static GameObject Find(string path)
 	{
@@ -78,7 +88,7 @@ public static class Program
 			Transform t = go.transform, next = null;
 			for (var c = 0; c < t.childCount && next == null; c++)
 			{
-				if (t.GetChild(c).name == names[i]) next = t.GetChild(c);
+				if (t.GetChild(c).name == names[i] || names[i] == "#" + c) next = t.GetChild(c);
 			}
 			go = next != null ? next.gameObject : null;
 		}

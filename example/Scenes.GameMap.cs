@@ -16,6 +16,7 @@ public static partial class Scenes
 		BuildMapPurchases(root);
 		BuildMapQuest(root);
 		BuildMapNavigation(root);
+		BuildMapContent(root);
 	}
 
 	static partial void BuildMapGame(GameObject root);
@@ -24,4 +25,5 @@ public static partial class Scenes
 	static partial void BuildMapPurchases(GameObject root);
 	static partial void BuildMapQuest(GameObject root);
 	static partial void BuildMapNavigation(GameObject root);
+	static partial void BuildMapContent(GameObject root);
 }

@@ -33,7 +33,7 @@ public static partial class Scenes
 		managers.AddComponent<CartoonManager>();
 		var caller = managers.AddComponent<EventCaller>();
 		caller.Name = "Global";
-		caller.Events = new CallableEvent[0];
+		caller.Events = new[] { new CallableEvent { Name = "Click" } };
 		managers.AddComponent<EventCallerGlobalListener>();
 
 		var root = Obj("UpdateScreen");

@@ -17,6 +17,7 @@ public static partial class Scenes
 		Host.RegisterScene(BuildConfigLoader.LoadConfiguration().MainScene, BuildUpdate);
 		Host.RegisterScene("GameMap", BuildGameMap);
 		Host.RegisterScene("ForParents", () => { MainCamera(); BuildForParents(); });
+		Host.RegisterScene("Market", () => { MainCamera(); BuildMarket(); });
 		foreach (var game in Games)
 		{
 			var name = game;
@@ -42,6 +43,7 @@ public static partial class Scenes
 	}
 
 	static partial void BuildForParents();
+	static partial void BuildMarket();
 	static partial void BuildFlappyGame();
 	static partial void BuildMemoryGame();
 	static partial void BuildPaintGame();

@@ -171,7 +171,7 @@ public class GameManager : MonoBehaviour
 
 	/// <summary>
 	/// Records the win, picks the reward ("reward", else the id), flags a first win for the map marker, refreshes the
-	/// map points and shows the final screen when a game is open.
+	/// map points and shows the final screen when a game is open (else the marker walks at once).
 	/// </summary>
 	public void Complete(JsonData model)
 	{
@@ -201,10 +201,14 @@ public class GameManager : MonoBehaviour
 		{
 			_finalScreen.SetActive(true);
 		}
+		else
+		{
+			Walk();
+		}
 	}
 
 	/// <summary>
-	/// The final screen's button: closes the game, then the marker walks to the stage just played.
+	/// The final screen's button: closes the game, then the marker walks.
 	/// </summary>
 	public void Back()
 	{
@@ -213,7 +217,14 @@ public class GameManager : MonoBehaviour
 			_finalScreen.SetActive(false);
 		}
 		Close();
+		Walk();
+	}
 
+	/// <summary>
+	/// The marker walks to the point just played.
+	/// </summary>
+	private void Walk()
+	{
 		var startpoint = FindObjectOfType<TrainmanStartpoint>();
 		if (startpoint && _entity)
 		{

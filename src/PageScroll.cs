@@ -161,7 +161,8 @@ public class PageScroll : MonoBehaviour
 		Pages.Clear();
 		var i = transform.childCount;
 		while (--i >= 0)
-			Destroy(transform.GetChild(i).gameObject);
+			if (transform.GetChild(i).name != "Navigation")
+				Destroy(transform.GetChild(i).gameObject);
 	}	
 
 

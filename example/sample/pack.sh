@@ -6,9 +6,12 @@ cd "$(dirname "$0")"
 rm -rf content && mkdir -p content server/zenrivia/kids/1.0/chapters
 (cd main && zip -qr ../content/main.zip .)
 (cd chapters && zip -qr ../content/chapters.zip .)
+cp -r Bundles content/
 for dir in server-chapters/*/; do
 	[ -d "$dir" ] || continue
 	alias=$(basename "$dir")
 	rm -f "server/zenrivia/kids/1.0/chapters/$alias.zip"
 	(cd "$dir" && zip -qr "../../server/zenrivia/kids/1.0/chapters/$alias.zip" .)
 done
+# season5 is listed as bought, but its archive on the server is broken
+printf 'not a zip archive\n' > server/zenrivia/kids/1.0/chapters/season5.zip

@@ -118,7 +118,7 @@ namespace AssetsCore
                 _longUnpressedTimeAccum = 0;
                 _longUnpressed.Invoke();
             }
-            if (_longPressedTimeAccum >= _longUnpressedTime)
+            if (_longPressedTimeAccum >= _longPressedTime)
             {
                 _longPressedTimeAccum = 0;
                 _longPressed.Invoke();

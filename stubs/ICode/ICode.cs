@@ -79,6 +79,11 @@ namespace ICode
 			}
 		}
 
+		protected internal override string HostDescribe()
+		{
+			return "ICodeBehaviour" + string.Concat(stateMachine.Variables.ConvertAll(v => " " + v.Name + "=" + v.GetValue()));
+		}
+
 		void Update()
 		{
 			foreach (var action in stateMachine.Actions.ToArray())

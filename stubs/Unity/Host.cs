@@ -181,6 +181,11 @@ namespace UnityEngine
 			}
 			var p = go._transform.position;
 			sb.Append(' ', depth * 2).Append(go.name).Append(" (").Append(N(p.x)).Append(", ").Append(N(p.y)).Append(", ").Append(N(p.z)).Append(')');
+			var r = go._transform.rotation.eulerAngles;
+			if (r != Vector3.zero)
+			{
+				sb.Append(" rot(").Append(N(r.x)).Append(", ").Append(N(r.y)).Append(", ").Append(N(r.z)).Append(')');
+			}
 			foreach (var c in go._components)
 			{
 				var d = c.HostDescribe();

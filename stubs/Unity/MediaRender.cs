@@ -154,6 +154,8 @@ namespace UnityEngine
 			get { return mesh; }
 			set { mesh = value; }
 		}
+
+		protected internal override string HostDescribe() => mesh != null ? "Mesh '" + mesh.name + "' " + mesh.vertices.Length + " vertices" : null;
 	}
 
 	/// <summary>material gives this renderer's own copy (made on first use), sharedMaterial the shared one. A renderer is visible while it is
@@ -203,6 +205,8 @@ namespace UnityEngine
 		{
 			var m = sharedMaterial;
 			var tex = m != null && m.mainTexture != null ? " tex " + m.mainTexture.width + "x" + m.mainTexture.height : "";
+			var offset = m != null ? m.mainTextureOffset : Vector2.zero;
+			tex += offset != Vector2.zero ? " offset " + MediaText.Num(offset.x) + "," + MediaText.Num(offset.y) : "";
 			return GetType().Name + tex + (m != null && m.HasColor ? " " + MediaText.Color(m.color) : "") + MediaText.Enabled(enabled);
 		}
 
@@ -275,6 +279,8 @@ namespace UnityEngine
 		protected internal override string HostDescribe()
 		{
 			var size = sprite != null ? " sprite " + sprite.rect.width + "x" + sprite.rect.height : " no sprite";
+			var offset = sharedMaterial != null ? sharedMaterial.mainTextureOffset : Vector2.zero;
+			size += offset != Vector2.zero ? " offset " + MediaText.Num(offset.x) + "," + MediaText.Num(offset.y) : "";
 			return "SpriteRenderer" + size + " " + MediaText.Color(color) + MediaText.Enabled(enabled);
 		}
 	}

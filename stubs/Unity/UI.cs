@@ -15,7 +15,7 @@ namespace UnityEngine.UI
 
 		protected internal override string HostDescribe()
 		{
-			var size = sprite != null ? " sprite " + sprite.rect.width + "x" + sprite.rect.height : " no sprite";
+			var size = sprite != null ? " sprite " + (sprite.name.Length > 0 ? "'" + sprite.name + "' " : "") + sprite.rect.width + "x" + sprite.rect.height : " no sprite";
 			return "Image" + size + " " + MediaText.Color(color) + " fill " + MediaText.Num(fillAmount) + MediaText.Enabled(enabled);
 		}
 	}

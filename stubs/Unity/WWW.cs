@@ -14,6 +14,16 @@ namespace UnityEngine
 	public class WWW : CustomYieldInstruction, IDisposable
 	{
 		static readonly HttpClient Client = new HttpClient();
+		static int _inFlight;
+
+		/// <summary>While a request is in flight, a frame takes its real time, so downloads arrive as simulated time runs.</summary>
+		static void HostUpdateStep()
+		{
+			if (System.Threading.Volatile.Read(ref _inFlight) > 0)
+			{
+				System.Threading.Thread.Sleep((int)(Time.deltaTime * 1000));
+			}
+		}
 
 		volatile bool _done;
 		long _received, _total = -1;
@@ -33,6 +43,7 @@ namespace UnityEngine
 		{
 			this.url = url;
 			var copy = headers != null ? new Dictionary<string, string>(headers) : null;
+			System.Threading.Interlocked.Increment(ref _inFlight);
 			Task.Run(() => Load(postData, copy));
 		}
 
@@ -116,6 +127,7 @@ namespace UnityEngine
 				_error = e.Message;
 			}
 			_done = true;
+			System.Threading.Interlocked.Decrement(ref _inFlight);
 		}
 
 		async Task LoadHttp(byte[] body, Dictionary<string, string> headers)

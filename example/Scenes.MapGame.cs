@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using ICode;
+using LitJson;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+/// <summary>
+/// The map's game part: GameManager with the final screen, GameFactory with a prefab per game type, a stage per game of
+/// every chapter that has a map (on one road, walked by the marker), the season buttons that load a chapter's map, a
+/// Helper and the state machine holding "WinTheMiniGame".
+/// </summary>
+public static partial class Scenes
+{
+	/// <summary>
+	/// The game types of the chapters' models, each with the maker of its prefab object (the game component and its inner
+	/// parts), from the mini-game parts' builders.
+	/// </summary>
+	public static readonly Dictionary<string, Func<GameObject>> GamePrefabs = new Dictionary<string, Func<GameObject>>
+	{
+		{ "puzzle", () => MakePuzzleGame(null).gameObject },
+		{ "rpuzzle", () => MakePuzzleRotatorGame(null).gameObject },
+		{ "vpuzzle", () => MakeVPuzzleGame(null).gameObject },
+		{ "flappy", () => MakeFlappyGame(null).gameObject },
+		{ "memory", () => MakeMemoryGame(null).gameObject },
+		{ "logic", () => MakeMemoryGame(null).gameObject },
+		{ "paint", () => MakePaintGame(null).transform.parent.gameObject }
+	};
+
+	static partial void BuildMapGame(GameObject root)
+	{
+		var manager = Add<GameManager>("Manager", root);
+		Program.Set(manager, "_finalScreen", BuildFinalScreen(root, manager.Back));
+
+		var games = new List<GameFactory.Game>();
+		foreach (var it in GamePrefabs)
+		{
+			var prefab = it.Value();
+			Host.MakePrefab(prefab);
+			games.Add(new GameFactory.Game { Type = it.Key, Prefab = prefab });
+		}
+		Program.Set(Add<GameFactory>("Factory", root), "_games", games);
+
+		var map = Obj("Map", root);
+		map.AddComponent<MapScroller>();
+		var trainman = Obj("Trainman", map);
+		var startpoint = trainman.AddComponent<TrainmanStartpoint>();
+		var stages = Obj("Stages", trainman);
+		var marker = Obj("Marker", trainman, -4, 1);
+		Add<TextMesh>("Label", marker).text = "Trainman";
+		stages.AddComponent<MapWaypointsController>()._unit = marker;
+		Program.Set(startpoint, "_wayPointObject", stages);
+
+		var seasons = Obj("Seasons", root, -4, 3);
+		var points = new List<Transform>();
+		foreach (var chapter in ChapterManager.Chapters)
+		{
+			if (chapter.isCartoonsOnly) continue;
+			var chosen = chapter;
+			Press(Obj(chapter.id, seasons, 1.5f * seasons.transform.childCount), () => manager.Load(chosen));
+			var file = Path.Combine(chapter.path, "Model.json");
+			if (!File.Exists(file)) continue;
+			foreach (JsonData game in JsonMapper.ToObject(File.ReadAllText(file))["games"])
+			{
+				points.Add(BuildStage(stages, (string) game["id"], -4 + 1.5f * points.Count).transform);
+			}
+		}
+
+		var road = Obj("Road", map);
+		road.AddComponent<ThisWayGame>().RoadMaterial = new Material(Shader.Find("Particles/Additive")) { name = "Road" };
+		Program.Set(road.AddComponent<ThisWayPath>(), "Points", points);
+
+		var fsm = Add<ICodeBehaviour>("Fsm", root);
+		fsm.stateMachine.Variables.Add(new FsmBool { Name = "WinTheMiniGame" });
+		var helper = Add<Helper>("Helper", root, 4, 3);
+		helper.Name = "map_help";
+		helper.arcady = helper.gameObject.AddComponent<Animator>();
+	}
+
+	/// <summary>
+	/// A point on the road: Star (the reward's picture), Basic (not yet won), Inner (won), and a button opening it.
+	/// </summary>
+	private static StageController BuildStage(GameObject stages, string id, float x)
+	{
+		var stage = Add<StageController>(id, stages, x, -1);
+		stage.Id = id;
+		stage.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "SeasonClickMePoint" };
+		Obj("Star", stage.gameObject, 0, 0.5f);
+		Add<tk2dSprite>("Basic", stage.gameObject);
+		Obj("Inner", stage.gameObject).SetActive(false);
+		Press(stage.gameObject, stage.Activate);
+		return stage;
+	}
+
+	/// <summary>
+	/// Hidden until a game is won: the reward picture (a blank one when there is no reward) and the button closing the game.
+	/// </summary>
+	private static GameObject BuildFinalScreen(GameObject root, UnityAction close)
+	{
+		var screen = Obj("FinalScreen", root);
+		var image = Add<Image>("Reward", screen, 0, 0.5f);
+		image.sprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
+		Program.Set(screen.AddComponent<FinalScreen>(), "_reward", image);
+		Press(Obj("Close", screen, 0, -2), close);
+		screen.SetActive(false);
+		return screen;
+	}
+
+	/// <summary>
+	/// An AssetsCore.Button on the object whose press calls action, as the scene's persistent call does.
+	/// </summary>
+	private static void Press(GameObject go, UnityAction action)
+	{
+		var pressed = new UnityEvent();
+		pressed.AddListener(action);
+		Program.Set(go.AddComponent<AssetsCore.Button>(), "_pressed", pressed);
+	}
+}
