@@ -78,6 +78,7 @@ public static partial class Scenes
 		var timer = unlock.AddComponent<UnlockTimer>();
 		timer.OnTime.AddListener(s => time.text = s);
 		timer.OnTimeIsUp.AddListener(locker.CheckPurchases);
+		timer.OnTimeIsUp.AddListener(() => time.text = "");
 		var store = unlock.AddComponent<PurchaseParamHelper>();
 		store.mode = PurchaseParamHelper.Mode.Store;
 

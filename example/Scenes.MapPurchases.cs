@@ -23,7 +23,7 @@ public static partial class Scenes
 		var mega = buy.AddComponent<MegaWindow>();
 		mega.Actor = window;
 		var locker = buy.AddComponent<PurchaseLocker>();
-		locker.purchaseID = ""; // an unset string field, as the scene file holds it
+		locker.purchaseID = "All";
 		locker.action = PurchaseLocker.Action.UnityEvent;
 		locker.OnPurchased.AddListener(mega.Close);
 		buy.AddComponent<PurchaseWindow>().Actor = window;

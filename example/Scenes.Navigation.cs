@@ -220,8 +220,8 @@ public static partial class Scenes
 	/// </summary>
 	static partial void BuildLoaderParts(GameObject root)
 	{
-		Add<Image>("FadeOut", root).color = Color.black;
-		Program.Set(root.transform.Find("FadeOut").gameObject.AddComponent<FadeOut>(), "_alpha", 1f);
+		var cover = Add<Image>("FadeOut", root).gameObject;
+		Program.Set(cover.AddComponent<FadeOut>(), "_alpha", 1f);
 		var load = root.GetComponent<AssetsCore.SceneManagerLoad>();
 		Program.Set(load, "_allowSceneActivation", false);
 		Program.Set(load, "_unloadResources", true);
