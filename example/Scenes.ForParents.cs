@@ -29,8 +29,9 @@ public static partial class Scenes
 		var form = Obj("SubscribeForm", root);
 		var checkbox = Add<Image>("Checkbox", form, -1, 0);
 		Program.Set(controller, "checkbox", checkbox.gameObject);
-		Program.Set(controller, "checkboxOn", checkbox.sprite = ParentsSprite("on"));
-		Program.Set(controller, "checkboxOff", checkbox.sprite = ParentsSprite("off"));
+		checkbox.sprite = ParentsSprite("off");
+		Program.Set(controller, "checkboxOn", ParentsSprite("on"));
+		Program.Set(controller, "checkboxOff", checkbox.sprite);
 		Program.Set(controller, "emailText", Add<Text>("Email", form, 1, 0).gameObject);
 		Program.Set(controller, "_subscribeFormPanel", form);
 		form.SetActive(false);

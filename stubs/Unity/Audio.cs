@@ -24,7 +24,7 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		float _start;
-		bool _playing;
+		bool _playing, _on;
 
 		public AudioClip clip { get; set; }
 		public bool playOnAwake { get; set; } = true;
@@ -39,6 +39,17 @@ namespace UnityEngine
 		public void Stop()
 		{
 			_playing = false;
+		}
+
+		/// <summary>Plays on becoming active and enabled when playOnAwake is set, as Unity does.</summary>
+		internal void HostSync()
+		{
+			var on = enabled && gameObject.activeInHierarchy;
+			if (on && !_on && playOnAwake && clip != null)
+			{
+				Play();
+			}
+			_on = on;
 		}
 
 		protected internal override string HostDescribe() => "AudioSource" + (clip != null ? " '" + clip.name + "'" : "") + (isPlaying ? " playing" : "") + MediaText.Enabled(enabled);

@@ -331,6 +331,10 @@ namespace UnityEngine
 				{
 					Sync(mb);
 				}
+				else if (c is AudioSource audio)
+				{
+					audio.HostSync();
+				}
 			}
 			foreach (var t in go._transform._children.ToArray())
 			{
