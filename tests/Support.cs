@@ -13,11 +13,16 @@ static class Support
 {
 	public static string ServerRoot = Path.Combine(Path.GetTempPath(), "kids-server-" + Environment.ProcessId);
 	static bool _serverStarted;
+	static string _world;
 
 	public static string NewWorld()
 	{
 		Host.Reset();
-		var dir = Path.Combine(Path.GetTempPath(), "kids-test-" + Guid.NewGuid().ToString("N"));
+		if (_world != null && Directory.Exists(_world))
+		{
+			Directory.Delete(_world, true);
+		}
+		var dir = _world = Path.Combine(Path.GetTempPath(), "kids-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir + "/content/Assets");
 		Directory.CreateDirectory(dir + "/data");
 		Host.SetPaths(dir + "/content/Assets", dir + "/content", dir + "/data");
