@@ -2,26 +2,16 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
 
-/// <summary>
-/// "FlappyGame": GameManager, the game and its starter. The same builder makes the GameMap's "flappy" prefab.
-/// </summary>
 public static partial class Scenes
 {
-	static partial void BuildFlappyGame()
-	{
-		Add<GameManager>("GameManager");
-		MakeFlappyGame(null);
-		Add<FlappyGameTest>("FlappyGameTest");
-	}
-
 	/// <summary>
 	/// The trainman stands at (-2, -3); the scene's animation would bring pickups (layer 29) and obstacles (layer 31) into
 	/// his path: here they stand in a column above him, a BrickWall between the second and third pickup. The Tap button
 	/// calls Tap (call FlappyGame/Trainman TrainmanController Tap); Bonus (StarRnd) shows the reward star at random.
 	/// </summary>
-	public static FlappyGame MakeFlappyGame(GameObject parent)
+	private static GameObject MakeFlappyGame()
 	{
-		var game = Add<FlappyGame>("FlappyGame", parent);
+		var game = Add<FlappyGame>("FlappyGame");
 		var root = game.gameObject;
 		var scene = Add<Animator>("Scene", root);
 
@@ -73,7 +63,7 @@ public static partial class Scenes
 		game.Numbers = numbers;
 		game.Button = tap;
 		game.Mixer = new AudioMixer { name = "Flappy" };
-		return game;
+		return root;
 	}
 
 	private static void Obstacle(string name, GameObject root, int layer, float y)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using AssetsCore;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -10,7 +9,7 @@ public static partial class Scenes
 	/// "ForParents": the parents' controller (stars, links, restore, subscribe form), RateUs and MoreGames fed by
 	/// ForParentsHelper, the store's setup, the ad-unlock locker with its timer and choice popup, and the paid link.
 	/// </summary>
-	static partial void BuildForParents()
+	private static void BuildForParents()
 	{
 		Obj("ForParentsHelper").AddComponent<ForParentsHelper>();
 		Obj("SmartIAPInitialization").AddComponent<SmartIAPInitialization>();
@@ -97,10 +96,11 @@ public static partial class Scenes
 		choice.AddComponent<PurchaseParamHelper>().populateData = items.ToArray();
 		choice.SetActive(false);
 
-		var pressed = new UnityEvent();
-		pressed.AddListener(() => store.SetParamsFromLocker(locker));
-		pressed.AddListener(() => choice.SetActive(true));
-		Program.Set(Obj("More", unlock, 1, 0).AddComponent<AssetsCore.Button>(), "_pressed", pressed);
+		Press(Obj("More", unlock, 1, 0), () =>
+		{
+			store.SetParamsFromLocker(locker);
+			choice.SetActive(true);
+		});
 	}
 
 	private static Sprite ParentsSprite(string name)

@@ -8,7 +8,7 @@ public static partial class Scenes
 	/// "Navigation" dot per chapter, reloaded on enable; the page prefab holds Cartoons, five CartoonControl tiles, the
 	/// lock, the two tickets and the download button. A CartoonCarousel of three slides beside it.
 	/// </summary>
-	static partial void BuildMapCartoons(GameObject root)
+	private static void BuildMapCartoons(GameObject root)
 	{
 		var panel = Obj("CartoonPanel", root);
 		Obj("Hint", panel, 0, 3).AddComponent<TextMesh>().text = "Мультики";
@@ -27,14 +27,7 @@ public static partial class Scenes
 		Program.Set(part, "_pageNumber", Add<TextMesh>("PageNumber", panel, 0, 2.5f));
 		Program.Set(panel.AddComponent<EnableStateSensor>(), "_onEnable", Ev(part.Reload));
 
-		var carousel = Obj("Carousel", panel, 0, -3).AddComponent<CartoonCarousel>();
-		carousel.Pages = new List<CartoonCarousel.Page>();
-		for (var i = 0; i < 3; i++)
-		{
-			var slide = Obj("Slide" + i, carousel.gameObject, i * 4, 0);
-			slide.AddComponent<TextMesh>().text = "Slide " + (i + 1);
-			carousel.Pages.Add(new CartoonCarousel.Page { GameObject = slide });
-		}
+		Slides(panel, -3);
 		panel.SetActive(false);
 	}
 

@@ -18,18 +18,35 @@ public static partial class Scenes
 	/// The game types of the chapters' models, each with the maker of its prefab object (the game component and its inner
 	/// parts), from the mini-game parts' builders.
 	/// </summary>
-	public static readonly Dictionary<string, Func<GameObject>> GamePrefabs = new Dictionary<string, Func<GameObject>>
+	private static readonly Dictionary<string, Func<GameObject>> GamePrefabs = new Dictionary<string, Func<GameObject>>
 	{
-		{ "puzzle", () => MakePuzzleGame(null).gameObject },
-		{ "rpuzzle", () => MakePuzzleRotatorGame(null).gameObject },
-		{ "vpuzzle", () => MakeVPuzzleGame(null).gameObject },
-		{ "flappy", () => MakeFlappyGame(null).gameObject },
-		{ "memory", () => MakeMemoryGame(null).gameObject },
-		{ "logic", () => MakeMemoryGame(null).gameObject },
-		{ "paint", () => MakePaintGame(null).transform.parent.gameObject }
+		{ "puzzle", MakePuzzleGame },
+		{ "rpuzzle", MakePuzzleRotatorGame },
+		{ "vpuzzle", MakeVPuzzleGame },
+		{ "flappy", MakeFlappyGame },
+		{ "memory", MakeMemoryGame },
+		{ "logic", MakeMemoryGame },
+		{ "paint", MakePaintGame }
 	};
 
-	static partial void BuildMapGame(GameObject root)
+	/// <summary>
+	/// "GameMap": the map opened after the update screen, with the memory button (ClearData.FreeMemory deletes the
+	/// downloaded chapters' media).
+	/// </summary>
+	private static void BuildGameMap()
+	{
+		MainCamera();
+		var root = Obj("GameMap");
+		BuildMapGame(root);
+		BuildMapCartoons(root);
+		BuildMapRewards(root);
+		BuildMapPurchases(root);
+		BuildMapQuest(root);
+		BuildMapNavigation(root);
+		Obj("ClearData", root).AddComponent<ClearData>();
+	}
+
+	private static void BuildMapGame(GameObject root)
 	{
 		var manager = Add<GameManager>("Manager", root);
 		Program.Set(manager, "_finalScreen", BuildFinalScreen(root, manager.Back));
@@ -106,15 +123,5 @@ public static partial class Scenes
 		Press(Obj("Close", screen, 0, -2), close);
 		screen.SetActive(false);
 		return screen;
-	}
-
-	/// <summary>
-	/// An AssetsCore.Button on the object whose press calls action, as the scene's persistent call does.
-	/// </summary>
-	private static void Press(GameObject go, UnityAction action)
-	{
-		var pressed = new UnityEvent();
-		pressed.AddListener(action);
-		Program.Set(go.AddComponent<AssetsCore.Button>(), "_pressed", pressed);
 	}
 }

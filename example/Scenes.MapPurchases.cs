@@ -8,7 +8,7 @@ public static partial class Scenes
 	/// The map's purchase parts: the parent gate and the buy window (both kept across scenes, so root objects), the
 	/// parents' button and the subscription form. Buttons are the `call`s on their public methods.
 	/// </summary>
-	static partial void BuildMapPurchases(GameObject root)
+	private static void BuildMapPurchases(GameObject root)
 	{
 		var gate = Obj("MathUnlocker");
 		var gateWindow = Obj("Window", gate);

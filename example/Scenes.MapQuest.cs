@@ -7,7 +7,7 @@ public static partial class Scenes
 	/// <summary>
 	/// The daily quest window of the map: its text and sound, from one of the quests; Close is its button.
 	/// </summary>
-	static partial void BuildMapQuest(GameObject root)
+	private static void BuildMapQuest(GameObject root)
 	{
 		var quest = Obj("DailyQuest", root, 0, 1);
 		var window = Obj("Window", quest);

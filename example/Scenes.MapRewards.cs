@@ -8,7 +8,7 @@ public static partial class Scenes
 	/// reloaded on enable, one Rewards page per chapter with a map; a Helper with its sound, its character and the
 	/// animated help (child 0, which the panel hides on close). Progress is cleared through "GameMap/ClearData".
 	/// </summary>
-	static partial void BuildMapRewards(GameObject root)
+	private static void BuildMapRewards(GameObject root)
 	{
 		var panel = Obj("RewardPanel", root);
 		var help = Obj("HelpAnim", panel, 3, 2);

@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public static partial class Scenes
 {
-	static partial void BuildMarket()
+	private static void BuildMarket()
 	{
 		var camera = Camera.main;
 		camera.gameObject.AddComponent<tk2dCamera>();

@@ -1,23 +1,13 @@
 using UnityEngine;
 
-/// <summary>
-/// "MemoryGame": GameManager and the game (no starter: it is opened from the GameMap). The same builder makes the
-/// GameMap's "memory" and "logic" prefabs.
-/// </summary>
 public static partial class Scenes
 {
-	static partial void BuildMemoryGame()
-	{
-		Add<GameManager>("GameManager");
-		MakeMemoryGame(null);
-	}
-
 	/// <summary>
 	/// 4 by 2 cards of one unit (children #1..#8 after Final, column by column); matched pairs fly to Final.
 	/// </summary>
-	public static MemoryGame MakeMemoryGame(GameObject parent)
+	private static GameObject MakeMemoryGame()
 	{
-		var game = Add<MemoryGame>("MemoryGame", parent);
+		var game = Add<MemoryGame>("MemoryGame");
 		var cell = Obj("Cell");
 		cell.AddComponent<BoxCollider>();
 		cell.AddComponent<Animator>();
@@ -30,6 +20,6 @@ public static partial class Scenes
 		Program.Set(game, "_cellPrefab", cell);
 		Program.Set(game, "_cellBackground", new Texture2D(4, 4) { name = "Back" });
 		Program.Set(game, "_final", Obj("Final", game.gameObject, 3.5f, 0).transform);
-		return game;
+		return game.gameObject;
 	}
 }

@@ -12,7 +12,7 @@ public static partial class Scenes
 	/// <summary>
 	/// "GameMap/Nav": the scene buttons and the small widgets, wired as the map scene wires them.
 	/// </summary>
-	static partial void BuildMapNavigation(GameObject root)
+	private static void BuildMapNavigation(GameObject root)
 	{
 		var nav = Obj("Nav", root);
 		Add<Image>("FadeOut", nav).gameObject.AddComponent<FadeOut>();
@@ -32,17 +32,15 @@ public static partial class Scenes
 		var sensor = hint.AddComponent<EnableStateSensor>();
 		Program.Set(sensor, "_onEnable", Ev(() => hintAnim.Play("Show")));
 		Program.Set(sensor, "_onDisable", Ev(() => Debug.Log("Hint hidden")));
-		Program.Set(hint.AddComponent<AssetsCore.Button>(), "_pressed", Ev(() => hint.SetActive(false)));
+		Press(hint, () => hint.SetActive(false));
 		hint.SetActive(false);
 		Program.Set(Obj("Timer", nav).AddComponent<AssetsCore.TimeActuator>(), "_event", Ev(() => hint.SetActive(true)));
 
 		var pages = BuildPages(nav);
 		var wheel = BuildWheel(nav);
 
-		Program.Set(Obj("ToParents", nav, -4, -3).AddComponent<AssetsCore.Button>(), "_pressed", Ev(() => scenes.LockerLoadWithoutLoader("ForParents")));
-		var next = Obj("Next", nav, 4, -3).AddComponent<AssetsCore.Button>();
-		next.UseTouchDown = true;
-		Program.Set(next, "_pressed", Ev(pages.Next));
+		Press(Obj("ToParents", nav, -4, -3), () => scenes.LockerLoadWithoutLoader("ForParents"));
+		Press(Obj("Next", nav, 4, -3), pages.Next).UseTouchDown = true;
 		var counter = Add<Text>("Counter", nav, 3, 2);
 		counter.text = "0";
 		var hold = Obj("Hold", nav, 3, -3).AddComponent<AssetsCore.Button>();
@@ -140,17 +138,28 @@ public static partial class Scenes
 		}
 		scroll.OnChange += page => label.text = page.name;
 
-		var carousel = Obj("Carousel", nav, 0, 1.2f).AddComponent<CartoonCarousel>();
-		carousel.Pages = new List<CartoonCarousel.Page>();
-		for (var i = 0; i < 3; i++)
-		{
-			carousel.Pages.Add(new CartoonCarousel.Page { GameObject = Obj("Slide" + i, carousel.gameObject, i * 4, 0) });
-		}
+		var carousel = Slides(nav, 1.2f);
 		carousel.OnChange += page => label.text = page.name;
 		var background = Obj("CarouselBg", nav, 0, 1.2f);
 		background.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f), 16);
 		background.AddComponent<CarouselBackgroundScroller>().Carousel = carousel;
 		return scroll;
+	}
+
+	/// <summary>
+	/// A CartoonCarousel of three labelled slides, 4 units apart.
+	/// </summary>
+	static CartoonCarousel Slides(GameObject parent, float y)
+	{
+		var carousel = Obj("Carousel", parent, 0, y).AddComponent<CartoonCarousel>();
+		carousel.Pages = new List<CartoonCarousel.Page>();
+		for (var i = 0; i < 3; i++)
+		{
+			var slide = Obj("Slide" + i, carousel.gameObject, i * 4, 0);
+			slide.AddComponent<TextMesh>().text = "Slide " + (i + 1);
+			carousel.Pages.Add(new CartoonCarousel.Page { GameObject = slide });
+		}
+		return carousel;
 	}
 
 	/// <summary>
@@ -212,26 +221,6 @@ public static partial class Scenes
 		var anchor = tk2d.AddComponent<Solbevel.ScreenAnchor>();
 		Program.Set(anchor, "_camera", camera);
 		Program.Set(anchor, "_type", Enum.Parse(type, "TopRight"));
-	}
-
-	/// <summary>
-	/// "Loader": the fade that covers the screen as it opens and clears, and the loader holding
-	/// the next scene until it is loaded, after unloading unused resources.
-	/// </summary>
-	static partial void BuildLoaderParts(GameObject root)
-	{
-		var cover = Add<Image>("FadeOut", root).gameObject;
-		Program.Set(cover.AddComponent<FadeOut>(), "_alpha", 1f);
-		var load = root.GetComponent<AssetsCore.SceneManagerLoad>();
-		Program.Set(load, "_allowSceneActivation", false);
-		Program.Set(load, "_unloadResources", true);
-	}
-
-	static UnityEvent Ev(UnityAction action)
-	{
-		var e = new UnityEvent();
-		e.AddListener(action);
-		return e;
 	}
 
 	static CallableEvent Callable(string name, UnityAction action)

@@ -4,27 +4,16 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-/// <summary>
-/// "PaintGame": GameManager, the game and its starter (which loads Bundles/season1/paint/2.png; Open(1) loads "paint1"
-/// through GameManager). The same builder makes the GameMap's "paint" prefab.
-/// </summary>
 public static partial class Scenes
 {
-	static partial void BuildPaintGame()
-	{
-		Add<GameManager>("GameManager");
-		MakePaintGame(null);
-		Add<PaintGameTest>("PaintGameTest");
-	}
-
 	/// <summary>
 	/// The picture (PaintGame on PaintGame/Picture, 5.12 units square at the root: a texture pixel is 0.08 units), its own
 	/// camera, the palette (Colors/&lt;colour&gt;, tapped on its Tip), the preview, the zoom scrollbar (wired to Zoom) and the
 	/// complete button (wired to Complete).
 	/// </summary>
-	public static PaintGame MakePaintGame(GameObject parent)
+	private static GameObject MakePaintGame()
 	{
-		var root = Obj("PaintGame", parent);
+		var root = Obj("PaintGame");
 		var camera = Add<Camera>("Camera", root);
 		camera.transform.localPosition = new Vector3(0, 0, -10);
 		camera.orthographicSize = 3.84f;
@@ -85,6 +74,6 @@ public static partial class Scenes
 		Program.Set(game, "_scrollbar", scrollbar);
 		Program.Set(game, "_completeGreen", Sprite.Create(new Texture2D(2, 2) { name = "Green" }, new Rect(0, 0, 2, 2), Vector2.zero));
 		Program.Set(game, "_completeGray", Sprite.Create(new Texture2D(3, 3) { name = "Gray" }, new Rect(0, 0, 3, 3), Vector2.zero));
-		return game;
+		return root;
 	}
 }

@@ -1,4 +1,4 @@
-using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class Scenes
 {
@@ -10,5 +10,19 @@ public static partial class Scenes
 		MainCamera();
 		var splash = Add<AssetsCore.Splash>("Splash");
 		Program.Set(splash, "_goToDefaultScene", true);
+	}
+
+	/// <summary>
+	/// "Loader": opened between scenes, it loads SceneManager.LastLevel after unloading unused resources, holding it
+	/// until it is loaded, under the fade that covers the screen as it opens and clears.
+	/// </summary>
+	private static void BuildLoader()
+	{
+		MainCamera();
+		var load = Add<AssetsCore.SceneManagerLoad>("Loader");
+		Program.Set(load, "_allowSceneActivation", false);
+		Program.Set(load, "_unloadResources", true);
+		var cover = Add<Image>("FadeOut", load.gameObject).gameObject;
+		Program.Set(cover.AddComponent<FadeOut>(), "_alpha", 1f);
 	}
 }

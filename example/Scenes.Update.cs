@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -66,8 +65,5 @@ public static partial class Scenes
 		Program.Set(screen, "_playButton", play);
 		Program.Set(screen, "_reloadButton", reload);
 		Program.Set(screen, "_mainScene", "GameMap");
-		BuildUpdateParts(root);
 	}
-
-	static partial void BuildUpdateParts(GameObject root);
 }

@@ -1,14 +1,25 @@
 using System;
 using UnityEngine;
+using UnityEngine.Events;
 
 /// <summary>
 /// The scenes the code loads by name, each built as its scene file would hold it, and the
-/// prefabs that Resources.Load asks for. Parts that other jobs add live in partial methods
-/// implemented in their own Scenes.*.cs files.
+/// prefabs that Resources.Load asks for. Each part's builders live in their own Scenes.*.cs file.
 /// </summary>
 public static partial class Scenes
 {
-	public static readonly string[] Games = { "FlappyGame", "MemoryGame", "PaintGame", "PuzzleGame", "PuzzleRotatorGame", "VPuzzleGame" };
+	/// <summary>
+	/// The mini-game scenes: GameManager, the game (made as the GameMap's prefab is) and the starter that loads it, if any.
+	/// </summary>
+	private static readonly (string Scene, Func<GameObject> Make, Type Starter)[] GameScenes =
+	{
+		("FlappyGame", MakeFlappyGame, typeof(FlappyGameTest)),
+		("MemoryGame", MakeMemoryGame, null),
+		("PaintGame", MakePaintGame, typeof(PaintGameTest)),
+		("PuzzleGame", MakePuzzleGame, typeof(PuzzleGameTest)),
+		("PuzzleRotatorGame", MakePuzzleRotatorGame, typeof(PuzzleRotatorGameTest)),
+		("VPuzzleGame", MakeVPuzzleGame, null)
+	};
 
 	public static void Register()
 	{
@@ -18,38 +29,21 @@ public static partial class Scenes
 		Host.RegisterScene("GameMap", BuildGameMap);
 		Host.RegisterScene("ForParents", () => { MainCamera(); BuildForParents(); });
 		Host.RegisterScene("Market", () => { MainCamera(); BuildMarket(); });
-		foreach (var game in Games)
+		foreach (var (scene, make, starter) in GameScenes)
 		{
-			var name = game;
-			Host.RegisterScene(name, () => { MainCamera(); BuildGame(name); });
+			Host.RegisterScene(scene, () =>
+			{
+				MainCamera();
+				Add<GameManager>("GameManager");
+				make();
+				if (starter != null) Obj(starter.Name).AddComponent(starter);
+			});
 		}
 
 		Prefab("StarDust", typeof(ParticleSystem));
 		Prefab("QuadShadowOuter");
 		Prefab("NotQuadShadowOuter");
 	}
-
-	private static void BuildGame(string name)
-	{
-		switch (name)
-		{
-			case "FlappyGame": BuildFlappyGame(); break;
-			case "MemoryGame": BuildMemoryGame(); break;
-			case "PaintGame": BuildPaintGame(); break;
-			case "PuzzleGame": BuildPuzzleGame(); break;
-			case "PuzzleRotatorGame": BuildPuzzleRotatorGame(); break;
-			case "VPuzzleGame": BuildVPuzzleGame(); break;
-		}
-	}
-
-	static partial void BuildForParents();
-	static partial void BuildMarket();
-	static partial void BuildFlappyGame();
-	static partial void BuildMemoryGame();
-	static partial void BuildPaintGame();
-	static partial void BuildPuzzleGame();
-	static partial void BuildPuzzleRotatorGame();
-	static partial void BuildVPuzzleGame();
 
 	/// <summary>
 	/// A blank placeholder for art that the code loads from Resources.
@@ -63,6 +57,26 @@ public static partial class Scenes
 		}
 		Host.MakePrefab(go);
 		Host.RegisterResource(path, go);
+	}
+
+	/// <summary>
+	/// An event calling action, as a persistent call set in the scene does.
+	/// </summary>
+	private static UnityEvent Ev(UnityAction action)
+	{
+		var e = new UnityEvent();
+		e.AddListener(action);
+		return e;
+	}
+
+	/// <summary>
+	/// An AssetsCore.Button on the object whose press calls action.
+	/// </summary>
+	private static AssetsCore.Button Press(GameObject go, UnityAction action)
+	{
+		var button = go.AddComponent<AssetsCore.Button>();
+		Program.Set(button, "_pressed", Ev(action));
+		return button;
 	}
 
 	public static GameObject Obj(string name, GameObject parent = null, float x = 0, float y = 0)

@@ -13,8 +13,17 @@ using UnityEngine;
 /// </summary>
 public class ForParentsHelper : Singleton<ForParentsHelper>
 {
-	public static readonly string ReviewURL = "http://examplestudio.uservoice.com/clients/widgets/WIDGET_ID.html";
-	public static readonly string NegativeReviewURL = "mailto:support@examplestudio.example?subject=Report%20a%20problem&body=If%20you%20have%20any%20problems%20or%20dislikes%20with%20our%20app%20don't%20hesitate%20to%20contact%20us.";
+	/// <summary>The review page when the store has no link.</summary>
+	public static string ReviewURL
+	{
+		get { return BuildConfigUtil.Get("parents.reviewUrl", string.Empty); }
+	}
+
+	/// <summary>Where a low rating goes.</summary>
+	public static string NegativeReviewURL
+	{
+		get { return BuildConfigUtil.Get("parents.negativeReviewUrl", string.Empty); }
+	}
 
 	public readonly string PrefKeySubscribed = "ForParentsSubscribed";
 	public readonly string PrefKeySubscribeEmail = "ForParentsSubscribeEmail";

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using AssetsCore;
+using BuildSystem;
 using LitJson;
 using UnityEngine;
 
@@ -19,8 +20,7 @@ public static class RESTfulServerConnector
 	/// </summary>
 	public static void Authorization(Action<bool> callback)
 	{
-		var config = BuildConfigLoader.LoadConfiguration();
-		var url = config == null ? null : config["push.registerUrl"];
+		var url = BuildConfigUtil.Get("push.registerUrl", null);
 		if (string.IsNullOrEmpty(url))
 		{
 			Debug.LogError("Push: no push.registerUrl in the build config");

@@ -1,4 +1,4 @@
-// Stands in for libraries the code only imports (using lines): each namespace exists with one internal placeholder.
+// Stands in for namespaces the code only imports (using lines): each exists with one internal placeholder.
 namespace BestHTTP { internal static class NamespacePlaceholder { } }
 namespace SimpleJson { internal static class NamespacePlaceholder { } }
 namespace SmartLocalization { internal static class NamespacePlaceholder { } }
@@ -6,3 +6,5 @@ namespace I2.Loc { internal static class NamespacePlaceholder { } }
 namespace FOOM { internal static class NamespacePlaceholder { } }
 namespace Restifizer.RestServiceAPI { internal static class NamespacePlaceholder { } }
 namespace DG.Tweening.FixSpeed { internal static class NamespacePlaceholder { } }
+namespace UnityEngine.SceneManagement { internal static class NamespacePlaceholder { } }
+namespace UnityEngine.Serialization { internal static class NamespacePlaceholder { } }

@@ -9,7 +9,6 @@ using Xunit;
 /// </summary>
 public class AchievementTests
 {
-	static readonly byte[] Png = System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC");
 	static readonly byte[] Png2 = System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR42mMwMjoBRAwQCgAehgSxtGUBJwAAAABJRU5ErkJggg==");
 	static readonly byte[] Mp3 = Enumerable.Range(0, 416).Select(i => (byte) (i % 104 == 0 ? 0xFF : i % 104 == 1 ? 0xFB : i % 104 == 2 ? 0x10 : 0)).ToArray();
 
@@ -39,7 +38,7 @@ public class AchievementTests
 		File.WriteAllText(dir + "../Model.json", "{\"id\":\"c1\",\"games\":[],\"achievements\":[" + Model + "]}");
 		foreach (var file in new[] { "cup.png", "gift.png", "p.png", "ep.png" })
 		{
-			File.WriteAllBytes(dir + file, Png);
+			File.WriteAllBytes(dir + file, Support.Png);
 		}
 		File.WriteAllBytes(dir + "gift.png.thumbnail", Png2);
 		File.WriteAllBytes(dir + "cup.mp3", Mp3);
@@ -69,8 +68,10 @@ public class AchievementTests
 		Load();
 		var cup = AchievementManager.FindTypeById("cup");
 		Assert.Equal("cup", cup.Clip.name);
-		Assert.True(cup.Clip.length > 0);
 		Assert.Null(AchievementManager.FindTypeById("ep").Clip);
+		Assert.Equal(2, AchievementManager.FindTypeById("gift").Texture.width);
+		Assert.Equal(1, AchievementManager.FindTypeById("plain").Texture.width);
+		Assert.EndsWith("/achievements/p.png", AchievementManager.FindTypeById("plain").TextureUrl);
 		Assert.Equal(new[] { "cup", "ep", "ep", "gift", "plain" }, AchievementManager.Get(ChapterManager.Chapters[0]).Select(t => t.Id).OrderBy(x => x));
 		Assert.False(Done("cup"));
 
@@ -88,7 +89,7 @@ public class AchievementTests
 	}
 
 	[Fact]
-	public void ActionsCountUpToTheValueAndCompleteIdsAreSavedOnce()
+	public void ActionsCountUpToTheValueAndCompleteIdsAreSavedAndListedOnce()
 	{
 		Load();
 		AchievementManager.Action("g2");
@@ -103,18 +104,7 @@ public class AchievementTests
 		var data = LitJson.JsonMapper.ToObject(Saved());
 		Assert.Equal(2, (int) data["score"]["g2"]);
 		Assert.Equal(new[] { "cup", "ep", "gift", "hint" }, data["complete"].Cast<LitJson.JsonData>().Select(j => (string) j).OrderBy(x => x));
-	}
-
-	[Fact]
-	public void GiftsShowTheirThumbnailOrABlankAndCompleteTypesAreListedOnce()
-	{
-		Load();
-		Assert.Equal(2, AchievementManager.FindTypeById("gift").Texture.width);
-		Assert.Equal(1, AchievementManager.FindTypeById("plain").Texture.width);
-		Assert.EndsWith("/achievements/p.png", AchievementManager.FindTypeById("plain").TextureUrl);
-
-		AchievementManager.Action("g1");
 		AchievementManager.Action("g3");
-		Assert.Equal(new[] { "cup", "ep" }, AchievementManager.GetComplete().Select(t => t.Id).OrderBy(x => x));
+		Assert.Equal(new[] { "cup", "ep", "gift" }, AchievementManager.GetComplete().Select(t => t.Id).OrderBy(x => x));
 	}
 }

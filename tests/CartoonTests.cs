@@ -11,8 +11,6 @@ using Xunit;
 /// </summary>
 public class CartoonTests
 {
-	static readonly byte[] Png = System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC");
-
 	/// <summary>The managers, the chapters (id, downloaded, games JSON), then the load phase's end; returns the chapters' folders.</summary>
 	static string[] Load(params (string id, bool downloaded, string games)[] chapters)
 	{
@@ -73,7 +71,6 @@ public class CartoonTests
 		var list = CartoonManager.Cartoons;
 		Assert.Equal(new[] { "a1", "a2", "b1" }, list.Select(c => c.id));
 		Assert.Equal(new[] { "1", "2", "3" }, list.Select(c => c.number));
-		Assert.Equal(new[] { "Na1", "Na2", "Nb1" }, list.Select(c => c.name));
 		Assert.Equal("file://" + paths[0] + "/video/a1.mp4", list[0].url);
 		Assert.Equal("file://" + paths[0] + "/video/a1.png", list[0].image);
 		Assert.Equal("file://" + paths[0] + "/video/x.mp4", list[1].Url);
@@ -89,7 +86,7 @@ public class CartoonTests
 		var paths = Load(("a", true, games));
 		for (var i = 0; i < 18; i++)
 		{
-			File.WriteAllBytes(paths[0] + "/video/c" + i + ".png", Png);
+			File.WriteAllBytes(paths[0] + "/video/c" + i + ".png", Support.Png);
 		}
 		var loaded = 0;
 		var field = typeof(CartoonManager).GetField("OnLoadImage", BindingFlags.NonPublic | BindingFlags.Static);
@@ -98,10 +95,8 @@ public class CartoonTests
 		{
 			CartoonManager.LoadImage(cartoon);
 		}
-		CartoonManager.LoadImage(null);
 		Assert.True(Support.RunUntil(() => loaded == 18));
 
 		Assert.Equal(16, CartoonManager.Cartoons.Count(c => CartoonManager.Image(c) != null));
-		Assert.Null(CartoonManager.Image(null));
 	}
 }

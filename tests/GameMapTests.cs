@@ -20,8 +20,6 @@ public class GameMapTests
 		}
 	}
 
-	static readonly byte[] Png = System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC");
-
 	static AchievementManager NewManagers()
 	{
 		Support.NewWorld();
@@ -47,12 +45,7 @@ public class GameMapTests
 	{
 		var pressed = new UnityEvent();
 		pressed.AddListener(action);
-		Set(go.AddComponent<AssetsCore.Button>(), "_pressed", pressed);
-	}
-
-	static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+		Support.Set(go.AddComponent<AssetsCore.Button>(), "_pressed", pressed);
 	}
 
 	static GameObject Obj(string name, GameObject parent = null)
@@ -70,16 +63,16 @@ public class GameMapTests
 			var screen = Obj("FinalScreen");
 			var image = Obj("Reward", screen).AddComponent<Image>();
 			image.sprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
-			Set(screen.AddComponent<FinalScreen>(), "_reward", image);
+			Support.Set(screen.AddComponent<FinalScreen>(), "_reward", image);
 			var manager = Obj("Manager").AddComponent<GameManager>();
-			Set(manager, "_finalScreen", screen);
+			Support.Set(manager, "_finalScreen", screen);
 			Press(Obj("Close", screen), manager.Back);
 			screen.SetActive(false);
 
 			var prefab = Obj("TestGame");
 			prefab.AddComponent<TestGame>();
 			Host.MakePrefab(prefab);
-			Set(Obj("Factory").AddComponent<GameFactory>(), "_games",
+			Support.Set(Obj("Factory").AddComponent<GameFactory>(), "_games",
 				new System.Collections.Generic.List<GameFactory.Game> { new GameFactory.Game { Type = "test", Prefab = prefab } });
 
 			var map = Obj("Map");
@@ -89,7 +82,7 @@ public class GameMapTests
 			var marker = Obj("Marker", trainman);
 			marker.transform.localPosition = new Vector3(-4, 1, 0);
 			stages.AddComponent<MapWaypointsController>()._unit = marker;
-			Set(trainman.AddComponent<TrainmanStartpoint>(), "_wayPointObject", stages);
+			Support.Set(trainman.AddComponent<TrainmanStartpoint>(), "_wayPointObject", stages);
 			for (var i = 0; i < ids.Length; i++)
 			{
 				var stage = Obj(ids[i], stages).AddComponent<StageController>();
@@ -118,7 +111,7 @@ public class GameMapTests
 	{
 		var achievements = NewManagers();
 		var path = Chapter("c1", "m1", null, "{\"id\":\"g1\",\"type\":\"test\",\"reward\":\"r1\"}", "{\"id\":\"r1\",\"type\":\"reward\",\"action\":\"g1\"}");
-		File.WriteAllBytes(path + "/achievements/r1.png", Png);
+		File.WriteAllBytes(path + "/achievements/r1.png", Support.Png);
 		File.WriteAllBytes(path + "/achievements/r1.mp3", new byte[64]);
 		achievements.StartCoroutine((IEnumerator) typeof(AchievementManager).GetMethod("DoLoad", BindingFlags.NonPublic | BindingFlags.Instance)
 			.Invoke(achievements, new object[] { ChapterManager.Chapters[0] }));
@@ -180,7 +173,7 @@ public class GameMapTests
 		window.SetActive(false);
 		var buy = Obj("Buy");
 		buy.AddComponent<MegaWindow>().Actor = window;
-		Set(buy.AddComponent<PurchaseControl>(), "_buy", buy.AddComponent<Text>());
+		Support.Set(buy.AddComponent<PurchaseControl>(), "_buy", buy.AddComponent<Text>());
 		var stage = GameObject.Find("g2");
 
 		Assert.False(Child("g2", "Basic").activeSelf || Child("g2", "Inner").activeSelf);
@@ -192,9 +185,7 @@ public class GameMapTests
 		BuildConfigLoader.LoadConfiguration().Purchases.Add(new BuildConfigCollection.PurchaseInfo("sku.c2")
 			{ Type = BuildConfigCollection.PurchaseType.InApp, Sku = "sku.c2", Dynamic = true });
 		Obj("Agent").AddComponent<SmartIAPEventAgent>();
-		var handler = (SmartIAPAgent.OnPurchaseCompleted_Delegate) typeof(SmartIAPAgent)
-			.GetField("OnPurchaseCompleted_Handler", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		handler(new SmartIAPReceipt { sku = "sku.c2" });
+		Support.StoreReports("sku.c2");
 		Object.FindObjectOfType<GameManager>().Load(new Chapter { id = "c2" });
 		Assert.True(Child("g2", "Basic").activeSelf);
 		EasyTouch.HostTap(stage);

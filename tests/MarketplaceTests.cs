@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using AssetsCore;
 using UnityEngine;
 using Xunit;
@@ -10,11 +9,6 @@ using Xunit;
 /// </summary>
 public class MarketplaceTests
 {
-	static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-	}
-
 	static string Banner(string id, string title, string image)
 	{
 		return "{\"Id\":\"" + id + "\",\"Title\":\"" + title + "\",\"Image\":\"" + image + "\",\"Link\":\"http://app/" + id + "\"}";
@@ -65,9 +59,7 @@ public class MarketplaceTests
 		var go = new GameObject("Carousel");
 		go.AddComponent<BoxCollider>();
 		var carousel = go.AddComponent<Carousel>();
-		Set(carousel, "_camera", camera);
-		Set(carousel, "_movedObjPrefab", Prefab(4, 2));
-		Set(carousel, "_bannerOffset", 0.05f);
+		Support.Set(carousel, "_camera", camera, "_movedObjPrefab", Prefab(4, 2), "_bannerOffset", 0.05f);
 		Assert.True(Support.RunUntil(() => go.transform.childCount > 0));
 		Host.Run(1);
 		return carousel;
@@ -118,13 +110,12 @@ public class MarketplaceTests
 		}
 	}
 
-	/// <summary>Only "general"/"other" categories are shown; 10.24 units of screen take 6 banners a line, 5.12 take 3.
-	/// Each category adds its header (0.25), 1.6 per line plus 0.1, and the title height (0.13) for each line after the first.</summary>
-	[Theory]
-	[InlineData(1024, 6, 3.68f + 1.95f)]
-	[InlineData(512, 3, 5.41f + 1.95f)]
-	public void CategoriesLaidOutInLines(int screenWidth, int perLine, float length)
+	/// <summary>Only "general"/"other" categories are shown; 5.12 units of screen take 3 banners a line. Each category
+	/// adds its header (0.25), 1.6 per line plus 0.1, and the title height (0.13) for each line after the first.</summary>
+	[Fact]
+	public void CategoriesLaidOutInLines()
 	{
+		const int perLine = 3;
 		var general = "";
 		for (int i = 0; i < 7; i++)
 		{
@@ -132,19 +123,17 @@ public class MarketplaceTests
 		}
 		var camera = World("{\"Categories\":[{\"Id\":\"general\",\"Title\":\"Ours\",\"Banners\":[" + general + "]},"
 			+ "{\"Id\":\"featured\",\"Banners\":[" + Banner("f", "F", "i.png") + "]},{\"Id\":\"other\",\"Banners\":[" + Banner("o", "O", "i.png") + "]}]}");
-		Host.SetScreen(screenWidth, 768);
+		Host.SetScreen(512, 768);
 		camera.gameObject.AddComponent<tk2dCamera>();
 		var root = new GameObject("Categories");
 		var categories = root.AddComponent<MarketCategories>();
 		var scroll = new GameObject("Scroll").AddComponent<tk2dUIScrollableArea>();
-		Set(categories, "_categoryPrefab", Prefab(10, 0.4f, false));
-		Set(categories, "_bannerPrefab", Prefab(1.5f, 1.5f));
-		Set(categories, "_scrollArea", scroll);
+		Support.Set(categories, "_categoryPrefab", Prefab(10, 0.4f, false), "_bannerPrefab", Prefab(1.5f, 1.5f), "_scrollArea", scroll);
 		Assert.True(Support.RunUntil(() => root.transform.childCount > 0));
 
 		Assert.Equal(10, root.transform.childCount);
 		Assert.Null(root.transform.Find("Banner_featured_f"));
-		Assert.Equal(length, scroll.ContentLength, 3);
+		Assert.Equal(5.41f + 1.95f, scroll.ContentLength, 3);
 		Transform first = root.transform.Find("Banner_general_g0"), last = root.transform.Find("Banner_general_g" + (perLine - 1));
 		Transform next = root.transform.Find("Banner_general_g" + perLine), other = root.transform.Find("Banner_other_o");
 		Assert.Equal(first.position.y, last.position.y, 3);

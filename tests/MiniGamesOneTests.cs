@@ -15,12 +15,6 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class MiniGamesOneTests
 {
-	const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-
-	static object Get(object target, string field) => target.GetType().GetField(field, Any).GetValue(target);
-
-	static void Set(object target, string field, object value) => target.GetType().GetField(field, Any).SetValue(target, value);
-
 	static GameObject Child(string name, GameObject parent, float y = 0)
 	{
 		var go = new GameObject(name);
@@ -61,18 +55,6 @@ public class MiniGamesOneTests
 		File.WriteAllText(path + "Model.json", "{\"id\":\"c1\",\"games\":[" + games + "]}");
 		ChapterManager.Chapters.Add(new Chapter { id = "c1", map = "m1", path = path });
 		return new GameObject("GameManager").AddComponent<GameManager>();
-	}
-
-	/// <summary>The map's way in: the factory's prefab for the type, opened for a stage with that id.</summary>
-	static void Open(GameManager manager, string id, string type, GameObject prefab)
-	{
-		Host.MakePrefab(prefab);
-		Set(new GameObject("Factory").AddComponent<GameFactory>(), "_games",
-			new List<GameFactory.Game> { new GameFactory.Game { Type = type, Prefab = prefab } });
-		var entity = new GameObject(id).AddComponent<GameEntityControl>();
-		entity.Id = id;
-		Host.Frame();
-		manager.Open(entity);
 	}
 
 	[Theory]
@@ -126,17 +108,15 @@ public class MiniGamesOneTests
 		var cell = new GameObject("Cell", typeof(BoxCollider), typeof(Animator), typeof(MeshRenderer), typeof(MemoryCell));
 		Host.MakePrefab(cell);
 		var back = new Texture2D(1, 1);
-		var memory = prefab.AddComponent<MemoryGame>();
-		foreach (var (field, value) in new (string, object)[] { ("_width", 2), ("_height", 2), ("_cellPrefab", cell),
-			("_cellBackground", back), ("_final", Child("Final", prefab, 3).transform) })
-			Set(memory, field, value);
-		Open(manager, "m1", type, prefab);
+		Support.Set(prefab.AddComponent<MemoryGame>(), "_width", 2, "_height", 2, "_cellPrefab", cell,
+			"_cellBackground", back, "_final", Child("Final", prefab, 3).transform);
+		Support.Open(manager, "m1", type, prefab);
 		Host.Run(1);
 
 		var game = Object.FindObjectOfType<MemoryGame>();
-		var ids = (List<int>)Get(game, "_cells");
-		var cells = (List<GameObject>)Get(game, "_cellObjects");
-		Func<int, int> face = i => ((Texture2D)Get(cells[i].GetComponent<MemoryCell>(), "_face")).width - 2;
+		var ids = (List<int>)Support.Get(game, "_cells");
+		var cells = (List<GameObject>)Support.Get(game, "_cellObjects");
+		Func<int, int> face = i => ((Texture2D)Support.Get(cells[i].GetComponent<MemoryCell>(), "_face")).width - 2;
 		Func<int, Texture> shown = i => cells[i].GetComponent<Renderer>().sharedMaterial.mainTexture;
 		Action<int, int> play = (a, b) =>
 		{
@@ -190,12 +170,10 @@ public class MiniGamesOneTests
 		var complete = Add<Button>("Complete", root).gameObject;
 		complete.AddComponent<Image>();
 		complete.AddComponent<Animator>();
-		foreach (var (field, value) in new (string, object)[] { ("_camera", Camera.main), ("_template", template),
-			("_templateButton", Add<Image>("PreviewButton", root)), ("_preloader", Child("Preloader", root)),
-			("_colorButton", list), ("_defaultPencil", root.transform.Find("Red").gameObject), ("_completeButton", complete),
-			("_scrollbar", Add<Scrollbar>("Zoom", root)) })
-			Set(paint, field, value);
-		Open(manager, "paint1", "paint", root);
+		Support.Set(paint, "_camera", Camera.main, "_template", template, "_templateButton", Add<Image>("PreviewButton", root),
+			"_preloader", Child("Preloader", root), "_colorButton", list, "_defaultPencil", root.transform.Find("Red").gameObject,
+			"_completeButton", complete, "_scrollbar", Add<Scrollbar>("Zoom", root));
+		Support.Open(manager, "paint1", "paint", root);
 		Assert.True(Support.RunUntil(() => Host.Log.Contains("Paint regions: 3"), 10));
 
 		var game = Object.FindObjectOfType<PaintGame>();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -50,11 +49,6 @@ public class MiniGamesTwoTests
 	static Material Mat()
 	{
 		return new Material(Shader.Find("Unlit/Transparent"));
-	}
-
-	static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 	}
 
 	static int Quarters(GameObject quad)
@@ -175,16 +169,9 @@ public class MiniGamesTwoTests
 		var prefab = new GameObject("VPuzzleGame");
 		prefab.transform.localScale = new Vector3(5, 5, 1);
 		var game = prefab.AddComponent<VPuzzleGame>();
-		Set(game, "_linesCount", 4);
-		Set(game, "_material", Mat());
+		Support.Set(game, "_linesCount", 4, "_material", Mat());
 		game.Overlay = Mat();
-		Host.MakePrefab(prefab);
-		Set(new GameObject("Factory").AddComponent<GameFactory>(), "_games",
-			new List<GameFactory.Game> { new GameFactory.Game { Type = "vpuzzle", Prefab = prefab } });
-		var entity = new GameObject("vpuzzle1").AddComponent<GameEntityControl>();
-		entity.Id = "vpuzzle1";
-		Host.Frame();
-		manager.Open(entity);
+		Support.Open(manager, "vpuzzle1", "vpuzzle", prefab);
 		Host.Run(1);
 		var root = Object.FindObjectOfType<VPuzzleGame>().transform;
 		var strips = Enumerable.Range(0, root.childCount).Select(root.GetChild).ToArray();

@@ -19,11 +19,6 @@ public class NavigationWidgetsTests
 {
 	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
 
-	static void Set(object o, params object[] fieldValues)
-	{
-		for (var i = 0; i < fieldValues.Length; i += 2) o.GetType().GetField((string)fieldValues[i], Any).SetValue(o, fieldValues[i + 1]);
-	}
-
 	static UnityEvent Ev(UnityAction a)
 	{
 		var e = new UnityEvent();
@@ -47,7 +42,7 @@ public class NavigationWidgetsTests
 		((Stack<string>)typeof(SceneManager).GetField("_scenesStack", Any).GetValue(manager)).Clear();
 		Image fade = null;
 		Host.RegisterScene("Splash", () => { });
-		Host.RegisterScene("Loader", () => Set(Obj("Loader").AddComponent<SceneManagerLoad>(), "_allowSceneActivation", false, "_unloadResources", true));
+		Host.RegisterScene("Loader", () => Support.Set(Obj("Loader").AddComponent<SceneManagerLoad>(), "_allowSceneActivation", false, "_unloadResources", true));
 		Host.RegisterScene("A", () =>
 		{
 			fade = Obj("FadeOut").AddComponent<Image>();
@@ -80,10 +75,10 @@ public class NavigationWidgetsTests
 		Support.NewWorld();
 		int tap = 0, down = 0, longPressed = 0, longUnpressed = 0;
 		var tapButton = Obj("Tap").AddComponent<Button>();
-		Set(tapButton, "_pressed", Ev(() => tap++));
+		Support.Set(tapButton, "_pressed", Ev(() => tap++));
 		var downButton = Obj("Down").AddComponent<Button>();
 		downButton.UseTouchDown = true;
-		Set(downButton, "_pressed", Ev(() => down++), "_longPressedTime", 1f, "_longUnpressedTime", 3f,
+		Support.Set(downButton, "_pressed", Ev(() => down++), "_longPressedTime", 1f, "_longUnpressedTime", 3f,
 			"_longPressed", Ev(() => longPressed++), "_longUnpressed", Ev(() => longUnpressed++));
 		Host.Frame();
 

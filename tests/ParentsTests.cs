@@ -12,11 +12,6 @@ public class ParentsTests
 {
 	const string Icon = "AQABAIlQTkcNChoKAAAADUlIRFIAAAABAAAAAQgCAAAAkHdT3gAAAAxJREFUeJxj+M/AAAADAQEAyf6S7wAAAABJRU5ErkJggg==";
 
-	static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-	}
-
 	/// <summary>The parents' data on the server stand-in and the helper that downloads it.</summary>
 	static void Serve()
 	{
@@ -43,18 +38,10 @@ public class ParentsTests
 		}
 		form = new GameObject("Form");
 		email = new GameObject("Email").AddComponent<Text>();
-		Set(controller, "checkbox", new GameObject("Checkbox").AddComponent<Image>().gameObject);
-		Set(controller, "emailText", email.gameObject);
-		Set(controller, "_subscribeFormPanel", form);
+		Support.Set(controller, "checkbox", new GameObject("Checkbox").AddComponent<Image>().gameObject, "emailText", email.gameObject,
+			"_subscribeFormPanel", form);
 		form.SetActive(false);
 		return controller;
-	}
-
-	static void Answer()
-	{
-		var gate = UnityEngine.Object.FindObjectOfType<MathUnlocker>();
-		var task = gate.Task.Split(' ');
-		gate.Answer(int.Parse(task[0]) * int.Parse(task[2]));
 	}
 
 	static string LastUrl()
@@ -132,7 +119,7 @@ public class ParentsTests
 		var go = new GameObject("RateUs");
 		go.SetActive(false);
 		var rate = go.AddComponent<RateUs>();
-		Set(rate, "_stars", Enumerable.Range(0, 5).Select(i => new GameObject("Star" + i).AddComponent<Image>().gameObject).ToList());
+		Support.Set(rate, "_stars", Enumerable.Range(0, 5).Select(i => new GameObject("Star" + i).AddComponent<Image>().gameObject).ToList());
 		go.SetActive(true);
 		Host.Frame();
 
@@ -140,7 +127,7 @@ public class ParentsTests
 		{
 			rate.SetStars(stars);
 			rate.Activate();
-			Answer();
+			Support.Answer();
 			return LastUrl();
 		});
 		Assert.Equal(expected == "negative" ? ForParentsHelper.NegativeReviewURL : expected == "review" ? ForParentsHelper.ReviewURL : expected, url);
@@ -159,9 +146,7 @@ public class ParentsTests
 		prefab.AddComponent<Image>();
 		prefab.AddComponent<DelegateProxy>();
 		Host.MakePrefab(prefab);
-		Set(games, "_root", root);
-		Set(games, "_title", title);
-		Set(games, "_appButtonPrefab", prefab);
+		Support.Set(games, "_root", root, "_title", title, "_appButtonPrefab", prefab);
 
 		var url = WithStore(StoreType.Amazon, () =>
 		{
@@ -170,7 +155,7 @@ public class ParentsTests
 			Assert.True(title.activeSelf);
 			root.transform.GetChild(1).GetComponent<DelegateProxy>().Activate();
 			Assert.DoesNotContain(Host.Log, l => l.StartsWith("OpenURL "));
-			Answer();
+			Support.Answer();
 			return LastUrl();
 		});
 		Assert.Equal("http://h/store/c", url);
@@ -199,9 +184,8 @@ public class ParentsTests
 		window.SetActive(false);
 		quest.Actor = window;
 		var text = new GameObject("Text").AddComponent<Text>();
-		Set(quest, "_text", text);
-		Set(quest, "_audio", window.AddComponent<AudioSource>());
-		Set(quest, "_quests", new List<DailyQuest> { new DailyQuest { Text = "a", Sound = AudioClip.Create("a", 1, 1, 1, false) } });
+		Support.Set(quest, "_text", text, "_audio", window.AddComponent<AudioSource>(),
+			"_quests", new List<DailyQuest> { new DailyQuest { Text = "a", Sound = AudioClip.Create("a", 1, 1, 1, false) } });
 		Host.Frame();
 
 		Assert.Equal(shown, quest != null && window.activeSelf);
@@ -209,7 +193,7 @@ public class ParentsTests
 		{
 			Assert.Equal("a", text.text);
 			quest.Close();
-			Assert.Equal(DateTime.Now.Day, DateTime.Parse(PlayerPrefs.GetString("DailyQuestTime")).Day);
+			Assert.InRange((DateTime.Now - DateTime.Parse(PlayerPrefs.GetString("DailyQuestTime"))).TotalMinutes, 0, 1);
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using AssetsCore;
 using UnityEngine;
 using UnityEngine.UI;
@@ -23,21 +22,13 @@ public class PurchaseTests
 		return locker;
 	}
 
-	/// <summary>Answers the shown gate task, off by delta.</summary>
-	static void Answer(int delta = 0)
-	{
-		var gate = UnityEngine.Object.FindObjectOfType<MathUnlocker>();
-		var task = gate.Task.Split(' ');
-		gate.Answer(int.Parse(task[0]) * int.Parse(task[2]) + delta);
-	}
-
 	[Fact]
 	public void PurchaseThroughGateIsRefusedByStoreAndStaysLocked()
 	{
 		Support.NewWorld();
 		var locker = Locker("All");
 		locker.Purchase();
-		Answer();
+		Support.Answer();
 		Host.Frame();
 
 		Assert.Contains(Host.Log, l => l.Contains("OnPurchaseFailed: unpaid"));
@@ -54,9 +45,7 @@ public class PurchaseTests
 		var locker = Locker("All");
 		Assert.False(ChapterManager.IsPurchased(chapter));
 
-		var handler = (SmartIAPAgent.OnPurchaseCompleted_Delegate) typeof(SmartIAPAgent)
-			.GetField("OnPurchaseCompleted_Handler", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		handler(new SmartIAPReceipt { sku = "com.example.kids.all" });
+		Support.StoreReports("com.example.kids.all");
 
 		Assert.Equal(1, PlayerPrefs.GetInt("purchased_All", 0));
 		Assert.False(locker.GetComponent<Image>().enabled);
@@ -108,8 +97,7 @@ public class PurchaseTests
 		var window = new GameObject("BuyWindow");
 		var control = window.AddComponent<PurchaseControl>();
 		Text buy = new GameObject("Buy").AddComponent<Text>(), buyAll = new GameObject("BuyAll").AddComponent<Text>();
-		typeof(PurchaseControl).GetField("_buy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(control, buy);
-		typeof(PurchaseControl).GetField("_buyAll", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(control, buyAll);
+		Support.Set(control, "_buy", buy, "_buyAll", buyAll);
 		window.AddComponent<MegaWindow>();
 		window.AddComponent<PurchaseLocker>();
 		var priceObject = new GameObject("Price");
@@ -141,11 +129,11 @@ public class PurchaseTests
 		{
 			MathUnlocker.ShowGlobal(() => calls.Add("callback"));
 			var gate = UnityEngine.Object.FindObjectOfType<MathUnlocker>();
-			Answer(1);
+			Support.Answer(1);
 			Assert.Empty(calls);
 			Assert.True(gate.gameObject.activeSelf);
 
-			Answer();
+			Support.Answer();
 			Assert.Equal(new[] { "callback", "OnComplete" }, calls);
 			Assert.False(gate.gameObject.activeSelf);
 		}

@@ -12,6 +12,8 @@ using Xunit;
 static class Support
 {
 	public static string ServerRoot = Path.Combine(Path.GetTempPath(), "kids-server-" + Environment.ProcessId);
+	public static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC");
+	const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
 	static bool _serverStarted;
 	static string _world;
 
@@ -53,7 +55,7 @@ static class Support
 		_serverStarted = true;
 	}
 
-	/// <summary>Runs frames until the condition holds or the simulated seconds run out (downloads finish in real time).</summary>
+	/// <summary>Runs frames until the condition holds or the seconds of real time run out (downloads finish in real time).</summary>
 	public static bool RunUntil(Func<bool> condition, float seconds = 30)
 	{
 		var end = DateTime.UtcNow.AddSeconds(seconds);
@@ -67,5 +69,47 @@ static class Support
 			System.Threading.Thread.Sleep(1);
 		}
 		return true;
+	}
+
+	/// <summary>Sets fields (name, value pairs) as the scenes' inspector does.</summary>
+	public static void Set(object target, params object[] fieldValues)
+	{
+		for (var i = 0; i < fieldValues.Length; i += 2)
+		{
+			target.GetType().GetField((string) fieldValues[i], Any).SetValue(target, fieldValues[i + 1]);
+		}
+	}
+
+	public static object Get(object target, string field)
+	{
+		return target.GetType().GetField(field, Any).GetValue(target);
+	}
+
+	/// <summary>Answers the shown parent gate's task, off by delta.</summary>
+	public static void Answer(int delta = 0)
+	{
+		var gate = UnityEngine.Object.FindObjectOfType<AssetsCore.MathUnlocker>();
+		var task = gate.Task.Split(' ');
+		gate.Answer(int.Parse(task[0]) * int.Parse(task[2]) + delta);
+	}
+
+	/// <summary>The store plug-in reporting a purchase of the SKU.</summary>
+	public static void StoreReports(string sku)
+	{
+		var handler = (SmartIAPAgent.OnPurchaseCompleted_Delegate) typeof(SmartIAPAgent)
+			.GetField("OnPurchaseCompleted_Handler", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+		handler(new SmartIAPReceipt { sku = sku });
+	}
+
+	/// <summary>The map's way into a game: the factory's prefab for the type, opened for an entity with that id.</summary>
+	public static void Open(GameManager manager, string id, string type, GameObject prefab)
+	{
+		Host.MakePrefab(prefab);
+		Set(new GameObject("Factory").AddComponent<GameFactory>(), "_games",
+			new System.Collections.Generic.List<GameFactory.Game> { new GameFactory.Game { Type = type, Prefab = prefab } });
+		var entity = new GameObject(id).AddComponent<GameEntityControl>();
+		entity.Id = id;
+		Host.Frame();
+		manager.Open(entity);
 	}
 }

@@ -8,7 +8,7 @@ namespace AssetsCore
 	/// </summary>
 	public static class EventTracker
 	{
-		public static IEventTracker Service = new LogTracker();
+		private static readonly IEventTracker Service = new LogTracker();
 
 		public static void Log(string eventName, string[] keyVals = null, bool timed = false)
 		{

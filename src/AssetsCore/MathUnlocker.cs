@@ -81,16 +81,6 @@ namespace AssetsCore
 			Sender = null;
 		}
 
-		/// <summary>
-		/// Dismisses the gate without an answer.
-		/// </summary>
-		public void Close()
-		{
-			Window.SetActive(false);
-			_onComplete = null;
-			Sender = null;
-		}
-
 		private GameObject Window
 		{
 			get { return _window ? _window : gameObject; }

@@ -5,7 +5,5 @@ namespace Restifizer
 	/// </summary>
 	public class RestifizerError
 	{
-		public int Status;
-		public string Message;
 	}
 }

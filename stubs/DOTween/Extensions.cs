@@ -5,7 +5,7 @@ namespace DG.Tweening
 {
 	public static class ShortcutExtensions
 	{
-		public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
+		public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
 		{
 			return new Tweener(target, duration, () =>
 			{
@@ -23,17 +23,17 @@ namespace DG.Tweening
 			});
 		}
 
-		public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+		public static Tweener DORotate(this Transform target, Vector3 endValue, float duration)
 		{
 			return new Tweener(target, duration, () =>
 			{
 				var from = target.rotation.eulerAngles;
-				var change = Change(from, endValue, mode);
+				var change = Change(from, endValue, RotateMode.Fast);
 				return p => target.rotation = Quaternion.Euler(from + change * p);
 			});
 		}
 
-		public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+		public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode)
 		{
 			return new Tweener(target, duration, () =>
 			{
@@ -43,15 +43,13 @@ namespace DG.Tweening
 			});
 		}
 
-		/// <summary>The Euler change to apply: the value itself for the Add modes, else the way to it (the short way for Fast).</summary>
+		/// <summary>The Euler change to apply: the value itself for WorldAxisAdd, else the short way to it.</summary>
 		static Vector3 Change(Vector3 from, Vector3 to, RotateMode mode)
 		{
-			if (mode == RotateMode.WorldAxisAdd || mode == RotateMode.LocalAxisAdd)
+			if (mode == RotateMode.WorldAxisAdd)
 				return to;
 			var d = to - from;
-			if (mode == RotateMode.Fast)
-				d = new Vector3(Short(d.x), Short(d.y), Short(d.z));
-			return d;
+			return new Vector3(Short(d.x), Short(d.y), Short(d.z));
 		}
 
 		static float Short(float angle)
@@ -60,7 +58,7 @@ namespace DG.Tweening
 			return angle > 180 ? angle - 360 : angle < -180 ? angle + 360 : angle;
 		}
 
-		public static int DOKill(this Component target, bool complete = false)
+		public static int DOKill(this Component target, bool complete)
 		{
 			return DOTween.KillTarget(target, complete);
 		}
@@ -86,9 +84,9 @@ namespace DG.Tweening
 			return t;
 		}
 
-		public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween
+		public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween
 		{
-			t.loops = loops == 0 ? 1 : loops;
+			t.loops = loops;
 			t.loopType = loopType;
 			return t;
 		}
@@ -96,7 +94,7 @@ namespace DG.Tweening
 
 	public static class TweenExtensions
 	{
-		public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1)
+		public static void Restart(this Tween t, bool includeDelay)
 		{
 			if (!t.active)
 				return;

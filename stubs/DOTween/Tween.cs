@@ -9,11 +9,11 @@ namespace DG.Tweening
 	public delegate T DOGetter<out T>();
 	public delegate void DOSetter<in T>(T pNewValue);
 
-	public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad }
-	public enum LoopType { Restart, Yoyo, Incremental }
-	public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+	public enum Ease { Linear, OutQuad }
+	public enum LoopType { Restart, Yoyo }
+	public enum RotateMode { Fast, WorldAxisAdd }
 
-	/// <summary>A timeline of one loop (`duration`) repeated `loops` times (-1: forever); updated by DOTween.HostUpdateStep.</summary>
+	/// <summary>A timeline of one loop (`duration`) repeated `loops` times; updated by DOTween.HostUpdateStep.</summary>
 	public abstract class Tween
 	{
 		internal object target;
@@ -24,9 +24,8 @@ namespace DG.Tweening
 		internal TweenCallback onComplete;
 		internal float elapsed;
 		internal bool active = true;
-		internal Sequence parent;
 
-		internal float FullDuration => loops < 0 ? float.PositiveInfinity : duration * loops;
+		internal float FullDuration => duration * loops;
 
 		internal bool TargetGone => target is UnityEngine.Object o && o == null;
 
@@ -44,7 +43,7 @@ namespace DG.Tweening
 			}
 			var loop = (int)(time / duration);
 			var pos = time - loop * duration;
-			if (loops >= 0 && loop >= loops)
+			if (loop >= loops)
 			{
 				loop = loops - 1;
 				pos = duration;
@@ -56,13 +55,7 @@ namespace DG.Tweening
 
 		float Eased(float p)
 		{
-			switch (ease)
-			{
-				case Ease.Linear: return p;
-				case Ease.InQuad: return p * p;
-				case Ease.InOutQuad: return p < 0.5f ? 2 * p * p : -1 + (4 - 2 * p) * p;
-				default: return -p * (p - 2);
-			}
+			return ease == Ease.Linear ? p : -p * (p - 2);
 		}
 	}
 
@@ -97,14 +90,12 @@ namespace DG.Tweening
 
 		internal Sequence()
 		{
-			ease = Ease.Linear;
 			DOTween.Add(this);
 		}
 
 		internal void Add(Tween tween)
 		{
 			DOTween.Remove(tween);
-			tween.parent = this;
 			_items.Add(new KeyValuePair<float, Tween>(duration, tween));
 			duration += tween.FullDuration;
 		}
@@ -166,7 +157,7 @@ namespace DG.Tweening
 				return;
 			tween.active = false;
 			_tweens.Remove(tween);
-			if (complete && tween.loops >= 0)
+			if (complete)
 			{
 				tween.Goto(tween.FullDuration);
 				if (tween.onComplete != null)
@@ -195,16 +186,7 @@ namespace DG.Tweening
 				}
 				tween.elapsed += Time.deltaTime;
 				var done = tween.elapsed >= tween.FullDuration;
-				try
-				{
-					tween.Goto(done ? tween.FullDuration : tween.elapsed);
-				}
-				catch (Exception e)
-				{
-					Debug.LogWarning("DOTween: tween killed after an error: " + e.Message);
-					Kill(tween, false);
-					continue;
-				}
+				tween.Goto(done ? tween.FullDuration : tween.elapsed);
 				if (done)
 					Kill(tween, true);
 			}

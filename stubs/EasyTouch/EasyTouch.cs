@@ -43,7 +43,7 @@ public static class EasyTouch
 		_enabled = enable;
 	}
 
-	public static void AddCamera(Camera cam, bool guiCam = false)
+	public static void AddCamera(Camera cam, bool guiCam)
 	{
 		if (!_cameras.Contains(cam))
 			_cameras.Add(cam);
@@ -95,10 +95,8 @@ public static class EasyTouch
 		{
 			if (!_enabled)
 				return;
-			var last = g.position;
 			g = g.Copy();
 			g.position = start + screenDelta * ((float)i / Steps);
-			g.deltaPosition = g.position - last;
 			On_TouchDown?.Invoke(g);
 			if (go != null)
 				On_Drag?.Invoke(g);
@@ -108,8 +106,6 @@ public static class EasyTouch
 		}
 		if (!_enabled)
 			return;
-		g = g.Copy();
-		g.deltaPosition = Vector2.zero;
 		if (go != null)
 			On_DragEnd?.Invoke(g);
 		On_TouchUp?.Invoke(g);

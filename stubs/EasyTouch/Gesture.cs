@@ -6,7 +6,6 @@ public class Gesture
 	public int fingerIndex;
 	/// <summary>Screen pixels, origin bottom-left.</summary>
 	public Vector2 position;
-	public Vector2 deltaPosition;
 	public float deltaTime;
 	public float deltaPinch;
 	public GameObject pickObject;
@@ -24,9 +23,9 @@ public class Gesture
 		return camera.ScreenToWorldPoint(new Vector3(position.x, position.y, z));
 	}
 
-	public Vector3 GetTouchToWordlPoint(float z, bool worldZ = false)
+	public Vector3 GetTouchToWordlPoint(float z)
 	{
-		return GetTouchToWorldPoint(z, worldZ);
+		return GetTouchToWorldPoint(z);
 	}
 
 	internal Gesture Copy()

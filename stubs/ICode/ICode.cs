@@ -153,40 +153,27 @@ namespace ICode
 		public const string Animation = "Unity/Animation";
 	}
 
-	[AttributeUsage(AttributeTargets.Class)]
 	public class CategoryAttribute : Attribute
 	{
-		public readonly string Category;
-
 		public CategoryAttribute(string category)
 		{
-			Category = category;
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Class)]
 	public class HelpUrlAttribute : Attribute
 	{
-		public readonly string Url;
-
 		public HelpUrlAttribute(string url)
 		{
-			Url = url;
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Field)]
 	public class InspectorLabelAttribute : Attribute
 	{
-		public readonly string Label;
-
 		public InspectorLabelAttribute(string label)
 		{
-			Label = label;
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Field)]
 	public class DefaultValueAttribute : Attribute
 	{
 		public readonly object DefaultValue;
@@ -197,7 +184,6 @@ namespace ICode
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Field)]
 	public class SharedAttribute : Attribute
 	{
 	}
@@ -206,14 +192,10 @@ namespace ICode
 namespace ICode.Actions
 {
 	/// <summary>Lives here, not in ICode: files importing both UnityEngine and ICode use Unity's Tooltip.</summary>
-	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Field)]
 	public class TooltipAttribute : Attribute
 	{
-		public readonly string Text;
-
 		public TooltipAttribute(string text)
 		{
-			Text = text;
 		}
 	}
 }

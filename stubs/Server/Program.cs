@@ -1,24 +1,16 @@
 // Stands in for the game's servers: serves a folder over HTTP on 127.0.0.1.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 
 /// <summary>
-/// Arguments: FOLDER PORT. GET/HEAD answer the file with an ETag (304 when If-None-Match matches, 404 when
+/// Arguments: FOLDER PORT. GET answers the file with an ETag (304 when If-None-Match matches, 404 when
 /// missing); POST stores the body under the posted path and answers {"status":200}.
 /// </summary>
 public static class Program
 {
-	static readonly Dictionary<string, string> Types = new Dictionary<string, string>
-	{
-		{ ".json", "application/json" }, { ".zip", "application/zip" }, { ".png", "image/png" },
-		{ ".jpg", "image/jpeg" }, { ".jpeg", "image/jpeg" }, { ".mp4", "video/mp4" },
-		{ ".txt", "text/plain" }, { ".html", "text/html" }
-	};
-
 	public static int Main(string[] args)
 	{
 		if (args.Length < 2)
@@ -77,7 +69,7 @@ public static class Program
 			{
 				request.InputStream.CopyTo(file);
 			}
-			Send(response, Encoding.UTF8.GetBytes("{\"status\":200}"), "application/json", false);
+			Send(response, Encoding.UTF8.GetBytes("{\"status\":200}"));
 			return;
 		}
 		if (rel.Length == 0 || rel.EndsWith("/") || !File.Exists(path))
@@ -93,18 +85,13 @@ public static class Program
 			response.StatusCode = 304;
 			return;
 		}
-		string type;
-		Send(response, body, Types.TryGetValue(Path.GetExtension(path).ToLowerInvariant(), out type) ? type : "application/octet-stream", request.HttpMethod == "HEAD");
+		Send(response, body);
 	}
 
-	static void Send(HttpListenerResponse response, byte[] body, string type, bool headOnly)
+	static void Send(HttpListenerResponse response, byte[] body)
 	{
 		response.StatusCode = 200;
-		response.ContentType = type;
 		response.ContentLength64 = body.Length;
-		if (!headOnly)
-		{
-			response.OutputStream.Write(body, 0, body.Length);
-		}
+		response.OutputStream.Write(body, 0, body.Length);
 	}
 }

@@ -7,7 +7,6 @@ public enum SmartIAPStoreSelection { Google, GooglePlay = Google, Amazon, Samsun
 
 public class SmartIAPItem
 {
-	public string sku;
 	public string formattedPrice;
 	public string currency;
 }

@@ -25,7 +25,7 @@ namespace UTNotifications
 
 		public static Manager Instance => _instance ?? (_instance = new Manager());
 
-		public bool Initialize(bool willHandleReceivedNotifications, int startId = 0, bool incrementalId = false)
+		public bool Initialize(bool willHandleReceivedNotifications, int startId, bool incrementalId)
 		{
 			_due = true;
 			return true;

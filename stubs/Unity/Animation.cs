@@ -13,8 +13,6 @@ namespace UnityEngine
 		internal string Name;
 
 		public float normalizedTime { get; internal set; }
-		public int shortNameHash => Animator.StringToHash(Name ?? "");
-		public bool IsName(string name) => name == Name;
 	}
 
 	/// <summary>Play records the state per layer; its normalizedTime runs from 0 to 1 over one second of simulated time (and on).
@@ -38,15 +36,14 @@ namespace UnityEngine
 			return (int)h;
 		}
 
-		/// <summary>Replaying the current state with no normalizedTime given keeps it running, as in Unity.</summary>
-		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+		/// <summary>Replaying the current state keeps it running, as in Unity.</summary>
+		public void Play(string stateName, int layer = -1)
 		{
 			layer = Math.Max(layer, 0);
-			if (float.IsNegativeInfinity(normalizedTime) && _states.TryGetValue(layer, out var cur) && cur.name == stateName)
+			if (!_states.TryGetValue(layer, out var cur) || cur.name != stateName)
 			{
-				return;
+				_states[layer] = (stateName, Time.time);
 			}
-			_states[layer] = (stateName, Time.time - (float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime));
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -61,7 +58,6 @@ namespace UnityEngine
 		public void SetTrigger(string name) => SetTrigger(StringToHash(name));
 		public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
 		public void ResetTrigger(int id) => _triggers.Remove(id);
-		public bool GetBool(string name) => _triggers.Contains(StringToHash(name));
 		public float GetFloat(string name) => _floats.TryGetValue(StringToHash(name), out var v) ? v : 0;
 
 		public void SetTrigger(int id)
@@ -93,18 +89,16 @@ namespace UnityEngine
 	public class AnimationState
 	{
 		internal float Start = float.NegativeInfinity;
-		internal List<(Transform, bool)> Mixing = new List<(Transform, bool)>();
 
 		public string name { get; internal set; }
 		public AnimationClip clip { get; internal set; }
 		public float length => clip.length;
 		public bool enabled { get; set; }
 		public float time => enabled ? Time.time - Start : 0;
-		public float normalizedTime => length > 0 ? time / length : 1;
 
-		public void AddMixingTransform(Transform mix, bool recursive = true)
+		/// <summary>No bones are animated here, so there is nothing to restrict to mix.</summary>
+		public void AddMixingTransform(Transform mix, bool recursive)
 		{
-			Mixing.Add((mix, recursive));
 		}
 	}
 
@@ -116,8 +110,6 @@ namespace UnityEngine
 		public AnimationClip clip { get; set; }
 
 		public AnimationState this[string name] => _states.Find(s => s.name == name);
-
-		public bool isPlaying => _states.Exists(IsRunning);
 
 		bool IsRunning(AnimationState s) => s.enabled && s.time < s.length;
 
@@ -158,12 +150,6 @@ namespace UnityEngine
 			s.enabled = true;
 			s.Start = Time.time;
 			return true;
-		}
-
-		public bool IsPlaying(string name)
-		{
-			var s = this[name];
-			return s != null && IsRunning(s);
 		}
 
 		public void Stop()

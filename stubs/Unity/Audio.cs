@@ -36,11 +36,6 @@ namespace UnityEngine
 			_start = Time.time;
 		}
 
-		public void Stop()
-		{
-			_playing = false;
-		}
-
 		/// <summary>Plays on becoming active and enabled when playOnAwake is set, as Unity does.</summary>
 		internal void HostSync()
 		{

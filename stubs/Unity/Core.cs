@@ -2,14 +2,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
 	/// <summary>Base of everything the engine owns; a destroyed object compares equal to null and is false.</summary>
 	public class Object
 	{
-		static int _nextId;
-		int _id = ++_nextId;
 		string _name = "";
 		internal bool _destroyed;
 
@@ -21,8 +20,6 @@ namespace UnityEngine
 
 		public HideFlags hideFlags { get; set; }
 
-		public override string ToString() => IsNull(this) ? "null" : name + " (" + GetType().FullName + ")";
-
 		internal static bool IsNull(Object o) => (object)o == null || o._destroyed;
 
 		public static implicit operator bool(Object o) => !IsNull(o);
@@ -31,18 +28,9 @@ namespace UnityEngine
 
 		public static bool operator !=(Object a, Object b) => !(a == b);
 
-		/// <summary>Copy of an asset made by Instantiate; game objects and components are copied by the host instead.</summary>
-		protected internal virtual Object HostClone()
-		{
-			var c = (Object)MemberwiseClone();
-			c._id = ++_nextId;
-			c._name = _name + "(Clone)";
-			return c;
-		}
-
 		public static void Destroy(Object obj, float t = 0) => Host.Destroy(obj, t);
 
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) => Host.DestroyNow(obj);
+		public static void DestroyImmediate(Object obj) => Host.DestroyNow(obj);
 
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -53,15 +41,10 @@ namespace UnityEngine
 			}
 		}
 
-		public static Object Instantiate(Object original) => Host.Clone(original, null, false, default(Vector3), default(Quaternion));
+		/// <summary>The callers instantiate game objects only.</summary>
+		public static Object Instantiate(Object original) => Host.Clone((GameObject)original);
 
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Host.Clone(original, null, true, position, rotation);
-
-		public static T Instantiate<T>(T original) where T : Object => (T)Host.Clone(original, null, false, default(Vector3), default(Quaternion));
-
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Host.Clone(original, parent, false, default(Vector3), default(Quaternion));
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object => (T)Host.Clone(original, parent, true, position, rotation);
+		public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 
 		public static Object FindObjectOfType(Type type)
 		{
@@ -79,17 +62,8 @@ namespace UnityEngine
 		public static T[] FindObjectsOfType<T>() where T : Object => new List<Object>(Host.Live(typeof(T))).ConvertAll(o => (T)o).ToArray();
 	}
 
-	[Flags]
 	public enum HideFlags
 	{
-		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
 		HideAndDontSave = 61
 	}
 
@@ -148,12 +122,9 @@ namespace UnityEngine
 		{
 			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
 			{
-				foreach (var q in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+				if (GetComponent(r.m_Type0) == null)
 				{
-					if (q != null && GetComponent(q) == null)
-					{
-						AddComponent(q);
-					}
+					AddComponent(r.m_Type0);
 				}
 			}
 			var c = (Component)Activator.CreateInstance(type, true);
@@ -186,13 +157,12 @@ namespace UnityEngine
 
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 
-		public Component[] GetComponents(Type type) => _components.FindAll(type.IsInstanceOfType).ToArray();
-
 		public T[] GetComponents<T>() => _components.FindAll(c => c is T).ConvertAll(c => (T)(object)c).ToArray();
 
-		IEnumerable<Component> Below(bool includeInactive)
+		/// <summary>The components of this object and its children, active ones only.</summary>
+		IEnumerable<Component> Below()
 		{
-			if (!includeInactive && !ActiveChain)
+			if (!ActiveChain)
 			{
 				yield break;
 			}
@@ -202,37 +172,16 @@ namespace UnityEngine
 			}
 			foreach (var t in _transform._children.ToArray())
 			{
-				foreach (var c in t._go.Below(includeInactive))
+				foreach (var c in t._go.Below())
 				{
 					yield return c;
 				}
 			}
 		}
 
-		public T GetComponentInChildren<T>(bool includeInactive = false)
-		{
-			foreach (var c in Below(includeInactive))
-			{
-				if (c is T t)
-				{
-					return t;
-				}
-			}
-			return default(T);
-		}
+		public T GetComponentInChildren<T>() => Below().OfType<T>().FirstOrDefault();
 
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-		{
-			var r = new List<T>();
-			foreach (var c in Below(includeInactive))
-			{
-				if (c is T t)
-				{
-					r.Add(t);
-				}
-			}
-			return r.ToArray();
-		}
+		public T[] GetComponentsInChildren<T>() => Below().OfType<T>().ToArray();
 
 		/// <summary>Active objects only; "A/B" is a path of names from any object named A.</summary>
 		public static GameObject Find(string name)
@@ -287,11 +236,8 @@ namespace UnityEngine
 			}
 		}
 
-		public Component GetComponent(Type type) => _go.GetComponent(type);
 		public T GetComponent<T>() => _go.GetComponent<T>();
-		public T[] GetComponents<T>() => _go.GetComponents<T>();
-		public T GetComponentInChildren<T>(bool includeInactive = false) => _go.GetComponentInChildren<T>(includeInactive);
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _go.GetComponentsInChildren<T>(includeInactive);
+		public T GetComponentInChildren<T>() => _go.GetComponentInChildren<T>();
 
 		/// <summary>Text for Host.Dump (renderers, texts, UI); null shows nothing.</summary>
 		protected internal virtual string HostDescribe() => null;
@@ -325,8 +271,6 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(IEnumerator routine) => Host.StartRoutine(this, routine);
 
-		public void StopCoroutine(Coroutine routine) => Host.StopRoutines(this, c => c == routine);
-		public void StopCoroutine(IEnumerator routine) => Host.StopRoutines(this, c => c.Root == routine);
 		public void StopAllCoroutines() => Host.StopRoutines(this, c => true);
 
 		public void Invoke(string methodName, float time) => Host.AddTimer(this, methodName, time, 0);
@@ -346,37 +290,29 @@ namespace UnityEngine
 	{
 	}
 
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
-		public Type m_Type0, m_Type1, m_Type2;
+		public readonly Type m_Type0;
 
-		public RequireComponent(Type requiredComponent, Type requiredComponent2 = null, Type requiredComponent3 = null)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-			m_Type2 = requiredComponent3;
-		}
+		public RequireComponent(Type requiredComponent) => m_Type0 = requiredComponent;
 	}
 
 	public sealed class AddComponentMenu : Attribute
 	{
-		public AddComponentMenu(string menuName, int order = 0)
+		public AddComponentMenu(string menuName)
 		{
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
 	public abstract class PropertyAttribute : Attribute
 	{
-		public int order { get; set; }
 	}
 
 	public class TooltipAttribute : PropertyAttribute
 	{
-		public readonly string tooltip;
-
-		public TooltipAttribute(string tooltip) => this.tooltip = tooltip;
+		public TooltipAttribute(string tooltip)
+		{
+		}
 	}
 }
 
@@ -390,15 +326,12 @@ namespace UnityEngine.Events
 	public abstract class UnityEventBase
 	{
 		internal List<Delegate> _calls = new List<Delegate>();
-
-		public void RemoveAllListeners() => _calls.Clear();
 	}
 
 	[Serializable]
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) => _calls.Add(call);
-		public void RemoveListener(UnityAction call) => _calls.Remove(call);
 
 		public void Invoke()
 		{
@@ -413,7 +346,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) => _calls.Add(call);
-		public void RemoveListener(UnityAction<T0> call) => _calls.Remove(call);
 
 		public void Invoke(T0 arg0)
 		{
@@ -421,26 +353,6 @@ namespace UnityEngine.Events
 			{
 				a(arg0);
 			}
-		}
-	}
-}
-
-namespace UnityEngine.SceneManagement
-{
-	public enum LoadSceneMode
-	{
-		Single,
-		Additive
-	}
-}
-
-namespace UnityEngine.Serialization
-{
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-	public class FormerlySerializedAsAttribute : Attribute
-	{
-		public FormerlySerializedAsAttribute(string oldName)
-		{
 		}
 	}
 }

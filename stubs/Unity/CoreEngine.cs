@@ -11,15 +11,9 @@ namespace UnityEngine
 	{
 	}
 
-	public abstract class CustomYieldInstruction : IEnumerator
+	public abstract class CustomYieldInstruction
 	{
 		public abstract bool keepWaiting { get; }
-		public object Current => null;
-		public bool MoveNext() => keepWaiting;
-
-		public virtual void Reset()
-		{
-		}
 	}
 
 	public sealed class WaitForSeconds : YieldInstruction
@@ -41,7 +35,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour Owner;
-		internal IEnumerator Root;
 		internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
 		internal object Wait;
 		internal int Frame;
@@ -62,7 +55,6 @@ namespace UnityEngine
 		public bool isDone { get; internal set; }
 		public float progress { get; internal set; }
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 
 	public static class Time
@@ -70,15 +62,6 @@ namespace UnityEngine
 		public static float time => (float)Host.Now;
 		public static float deltaTime => Host.Step;
 		public static float fixedDeltaTime => Host.Step;
-		public static float realtimeSinceStartup => (float)Host.Now;
-		public static int frameCount => Host.FrameCount;
-	}
-
-	public enum RuntimePlatform
-	{
-		WindowsEditor = 7,
-		IPhonePlayer = 8,
-		Android = 11
 	}
 
 	public static class Application
@@ -86,15 +69,11 @@ namespace UnityEngine
 		public static string dataPath => Host.DataPath;
 		public static string streamingAssetsPath => Host.StreamingPath;
 		public static string persistentDataPath => Host.PersistentPath;
-		public static RuntimePlatform platform => RuntimePlatform.Android;
-		public static bool isEditor => false;
-		public static int targetFrameRate { get; set; } = -1;
+		public static int targetFrameRate { get; set; }
 		public static string loadedLevelName => Host.Level;
-		public static int loadedLevel => Host.LevelIndex;
 
 		public static void LoadLevel(int index) => Host.Load(index, index.ToString(), null);
 		public static void LoadLevel(string name) => Host.Load(Host.Scenes.FindIndex(s => s.Key == name), name, null);
-		public static AsyncOperation LoadLevelAsync(int index) => Host.Load(index, index.ToString(), new AsyncOperation());
 		public static AsyncOperation LoadLevelAsync(string name) => Host.Load(Host.Scenes.FindIndex(s => s.Key == name), name, new AsyncOperation());
 
 		public static void OpenURL(string url) => Host.Write("OpenURL " + url);
@@ -104,9 +83,6 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		public static Object Load(string path) => Load(path, typeof(Object));
-		public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-
 		public static Object Load(string path, Type systemTypeInstance) => Host.ResourceMap.TryGetValue(path, out var o) && systemTypeInstance.IsInstanceOfType(o) && !Object.IsNull(o) ? o : null;
 
 		public static AsyncOperation UnloadUnusedAssets()
@@ -126,7 +102,7 @@ namespace UnityEngine
 		public static void LogError(object message) => Host.Write("Error: " + Text(message));
 		public static void LogException(Exception exception) => Host.Write("Exception: " + exception.GetType().FullName + ": " + exception.Message);
 
-		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0)
+		public static void DrawLine(Vector3 start, Vector3 end, Color color)
 		{
 		}
 	}
@@ -154,7 +130,7 @@ namespace UnityEngine
 						foreach (var key in json.Keys)
 						{
 							var v = json[key];
-							_data[key] = v.IsString ? (string)v : v.IsDouble ? (float)(double)v : v.IsLong ? (int)(long)v : (object)(int)v;
+							_data[key] = v.IsString ? (string)v : (object)(int)v;
 						}
 					}
 				}
@@ -171,22 +147,14 @@ namespace UnityEngine
 		}
 
 		public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
-		public static float GetFloat(string key, float defaultValue = 0) => Get(key, defaultValue);
 		public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
 		public static void SetInt(string key, int value) => Set(key, value);
-		public static void SetFloat(string key, float value) => Set(key, value);
 		public static void SetString(string key, string value) => Set(key, value);
 		public static bool HasKey(string key) => Data.ContainsKey(key);
 
 		public static void DeleteKey(string key)
 		{
 			Data.Remove(key);
-			Save();
-		}
-
-		public static void DeleteAll()
-		{
-			Data.Clear();
 			Save();
 		}
 
@@ -206,10 +174,6 @@ namespace UnityEngine
 				{
 					w.Write(i);
 				}
-				else if (kv.Value is float f)
-				{
-					w.Write((double)f);
-				}
 				else
 				{
 					w.Write((string)kv.Value);
@@ -225,7 +189,7 @@ namespace UnityEngine
 	{
 		public static int width => Host.ScreenWidth;
 		public static int height => Host.ScreenHeight;
-		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+		public static int sleepTimeout { get; set; }
 	}
 
 	public static class SleepTimeout
@@ -234,6 +198,7 @@ namespace UnityEngine
 		public const int SystemSetting = -2;
 	}
 
+	/// <summary>The stand-in device: 2 GB of memory, textures up to 4096 pixels.</summary>
 	public static class SystemInfo
 	{
 		public static int maxTextureSize => 4096;
@@ -242,7 +207,7 @@ namespace UnityEngine
 
 	public static class QualitySettings
 	{
-		public static int vSyncCount { get; set; } = 1;
+		public static int vSyncCount { get; set; }
 	}
 
 	public static class Handheld

@@ -1,18 +1,11 @@
 // Stands in for the transform hierarchy (Unity engine): parents, children, local and world position, rotation and scale.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space
-	{
-		World = 0,
-		Self = 1
-	}
-
 	/// <summary>World values are composed from the parent chain (translate, rotate, scale).</summary>
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform _parent;
 		internal readonly List<Transform> _children = new List<Transform>();
@@ -53,14 +46,9 @@ namespace UnityEngine
 			set { _lr = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
 		}
 
-		public Vector3 eulerAngles
-		{
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
-		}
+		public Vector3 eulerAngles => rotation.eulerAngles;
 
 		public Vector3 lossyScale => _parent == null ? _ls : Vector3.Scale(_parent.lossyScale, _ls);
-		public Vector3 forward => rotation * Vector3.forward;
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
@@ -79,18 +67,11 @@ namespace UnityEngine
 
 		static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
 
-		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
+		/// <summary>About a local axis.</summary>
+		public void Rotate(Vector3 axis, float angle)
 		{
 			var n = axis.normalized * (float)Math.Sin(angle * Math.PI / 360);
-			var q = new Quaternion(n.x, n.y, n.z, (float)Math.Cos(angle * Math.PI / 360));
-			if (relativeTo == Space.Self)
-			{
-				_lr = _lr * q;
-			}
-			else
-			{
-				rotation = q * rotation;
-			}
+			_lr = _lr * new Quaternion(n.x, n.y, n.z, (float)Math.Cos(angle * Math.PI / 360));
 		}
 
 		public Transform parent
@@ -151,8 +132,6 @@ namespace UnityEngine
 		}
 
 		public Transform FindChild(string name) => Find(name);
-
-		public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
 	}
 
 	public class RectTransform : Transform

@@ -45,7 +45,7 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string, int), MethodInfo> _methods = new Dictionary<(Type, string, int), MethodInfo>();
 		static readonly Dictionary<string, List<MethodInfo>> _hooks = new Dictionary<string, List<MethodInfo>>();
 		internal static double Now;
-		internal static int FrameCount, Building, PendingScene = -1, LevelIndex = -1;
+		internal static int FrameCount, Building, PendingScene = -1;
 		internal static string Level = "", DataPath = "", StreamingPath = "", PersistentPath = "";
 		internal static int ScreenWidth = 1024, ScreenHeight = 768;
 		static long _stamp;
@@ -72,7 +72,7 @@ namespace UnityEngine
 			_doomed.Clear();
 			Now = 0;
 			FrameCount = Building = 0;
-			PendingScene = LevelIndex = -1;
+			PendingScene = -1;
 			Level = "";
 			ScreenWidth = 1024;
 			ScreenHeight = 768;
@@ -449,7 +449,6 @@ namespace UnityEngine
 			}
 			Purge();
 			Level = Scenes[index].Key;
-			LevelIndex = index;
 			Build(Scenes[index].Value);
 		}
 
@@ -551,10 +550,6 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				if (type.IsInstanceOfType(go))
-				{
-					yield return go;
-				}
 				foreach (var c in go._components.ToArray())
 				{
 					if (type.IsInstanceOfType(c))
@@ -569,16 +564,11 @@ namespace UnityEngine
 
 		/// <summary>Copies the hierarchy; fields are copied by reflection (engine types: all fields; scripts: serialized ones),
 		/// and references to objects, components and delegates inside the copied hierarchy point into the copy.</summary>
-		internal static Object Clone(Object original, Transform parent, bool place, Vector3 position, Quaternion rotation)
+		internal static GameObject Clone(GameObject src)
 		{
-			if (Object.IsNull(original))
+			if (Object.IsNull(src))
 			{
 				throw new ArgumentException("The Object you want to instantiate is null.");
-			}
-			var src = original as GameObject ?? (original as Component)?._go;
-			if (src == null)
-			{
-				return original.HostClone();
 			}
 			var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 			GameObject copy;
@@ -596,20 +586,11 @@ namespace UnityEngine
 					}
 				}
 				var st = src._transform;
-				if (st._parent != null && parent == null)
+				if (st._parent != null)
 				{
 					copy._transform._lp = st.position;
 					copy._transform._lr = st.rotation;
 					copy._transform._ls = st.lossyScale;
-				}
-				if (parent != null)
-				{
-					copy._transform.SetParent(parent, false);
-				}
-				if (place)
-				{
-					copy._transform.position = position;
-					copy._transform.rotation = rotation;
 				}
 			}
 			finally
@@ -620,7 +601,7 @@ namespace UnityEngine
 			{
 				Sync(copy);
 			}
-			return (Object)map[original];
+			return copy;
 		}
 
 		static GameObject CopyTree(GameObject s, Dictionary<object, object> map)
@@ -777,7 +758,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
 				return null;
 			}
-			var c = new Coroutine { Owner = mb, Root = routine };
+			var c = new Coroutine { Owner = mb };
 			c.Stack.Push(routine);
 			Routines.Add(c);
 			Resume(c);
@@ -815,7 +796,7 @@ namespace UnityEngine
 					continue;
 				}
 				var y = top.Current;
-				if (y is IEnumerator nested && !(y is CustomYieldInstruction))
+				if (y is IEnumerator nested)
 				{
 					c.Stack.Push(nested);
 					continue;

@@ -15,19 +15,15 @@ namespace UnityEngine
 
 		public Material(Shader shader)
 		{
-			this.shader = shader;
 		}
 
 		public Material(Material source)
 		{
-			shader = source.shader;
 			name = source.name;
 			_textures = new Dictionary<string, Texture>(source._textures);
 			_offsets = new Dictionary<string, Vector2>(source._offsets);
 			_colors = new Dictionary<string, Color>(source._colors);
 		}
-
-		public Shader shader { get; set; }
 
 		public Texture mainTexture
 		{
@@ -41,11 +37,7 @@ namespace UnityEngine
 			set { SetTextureOffset("_MainTex", value); }
 		}
 
-		public Color color
-		{
-			get { return GetColor("_Color"); }
-			set { SetColor("_Color", value); }
-		}
+		public Color color => GetColor("_Color");
 
 		internal bool HasColor => _colors.ContainsKey("_Color");
 
@@ -64,34 +56,20 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>Nothing is drawn, so a material keeps no shader.</summary>
 	public class Shader : Object
 	{
-		static Dictionary<string, Shader> _shaders = new Dictionary<string, Shader>();
-
 		Shader()
 		{
 		}
 
-		static void HostReset()
-		{
-			_shaders.Clear();
-		}
-
-		public static Shader Find(string name)
-		{
-			if (!_shaders.TryGetValue(name, out var s))
-			{
-				_shaders[name] = s = new Shader { name = name };
-			}
-			return s;
-		}
+		public static Shader Find(string name) => new Shader { name = name };
 	}
 
 	/// <summary>Arrays are copied in and out, as in Unity; bounds follow the vertices.</summary>
 	public class Mesh : Object
 	{
 		Vector3[] _vertices = new Vector3[0];
-		Vector2[] _uv = new Vector2[0];
 		int[] _triangles = new int[0];
 
 		public Vector3[] vertices
@@ -100,11 +78,7 @@ namespace UnityEngine
 			set { _vertices = value == null ? new Vector3[0] : (Vector3[])value.Clone(); }
 		}
 
-		public Vector2[] uv
-		{
-			get { return (Vector2[])_uv.Clone(); }
-			set { _uv = value == null ? new Vector2[0] : (Vector2[])value.Clone(); }
-		}
+		public Vector2[] uv { get; set; }
 
 		public int[] triangles
 		{
@@ -132,7 +106,6 @@ namespace UnityEngine
 		public void Clear()
 		{
 			_vertices = new Vector3[0];
-			_uv = new Vector2[0];
 			_triangles = new int[0];
 		}
 
@@ -148,12 +121,6 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		public Mesh mesh { get; set; }
-
-		public Mesh sharedMesh
-		{
-			get { return mesh; }
-			set { mesh = value; }
-		}
 
 		protected internal override string HostDescribe() => mesh != null ? "Mesh '" + mesh.name + "' " + mesh.vertices.Length + " vertices" : null;
 	}
@@ -181,8 +148,6 @@ namespace UnityEngine
 			}
 			set { sharedMaterial = value; }
 		}
-
-		public bool isVisible => _visible.Contains(this);
 
 		internal virtual Bounds LocalBounds => new Bounds();
 
@@ -222,7 +187,7 @@ namespace UnityEngine
 			{
 				foreach (var r in FindObjectsOfType<Renderer>())
 				{
-					if (r != null && r.enabled && r.gameObject.activeInHierarchy)
+					if (r.enabled)
 					{
 						now.Add(r);
 					}
@@ -285,13 +250,11 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Its size is estimated from the text: each line is fontSize/10 * characterSize high (font size 0 counts as 13) and each
-	/// character half as wide.</summary>
+	/// <summary>Its size is estimated from the text: each line is 1.3 * characterSize high (font size 13) and each character half as wide.</summary>
 	public class TextMesh : Component
 	{
 		public string text { get; set; } = "";
 		public Color color { get; set; } = Color.white;
-		public int fontSize { get; set; }
 		public float characterSize { get; set; } = 1;
 
 		internal Bounds LocalBounds
@@ -304,7 +267,7 @@ namespace UnityEngine
 				{
 					longest = Math.Max(longest, line.Length);
 				}
-				float h = (fontSize > 0 ? fontSize : 13) / 10f * characterSize;
+				float h = 1.3f * characterSize;
 				return longest == 0 ? new Bounds() : new Bounds(Vector3.zero, new Vector3(longest * h / 2, lines.Length * h, 0));
 			}
 		}

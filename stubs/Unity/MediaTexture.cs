@@ -6,9 +6,6 @@ namespace UnityEngine
 {
 	public enum TextureFormat
 	{
-		Alpha8 = 1,
-		RGB24 = 3,
-		RGBA32 = 4,
 		ARGB32 = 5
 	}
 
@@ -25,13 +22,12 @@ namespace UnityEngine
 	{
 		Color32[] _pixels;
 
-		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height)
 		{
 		}
 
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
+		public Texture2D(int width, int height)
 		{
-			this.format = format;
 			Resize(width, height);
 			// A new texture in Unity starts out this grey.
 			var fill = new Color32(205, 205, 205, 205);
@@ -40,8 +36,6 @@ namespace UnityEngine
 				_pixels[i] = fill;
 			}
 		}
-
-		public TextureFormat format { get; private set; }
 
 		void Resize(int w, int h)
 		{
@@ -52,23 +46,14 @@ namespace UnityEngine
 
 		public Color32[] GetPixels32(int miplevel = 0) => (Color32[])_pixels.Clone();
 
-		public void SetPixels32(Color32[] colors, int miplevel = 0)
+		public void SetPixels32(Color32[] colors)
 		{
-			if (colors == null || colors.Length < _pixels.Length)
-			{
-				throw new ArgumentException("Array size must be at least width*height");
-			}
 			Array.Copy(colors, _pixels, _pixels.Length);
 		}
 
 		int Index(int x, int y) => ((y % _height + _height) % _height) * _width + (x % _width + _width) % _width;
 
 		public Color GetPixel(int x, int y) => _pixels[Index(x, y)];
-
-		public void SetPixel(int x, int y, Color color)
-		{
-			_pixels[Index(x, y)] = color;
-		}
 
 		public void Apply()
 		{

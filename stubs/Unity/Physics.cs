@@ -60,7 +60,7 @@ namespace UnityEngine
 					return false;
 				}
 			}
-			hitInfo = new RaycastHit { collider = this, distance = (float)near, point = ray.GetPoint((float)near) };
+			hitInfo = new RaycastHit { collider = this, point = ray.GetPoint((float)near) };
 			return true;
 		}
 	}
@@ -78,14 +78,12 @@ namespace UnityEngine
 	{
 		public Collider collider { get; set; }
 		public Vector3 point { get; set; }
-		public float distance { get; set; }
 		public Transform transform => collider != null ? collider.transform : null;
 	}
 
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity { get; set; }
-		public bool isKinematic { get; set; }
 		public bool useGravity { get; set; } = true;
 	}
 
@@ -98,10 +96,9 @@ namespace UnityEngine
 
 		public Collider collider { get; }
 		public GameObject gameObject => collider.gameObject;
-		public Transform transform => collider.transform;
 	}
 
-	/// <summary>The fixed step: gravity and velocity move non-kinematic bodies, then colliders that start to overlap (one of them with a
+	/// <summary>The fixed step: gravity and velocity move the bodies, then colliders that start to overlap (one of them with a
 	/// Rigidbody) get OnCollisionEnter.</summary>
 	static class PhysicsWorld
 	{
@@ -117,10 +114,6 @@ namespace UnityEngine
 			float dt = Time.fixedDeltaTime;
 			foreach (var body in Object.FindObjectsOfType<Rigidbody>())
 			{
-				if (body == null || body.isKinematic || !body.gameObject.activeInHierarchy)
-				{
-					continue;
-				}
 				if (body.useGravity)
 				{
 					body.velocity += new Vector3(0, -9.81f, 0) * dt;

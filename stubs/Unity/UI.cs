@@ -38,7 +38,7 @@ namespace UnityEngine.UI
 		{
 		}
 
-		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+		public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 
 		protected internal override string HostDescribe() => "Button" + (interactable ? " interactable" : " not interactable") + MediaText.Enabled(enabled);
 	}
@@ -52,7 +52,7 @@ namespace UnityEngine.UI
 
 		float _value;
 
-		public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
+		public ScrollEvent onValueChanged { get; } = new ScrollEvent();
 
 		public float value
 		{

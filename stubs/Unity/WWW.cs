@@ -10,7 +10,7 @@ namespace UnityEngine
 {
 	/// <summary>http(s):// goes through HttpClient (POST when there is a body); file:// URLs and plain paths are read from disk.
 	/// error is null on success, else "404 Not Found", "304 Not Modified", "Cannot connect to destination host" or "Couldn't open file ...".
-	/// responseHeaders have upper-case keys, with "STATUS" holding the status line.</summary>
+	/// responseHeaders have upper-case keys.</summary>
 	public class WWW : CustomYieldInstruction, IDisposable
 	{
 		static readonly HttpClient Client = new HttpClient();
@@ -77,19 +77,10 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Named after the file in the URL; its length is estimated from WAV/MP3 headers, 1 second otherwise.</summary>
-		public AudioClip GetAudioClip(bool threeD, bool stream = false)
+		/// <summary>Named after the file in the URL; its length is estimated from the MP3 header, 1 second otherwise.</summary>
+		public AudioClip GetAudioClip(bool threeD, bool stream)
 		{
-			float length;
-			try
-			{
-				length = AudioLength(_bytes);
-			}
-			catch (ArgumentException)
-			{
-				length = 1;
-			}
-			return new AudioClip(Path.GetFileNameWithoutExtension(url.Split('?')[0]), length);
+			return new AudioClip(Path.GetFileNameWithoutExtension(url.Split('?')[0]), AudioLength(_bytes));
 		}
 
 		public void Dispose()
@@ -152,7 +143,7 @@ namespace UnityEngine
 				{
 					// The standard reason phrase (a fresh message knows it), whatever the server wrote.
 					var status = (int)res.StatusCode + " " + (new HttpResponseMessage(res.StatusCode).ReasonPhrase ?? res.ReasonPhrase);
-					var found = new Dictionary<string, string> { { "STATUS", "HTTP/" + res.Version + " " + status } };
+					var found = new Dictionary<string, string>();
 					foreach (var h in res.Headers)
 					{
 						found[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
@@ -180,25 +171,9 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>MP3: skip an ID3v2 tag, then take the bit rate of the first frame (constant bit rate assumed).</summary>
 		static float AudioLength(byte[] b)
 		{
-			if (b.Length > 44 && Encoding.ASCII.GetString(b, 0, 4) == "RIFF" && Encoding.ASCII.GetString(b, 8, 4) == "WAVE")
-			{
-				int byteRate = 0;
-				for (long p = 12; p + 8 <= b.Length; p += 8 + (BitConverter.ToUInt32(b, (int)p + 4) + 1L & ~1L))
-				{
-					var id = Encoding.ASCII.GetString(b, (int)p, 4);
-					if (id == "fmt ")
-					{
-						byteRate = BitConverter.ToInt32(b, (int)p + 16);
-					}
-					else if (id == "data" && byteRate > 0)
-					{
-						return (float)Math.Min(BitConverter.ToUInt32(b, (int)p + 4), b.Length - p - 8) / byteRate;
-					}
-				}
-			}
-			// MP3: skip an ID3v2 tag, then take the bit rate of the first frame (constant bit rate assumed).
 			int at = b.Length > 10 && b[0] == 'I' && b[1] == 'D' && b[2] == '3' ? 10 + (b[6] << 21 | b[7] << 14 | b[8] << 7 | b[9]) : 0;
 			for (; at + 3 < b.Length; at++)
 			{
@@ -218,21 +193,10 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Fields are sent URL-encoded.</summary>
+	/// <summary>The callers add no fields, so the URL-encoded body is empty.</summary>
 	public class WWWForm
 	{
-		StringBuilder _data = new StringBuilder();
-
-		public void AddField(string fieldName, string value)
-		{
-			if (_data.Length > 0)
-			{
-				_data.Append('&');
-			}
-			_data.Append(Uri.EscapeDataString(fieldName)).Append('=').Append(Uri.EscapeDataString(value ?? ""));
-		}
-
-		public byte[] data => Encoding.UTF8.GetBytes(_data.ToString());
+		public byte[] data => new byte[0];
 
 		public Dictionary<string, string> headers => new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
 	}

@@ -5,7 +5,7 @@ using UnityEngine;
 [RequireComponent(typeof(MeshRenderer))]
 public abstract class tk2dBaseSprite : MonoBehaviour
 {
-	public enum Anchor { LowerLeft, LowerCenter, LowerRight, MiddleLeft, MiddleCenter, MiddleRight, UpperLeft, UpperCenter, UpperRight }
+	public enum Anchor { MiddleCenter }
 
 	public Color color { get; set; } = Color.white;
 	public Vector3 scale { get; set; } = Vector3.one;
@@ -47,28 +47,20 @@ public class tk2dSpriteCollectionData : MonoBehaviour
 	public Texture[] textures;
 }
 
+/// <summary>The sprite's scale in the collection; the stand-in draws no geometry, so it keeps nothing.</summary>
 public class tk2dSpriteCollectionSize
 {
-	public float pixelsPerMeter;
-
 	public static tk2dSpriteCollectionSize PixelsPerMeter(float pixelsPerMeter)
 	{
-		return new tk2dSpriteCollectionSize { pixelsPerMeter = pixelsPerMeter };
+		return new tk2dSpriteCollectionSize();
 	}
 }
 
 /// <summary>Makes a one-texture sprite collection (a child object) and shows it through this object's sprite.</summary>
 public class tk2dSpriteFromTexture : MonoBehaviour
 {
-	public Texture texture;
-	public tk2dSpriteCollectionSize spriteCollectionSize;
-	public tk2dBaseSprite.Anchor anchor = tk2dBaseSprite.Anchor.MiddleCenter;
-
 	public void Create(tk2dSpriteCollectionSize size, Texture texture, tk2dBaseSprite.Anchor anchor)
 	{
-		spriteCollectionSize = size;
-		this.texture = texture;
-		this.anchor = anchor;
 		var holder = new GameObject("tk2dSpriteFromTexture - " + (texture != null ? texture.name : ""));
 		holder.transform.SetParent(transform);
 		var data = holder.AddComponent<tk2dSpriteCollectionData>();
@@ -123,9 +115,8 @@ public class tk2dCamera : MonoBehaviour
 		get
 		{
 			var cam = GetComponent<Camera>();
-			var h = cam != null ? cam.orthographicSize * 2 : Screen.height;
-			var w = cam != null ? h * cam.aspect : Screen.width;
-			return new Rect(-w / 2, -h / 2, w, h);
+			var h = cam.orthographicSize * 2;
+			return new Rect(-h * cam.aspect / 2, -h / 2, h * cam.aspect, h);
 		}
 	}
 }
@@ -133,20 +124,14 @@ public class tk2dCamera : MonoBehaviour
 public class tk2dUIScrollableArea : MonoBehaviour
 {
 	public float ContentLength { get; set; }
-	public float Value { get; set; }
 
 	protected internal override string HostDescribe()
 	{
-		return "tk2dUIScrollableArea length " + MediaText.Num(ContentLength) + " value " + MediaText.Num(Value);
+		return "tk2dUIScrollableArea length " + MediaText.Num(ContentLength);
 	}
 }
 
 public static class tk2dSystem
 {
-	public static string CurrentPlatform { get; set; } = "";
-
-	static void HostReset()
-	{
-		CurrentPlatform = "";
-	}
+	public static string CurrentPlatform { get; set; }
 }
