@@ -52,14 +52,14 @@ public class CarouselButtons : MonoBehaviour
 
         Disaster(false);
 
-        _gear.transform.DOLocalRotate(new Vector3(0, 0, _gear.transform.eulerAngles.z + (_angle * -1 * multiply)), _duration, RotateMode.WorldAxisAdd);
-        _gearShadow.transform.DOLocalRotate(new Vector3(0, 0, _gearShadow.transform.localRotation.eulerAngles.z + (_angle * -1 * multiply)), _duration, RotateMode.WorldAxisAdd);
+        _gear.transform.DOLocalRotate(new Vector3(0, 0, _angle * -1 * multiply), _duration, RotateMode.WorldAxisAdd);
+        _gearShadow.transform.DOLocalRotate(new Vector3(0, 0, _angle * -1 * multiply), _duration, RotateMode.WorldAxisAdd);
 
         // Only the circle's tween restores the buttons and input. All tweens share _duration, so
         // they finish together.
-        _circle.transform.DOLocalRotate(new Vector3(0, 0, _circle.transform.eulerAngles.z + (_angle * multiply)), _duration, RotateMode.WorldAxisAdd).OnComplete(Switcher);
-        _circleShadow.transform.DOLocalRotate(new Vector3(0, 0, _circle.transform.eulerAngles.z + (_angle * multiply)), _duration, RotateMode.WorldAxisAdd);
-        _circleOuterShadow.transform.DOLocalRotate(new Vector3(0, 0, _circle.transform.eulerAngles.z + (_angle * multiply)), _duration, RotateMode.WorldAxisAdd);
+        _circle.transform.DOLocalRotate(new Vector3(0, 0, _angle * multiply), _duration, RotateMode.WorldAxisAdd).OnComplete(Switcher);
+        _circleShadow.transform.DOLocalRotate(new Vector3(0, 0, _angle * multiply), _duration, RotateMode.WorldAxisAdd);
+        _circleOuterShadow.transform.DOLocalRotate(new Vector3(0, 0, _angle * multiply), _duration, RotateMode.WorldAxisAdd);
     }
 
     void Switcher()
