@@ -8,8 +8,8 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
-/// The map's game part: GameManager with the final screen, GameFactory with a prefab per game type, a stage per game of
-/// every chapter that has a map (on one road, walked by the marker), the season buttons that load a chapter's map, a
+/// The map's game part: GameManager with the final screen, GameFactory with a prefab per game type, a map per chapter
+/// that has one (named by Chapter.map: its stages on a road, walked by its marker), the season buttons that load a chapter's map, a
 /// Helper and the state machine holding "WinTheMiniGame".
 /// </summary>
 public static partial class Scenes
@@ -62,16 +62,9 @@ public static partial class Scenes
 
 		var map = Obj("Map", root);
 		map.AddComponent<MapScroller>();
-		var trainman = Obj("Trainman", map);
-		var startpoint = trainman.AddComponent<TrainmanStartpoint>();
-		var stages = Obj("Stages", trainman);
-		var marker = Obj("Marker", trainman, -4, 1);
-		Add<TextMesh>("Label", marker).text = "Trainman";
-		stages.AddComponent<MapWaypointsController>()._unit = marker;
-		Program.Set(startpoint, "_wayPointObject", stages);
-
+		map.AddComponent<ThisWayGame>().RoadMaterial = new Material(Shader.Find("Particles/Additive")) { name = "Road" };
 		var seasons = Obj("Seasons", root, -4, 3);
-		var points = new List<Transform>();
+		var maps = new List<GameObject>();
 		foreach (var chapter in ChapterManager.Chapters)
 		{
 			if (chapter.isCartoonsOnly) continue;
@@ -79,21 +72,37 @@ public static partial class Scenes
 			Press(Obj(chapter.id, seasons, 1.5f * seasons.transform.childCount), () => manager.Load(chosen));
 			var file = Path.Combine(chapter.path, "Model.json");
 			if (!File.Exists(file)) continue;
-			foreach (JsonData game in JsonMapper.ToObject(File.ReadAllText(file))["games"])
-			{
-				points.Add(BuildStage(stages, (string) game["id"], -4 + 1.5f * points.Count).transform);
-			}
+			maps.Add(BuildChapterMap(map, chapter.map, JsonMapper.ToObject(File.ReadAllText(file))["games"]));
 		}
-
-		var road = Obj("Road", map);
-		road.AddComponent<ThisWayGame>().RoadMaterial = new Material(Shader.Find("Particles/Additive")) { name = "Road" };
-		Program.Set(road.AddComponent<ThisWayPath>(), "Points", points);
+		Program.Set(manager, "_maps", maps);
 
 		var fsm = Add<ICodeBehaviour>("Fsm", root);
 		fsm.stateMachine.Variables.Add(new FsmBool { Name = "WinTheMiniGame" });
 		var helper = Add<Helper>("Helper", root, 4, 3);
 		helper.Name = "map_help";
 		helper.arcady = helper.gameObject.AddComponent<Animator>();
+	}
+
+	/// <summary>
+	/// A chapter's map, named by its Chapter.map: the marker's Trainman with a stage per game, and the road through them.
+	/// </summary>
+	private static GameObject BuildChapterMap(GameObject parent, string name, JsonData games)
+	{
+		var map = Obj(name, parent);
+		var trainman = Obj("Trainman", map);
+		var startpoint = trainman.AddComponent<TrainmanStartpoint>();
+		var stages = Obj("Stages", trainman);
+		var marker = Obj("Marker", trainman, -4, 1);
+		Add<TextMesh>("Label", marker).text = "Trainman";
+		stages.AddComponent<MapWaypointsController>()._unit = marker;
+		Program.Set(startpoint, "_wayPointObject", stages);
+		var points = new List<Transform>();
+		foreach (JsonData game in games)
+		{
+			points.Add(BuildStage(stages, (string) game["id"], -4 + 1.5f * points.Count).transform);
+		}
+		Program.Set(Obj("Road", map).AddComponent<ThisWayPath>(), "Points", points);
+		return map;
 	}
 
 	/// <summary>

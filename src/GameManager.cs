@@ -1,4 +1,7 @@
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using AssetsCore;
 using ICode;
 using LitJson;
@@ -15,6 +18,12 @@ public class GameManager : MonoBehaviour
 	/// </summary>
 	[SerializeField]
 	private GameObject _finalScreen;
+
+	/// <summary>
+	/// One map per chapter that has one, each named by its Chapter.map: Load shows the loaded chapter's and hides the rest.
+	/// </summary>
+	[SerializeField]
+	private List<GameObject> _maps = new List<GameObject>();
 
 	internal string _chapterId = string.Empty;
 	private Chapter _chapter;
@@ -37,13 +46,21 @@ public class GameManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Unless something loaded a chapter before, the first chapter that has a map is loaded.
+	/// Unless something loaded a chapter before, the first chapter that has a map is loaded once AchievementManager
+	/// holds all the chapter's achievements (the stars' reward pictures, the saved wins).
 	/// </summary>
-	private void Start()
+	private IEnumerator Start()
 	{
-		if (_loaded) return;
 		var chapter = ChapterManager.Chapters.Find(it => !it.isCartoonsOnly);
-		if (chapter != null)
+		if (chapter == null) yield break;
+		var file = chapter.path == null ? null : Path.Combine(chapter.path, "Model.json");
+		var model = file != null && File.Exists(file) ? JsonMapper.ToObject(File.ReadAllText(file)) : new JsonData();
+		var count = model.ContainsKey("achievements") ? model["achievements"].Count : 0;
+		while (count > 0 && AchievementManager.Achievements.Count(it => it.chapterId == chapter.id) < count)
+		{
+			yield return null;
+		}
+		if (!_loaded)
 		{
 			Load(chapter);
 		}
@@ -89,6 +106,10 @@ public class GameManager : MonoBehaviour
 		_games = games;
 		_loaded = true;
 		IsLoad = true;
+		foreach (var map in _maps)
+		{
+			map.SetActive(map.name == found.map);
+		}
 
 		foreach (GameEntityControl entity in FindObjectsOfType(typeof(GameEntityControl)))
 		{

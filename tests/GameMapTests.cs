@@ -191,4 +191,30 @@ public class GameMapTests
 		EasyTouch.HostTap(stage);
 		Assert.NotNull(Object.FindObjectOfType<TestGame>());
 	}
+
+	[Fact]
+	public void FirstLookAfterARestartWaitsForTheAchievementsAndShowsOnlyTheLoadedChaptersMap()
+	{
+		var achievements = NewManagers();
+		var path = Chapter("c1", "Map", null, "{\"id\":\"g1\",\"type\":\"test\",\"reward\":\"r1\"},{\"id\":\"g2\",\"type\":\"test\"}",
+			"{\"id\":\"r1\",\"type\":\"reward\",\"action\":\"g1\"}");
+		Chapter("c2", "m2", null, "");
+		File.WriteAllBytes(path + "/achievements/r1.png", Support.Png);
+		File.WriteAllText(AchievementManager.Dir + "data", "{\"score\":{\"g1\":1},\"complete\":[\"r1\",\"g1\"]}");
+		typeof(AchievementManager).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(achievements, null);
+		Map("g1", "g2");
+		Assert.True(Support.RunUntil(() => GameManager.IsLoad));
+
+		Assert.NotNull(Child("g1", "Star").GetComponent<tk2dSpriteFromTexture>());
+		Assert.True(Child("g1", "Inner").activeSelf && !Child("g1", "Basic").activeSelf);
+		Assert.True(Child("g2", "Basic").activeSelf);
+		var map = GameObject.Find("Map");
+		var other = Obj("m2");
+		var manager = Object.FindObjectOfType<GameManager>();
+		Support.Set(manager, "_maps", new System.Collections.Generic.List<GameObject> { map, other });
+		manager.Load(new Chapter { id = "c2" });
+		Assert.True(other.activeSelf && !map.activeSelf);
+		manager.Load(new Chapter { id = "c1" });
+		Assert.True(map.activeSelf && !other.activeSelf);
+	}
 }
