@@ -36,6 +36,13 @@ public class ContentTests
 		}
 	}
 
+	/// <summary>p3's archive on the server.</summary>
+	static void ServerP3(int order, string movie)
+	{
+		Zip(Chapters + "/p3.zip", "Model.json", Model("p3", order), "image.png", null, "background.png", null, "video/c.mp4", movie,
+			"video/c.png", null, "achievements/a.mp3", "mp3", "achievements/a.png", null, "puzzle/1.png", null);
+	}
+
 	static ChapterManager NewManager()
 	{
 		var dir = Support.NewWorld();
@@ -50,8 +57,7 @@ public class ContentTests
 			"p5/Model.json", Model("p5", 4), "p5/image.png", null);
 		Zip(dir + "/content/chapters.zip", "in1/Model.json", Model("in1", 2), "in1/image.png", null, "in1/background.png", null);
 		Directory.CreateDirectory(Chapters);
-		Zip(Chapters + "/p3.zip", "Model.json", Model("p3", 3), "image.png", null, "background.png", null, "video/c.mp4", "movie",
-			"video/c.png", null, "achievements/a.mp3", "mp3", "achievements/a.png", null, "puzzle/1.png", null);
+		ServerP3(3, "movie");
 		File.Delete(Chapters + "/p4.zip");
 		File.WriteAllText(Chapters + "/p5.zip", "not a zip");
 		var go = new GameObject("Managers");
@@ -131,6 +137,36 @@ public class ContentTests
 		ChapterManager.Update(p3);
 		Assert.Null(Download(manager));
 		Assert.Equal("local", File.ReadAllText(background));
+	}
+
+	/// <summary>Issue 17: with the server sending 250 bytes a second, a replaced archive is still arriving after the
+	/// check's two seconds, so it is flagged; opening the chapter downloads it again.</summary>
+	[Fact]
+	public void ChangedArchiveStillArrivingAfterTwoSecondsIsFlaggedAndDownloadedAgain()
+	{
+		var manager = NewManager();
+		Download(manager);
+		ChapterManager.Update(new Chapter { id = "p3" });
+		Assert.Null(Download(manager));
+		Assert.True(Support.RunUntil(() => Host.Log.Contains("Error: Check Update Error: 304 Not Modified")));
+		ServerP3(7, "new movie");
+		Program.Rate = 250;
+		try
+		{
+			Assert.Null(Download(manager));
+			Assert.True(Support.RunUntil(() => ChapterManager.Chapters.Find(c => c.id == "p3").update));
+			Assert.Contains(Host.Log, l => l.StartsWith("Update: ") && l.Contains("/p3.zip"));
+		}
+		finally
+		{
+			Program.Rate = 0;
+		}
+
+		Assert.False(ChapterManager.CheckPurchased(ChapterManager.Chapters.Find(c => c.id == "p3")));
+		Assert.Null(Download(manager));
+		Assert.Equal(7, ChapterManager.Chapters.Find(c => c.id == "p3").order);
+		var etag = Convert.ToHexString(SHA1.HashData(File.ReadAllBytes(Chapters + "/p3.zip"))).ToLowerInvariant();
+		Assert.Contains(etag, File.ReadAllText(ChapterManager.DownloadPath + "/metadata.json"));
 	}
 
 	[Theory]

@@ -6,18 +6,23 @@ using System.Security.Cryptography;
 using System.Text;
 
 /// <summary>
-/// Arguments: FOLDER PORT. GET answers the file with an ETag (304 when If-None-Match matches, 404 when
-/// missing); POST stores the body under the posted path and answers {"status":200}.
+/// Arguments: FOLDER PORT [RATE]. GET answers the file with an ETag (304 when If-None-Match matches, 404 when
+/// missing), at RATE bytes a second when given, as over a slow network; POST stores the body under the posted path
+/// and answers {"status":200}.
 /// </summary>
 public static class Program
 {
+	/// <summary>Bytes a second for GET bodies (the third argument), as over a slow network; 0 sends them at once.</summary>
+	public static int Rate;
+
 	public static int Main(string[] args)
 	{
 		if (args.Length < 2)
 		{
-			Console.Error.WriteLine("usage: Server FOLDER PORT");
+			Console.Error.WriteLine("usage: Server FOLDER PORT [RATE]");
 			return 2;
 		}
+		Rate = args.Length > 2 ? int.Parse(args[2]) : 0;
 		Start(args[0], int.Parse(args[1])).Join();
 		return 0;
 	}
@@ -35,16 +40,20 @@ public static class Program
 			while (true)
 			{
 				var context = listener.GetContext();
-				try
+				// Each request on a thread of its own, so a slow body holds up no other request (and no pool thread).
+				new System.Threading.Thread(() =>
 				{
-					Handle(root, context);
-				}
-				catch (Exception e)
-				{
-					Console.WriteLine("error: " + e.Message);
-				}
-				Console.WriteLine(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + context.Response.StatusCode);
-				context.Response.Close();
+					try
+					{
+						Handle(root, context);
+					}
+					catch (Exception e)
+					{
+						Console.WriteLine("error: " + e.Message);
+					}
+					Console.WriteLine(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + context.Response.StatusCode);
+					context.Response.Close();
+				}) { IsBackground = true }.Start();
 			}
 		}) { IsBackground = true };
 		thread.Start();
@@ -85,13 +94,22 @@ public static class Program
 			response.StatusCode = 304;
 			return;
 		}
-		Send(response, body);
+		Send(response, body, Rate);
 	}
 
-	static void Send(HttpListenerResponse response, byte[] body)
+	/// <summary>With a rate, the body goes out in tenths of it, a tenth of a second apart.</summary>
+	static void Send(HttpListenerResponse response, byte[] body, int rate = 0)
 	{
 		response.StatusCode = 200;
 		response.ContentLength64 = body.Length;
-		response.OutputStream.Write(body, 0, body.Length);
+		var chunk = rate > 0 ? Math.Max(1, rate / 10) : body.Length;
+		for (var at = 0; at < body.Length; at += chunk)
+		{
+			if (at > 0)
+			{
+				System.Threading.Thread.Sleep(100);
+			}
+			response.OutputStream.Write(body, at, Math.Min(chunk, body.Length - at));
+		}
 	}
 }
