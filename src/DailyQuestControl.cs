@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AssetsCore;
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,11 +13,11 @@ public class DailyQuest
 
     /// <summary>
     /// Hashes the sound name, and this value is stored under KeyQuest so the next quest differs. A
-    /// quest with no sound hashes to 0.
+    /// quest with no sound hashes to 0. The hash is computed here, so it is the same in every launch.
     /// </summary>
     public override int GetHashCode()
     {
-        return Sound != null ? Sound.name.GetHashCode() : 0;
+        return Sound != null ? Sound.name.Aggregate(0, (hash, c) => hash * 31 + c) : 0;
     }
 }
 public class DailyQuestControl : AbstractWindow

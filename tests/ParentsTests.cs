@@ -170,6 +170,50 @@ public class ParentsTests
 		Assert.Equal(new byte[] { 0x89, 0x50 }, parts["png"]);
 	}
 
+	/// <summary>Issue 18: the splash starts the marketplace load, so the session's first high rating has its URL.</summary>
+	[Fact]
+	public void FirstHighRatingOfTheSessionOpensTheMarketsRatingUrl()
+	{
+		Serve();
+		Directory.CreateDirectory(Support.ServerRoot + "/market");
+		File.WriteAllText(Support.ServerRoot + "/market/market.json", "{\"RatingUrl\":\"http://h/rate/market\"}");
+		new GameObject("Splash").AddComponent<Splash>();
+		Text email;
+		GameObject form;
+		var controller = Controller(out email, out form);
+		Host.Run(1);
+		controller.Star(4);
+		Assert.Equal("http://h/rate/market", LastUrl());
+	}
+
+	/// <summary>A quest window with quests of these sound names, shown (or not) on the next frame.</summary>
+	static (DailyQuestControl quest, GameObject window, Text text) Quest(params string[] sounds)
+	{
+		typeof(DailyQuestControl).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		var quest = new GameObject("DailyQuest").AddComponent<DailyQuestControl>();
+		var window = new GameObject("Window");
+		window.SetActive(false);
+		quest.Actor = window;
+		var text = new GameObject("Text").AddComponent<Text>();
+		Support.Set(quest, "_text", text, "_audio", window.AddComponent<AudioSource>(),
+			"_quests", sounds.Select(s => new DailyQuest { Text = s, Sound = AudioClip.Create(s, 1, 1, 1, false) }).ToList());
+		Host.Frame();
+		return (quest, window, text);
+	}
+
+	/// <summary>The value that a launch stored for quest1 is what this one computes: the next day shows quest2.</summary>
+	[Fact]
+	public void DailyQuestOfTheNextDayDiffersFromTheOneThatAnotherLaunchClosed()
+	{
+		Support.NewWorld();
+		PlayerPrefs.SetInt("DailyQuest", -948698225);
+		PlayerPrefs.SetString("DailyQuestTime", DateTime.Now.AddDays(-1).ToString());
+		var (quest, _, text) = Quest("quest1", "quest2");
+		Assert.Equal("quest2", text.text);
+		quest.Close();
+		Assert.Equal(-948698224, PlayerPrefs.GetInt("DailyQuest"));
+	}
+
 	[Theory]
 	[InlineData(25, true)]
 	[InlineData(-24, false)]
@@ -177,16 +221,8 @@ public class ParentsTests
 	public void DailyQuestShowsOnceADayAndNotWithinSixHours(int hoursSinceLast, bool shown)
 	{
 		Support.NewWorld();
-		typeof(DailyQuestControl).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		PlayerPrefs.SetString("DailyQuestTime", DateTime.Now.AddHours(-hoursSinceLast).ToString());
-		var quest = new GameObject("DailyQuest").AddComponent<DailyQuestControl>();
-		var window = new GameObject("Window");
-		window.SetActive(false);
-		quest.Actor = window;
-		var text = new GameObject("Text").AddComponent<Text>();
-		Support.Set(quest, "_text", text, "_audio", window.AddComponent<AudioSource>(),
-			"_quests", new List<DailyQuest> { new DailyQuest { Text = "a", Sound = AudioClip.Create("a", 1, 1, 1, false) } });
-		Host.Frame();
+		var (quest, window, text) = Quest("a");
 
 		Assert.Equal(shown, quest != null && window.activeSelf);
 		if (shown)

@@ -8,8 +8,8 @@ using UnityEngine;
 namespace AssetsCore
 {
 	/// <summary>
-	/// The marketplace of the studio's apps. The first use starts loading its data (categories, big
-	/// banners, the rating URL) from the build config's "market.url", then every banner image.
+	/// The marketplace of the studio's apps. The app's start (or else the first use) starts loading its data
+	/// (categories, big banners, the rating URL) from the build config's "market.url", then every banner image.
 	/// </summary>
 	public static class Marketplace
 	{
@@ -79,7 +79,8 @@ namespace AssetsCore
 			}
 		}
 
-		private static void Load()
+		/// <summary>Starts loading the data, unless it is loading or loaded; the splash calls it as the app starts.</summary>
+		public static void Load()
 		{
 			if (_loader != null)
 			{

@@ -18,6 +18,7 @@ namespace AssetsCore
 
 		private void Start()
 		{
+			Marketplace.Load();
 			Invoke("SceneSwitch", _delay);
 		}
 
