@@ -5,10 +5,10 @@ using UnityEngine.UI;
 public static partial class Scenes
 {
 	/// <summary>
-	/// The map's purchase parts: the parent gate and the buy window (both kept across scenes, so root objects), the
-	/// parents' button and the subscription form. Buttons are the `call`s on their public methods.
+	/// The parent gate and the buy window: kept across scenes, so built once, as root objects of the first scene.
+	/// Buttons are the `call`s on their public methods.
 	/// </summary>
-	private static void BuildMapPurchases(GameObject root)
+	private static void BuildPurchaseWindows()
 	{
 		var gate = Obj("MathUnlocker");
 		var gateWindow = Obj("Window", gate);
@@ -28,7 +28,13 @@ public static partial class Scenes
 		locker.OnPurchased.AddListener(mega.Close);
 		buy.AddComponent<PurchaseWindow>().Actor = window;
 		window.SetActive(false);
+	}
 
+	/// <summary>
+	/// The map's purchase parts: the parents' button and the subscription form.
+	/// </summary>
+	private static void BuildMapPurchases(GameObject root)
+	{
 		Obj("Parents", root, 4, -3).AddComponent<ParentsButtonController>();
 
 		var form = Obj("Form", Obj("Subscribe", root));

@@ -75,13 +75,6 @@ public static partial class Scenes
 		mega.AddComponent<Animator>();
 		Program.Set(mega.AddComponent<MyMegaFuckedBUTTON>(), "_onClick", Ev(events.CallNext));
 		Obj("Global", nav).AddComponent<GlobalEventCaller>();
-		var click = Obj("GlobalEvents").AddComponent<AudioSource>();
-		click.playOnAwake = false;
-		click.clip = AudioClip.Create("click", 4410, 1, 44100, false);
-		var global = click.gameObject.AddComponent<EventCaller>();
-		global.Name = "Global";
-		global.Events = new[] { Callable("Click", click.Play) };
-		click.gameObject.AddComponent<EventCallerGlobalListener>();
 
 		BuildScreens(nav);
 		BuildAnchors(nav);

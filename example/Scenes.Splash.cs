@@ -3,13 +3,15 @@ using UnityEngine.UI;
 public static partial class Scenes
 {
 	/// <summary>
-	/// Scene 0: the splash, which opens the configured main scene after its delay.
+	/// Scene 0: the splash, which opens the configured main scene after its delay, and the purchase windows that the
+	/// code keeps across scenes (the app's first scene holds them, so they are built once).
 	/// </summary>
 	private static void BuildSplash()
 	{
 		MainCamera();
 		var splash = Add<AssetsCore.Splash>("Splash");
 		Program.Set(splash, "_goToDefaultScene", true);
+		BuildPurchaseWindows();
 	}
 
 	/// <summary>

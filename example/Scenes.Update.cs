@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -20,7 +21,7 @@ public static partial class Scenes
 	/// <summary>
 	/// The config's main scene: the update screen with its status line, progress bar and info
 	/// box, and the managers' object, which survives scene loads through its global listener
-	/// (a second copy destroys itself when the screen opens again).
+	/// (a second copy destroys itself when the screen opens again) and plays the global click.
 	/// </summary>
 	private static void BuildUpdate()
 	{
@@ -30,9 +31,12 @@ public static partial class Scenes
 		managers.AddComponent<ChapterManager>();
 		managers.AddComponent<AchievementManager>();
 		managers.AddComponent<CartoonManager>();
+		var click = managers.AddComponent<AudioSource>();
+		click.playOnAwake = false;
+		click.clip = AudioClip.Create("click", 4410, 1, 44100, false);
 		var caller = managers.AddComponent<EventCaller>();
 		caller.Name = "Global";
-		caller.Events = new[] { new CallableEvent { Name = "Click" } };
+		caller.Events = new[] { Callable("Click", click.Play) };
 		managers.AddComponent<EventCallerGlobalListener>();
 
 		var root = Obj("UpdateScreen");
