@@ -9,8 +9,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The map's game part: GameManager with the final screen, GameFactory with a prefab per game type, a map per chapter
-/// that has one (named by Chapter.map: its stages on a road, walked by its marker), the season buttons that load a chapter's map, a
-/// Helper and the state machine holding "WinTheMiniGame".
+/// that has one (named by Chapter.map: its stages on a road, walked by its marker), the season buttons that load a
+/// chapter's map, a Helper and the state machine holding "WinTheMiniGame".
 /// </summary>
 public static partial class Scenes
 {
