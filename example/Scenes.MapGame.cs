@@ -9,8 +9,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The map's game part: GameManager with the final screen, GameFactory with a prefab per game type, a map per chapter
-/// that has one (named by Chapter.map: its stages on a road, walked by its marker), the season buttons that load a
-/// chapter's map, a Helper and the state machine holding "WinTheMiniGame".
+/// that has one (named by Chapter.map, scrolled on its own: its stages on a road, walked by its marker), the season
+/// buttons that load a chapter's map, a Helper and the state machine holding "WinTheMiniGame".
 /// </summary>
 public static partial class Scenes
 {
@@ -61,7 +61,6 @@ public static partial class Scenes
 		Program.Set(Add<GameFactory>("Factory", root), "_games", games);
 
 		var map = Obj("Map", root);
-		map.AddComponent<MapScroller>();
 		map.AddComponent<ThisWayGame>().RoadMaterial = new Material(Shader.Find("Particles/Additive")) { name = "Road" };
 		var seasons = Obj("Seasons", root, -4, 3);
 		var maps = new List<GameObject>();
@@ -89,6 +88,7 @@ public static partial class Scenes
 	private static GameObject BuildChapterMap(GameObject parent, string name, JsonData games)
 	{
 		var map = Obj(name, parent);
+		map.AddComponent<MapScroller>();
 		var trainman = Obj("Trainman", map);
 		var startpoint = trainman.AddComponent<TrainmanStartpoint>();
 		var stages = Obj("Stages", trainman);

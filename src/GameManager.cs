@@ -110,6 +110,7 @@ public class GameManager : MonoBehaviour
 		{
 			map.SetActive(map.name == found.map);
 		}
+		StartCoroutine(StartMarker());
 
 		foreach (GameEntityControl entity in FindObjectsOfType(typeof(GameEntityControl)))
 		{
@@ -123,6 +124,19 @@ public class GameManager : MonoBehaviour
 			{
 				entity.Check();
 			}
+		}
+	}
+
+	/// <summary>
+	/// A frame after the map is shown, when its TrainmanStartpoint has started, its marker goes to its start point.
+	/// </summary>
+	private IEnumerator StartMarker()
+	{
+		yield return null;
+		var startpoint = FindObjectOfType<TrainmanStartpoint>();
+		if (startpoint)
+		{
+			startpoint.InToTheStartPoint();
 		}
 	}
 

@@ -217,4 +217,18 @@ public class GameMapTests
 		manager.Load(new Chapter { id = "c1" });
 		Assert.True(map.activeSelf && !other.activeSelf);
 	}
+
+	[Fact]
+	public void AfterARestartTheMarkerStandsAtTheLastPlayedStage()
+	{
+		NewManagers();
+		Chapter("c1", "Map", null, "{\"id\":\"g1\",\"type\":\"test\"},{\"id\":\"g2\",\"type\":\"test\"}");
+		Map("g1", "g2");
+		EasyTouch.HostTap(GameObject.Find("g2"));
+		Assert.Equal("g2", PlayerPrefs.GetString("LastStagec1"));
+
+		Application.LoadLevel("GameMap");
+		Host.Run(2);
+		Assert.Equal(GameObject.Find("g2").transform.position, GameObject.Find("Marker").transform.position);
+	}
 }

@@ -6,7 +6,10 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	/// <summary>Base of everything the engine owns; a destroyed object compares equal to null and is false.</summary>
+	/// <summary>
+	/// Base of everything the engine owns; a destroyed object, or a component made with new (on no game object), compares
+	/// equal to null and is false.
+	/// </summary>
 	public class Object
 	{
 		string _name = "";
@@ -20,7 +23,7 @@ namespace UnityEngine
 
 		public HideFlags hideFlags { get; set; }
 
-		internal static bool IsNull(Object o) => (object)o == null || o._destroyed;
+		internal static bool IsNull(Object o) => (object)o == null || o._destroyed || o is Component c && c._go == null;
 
 		public static implicit operator bool(Object o) => !IsNull(o);
 
