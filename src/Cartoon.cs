@@ -28,6 +28,6 @@ public class Cartoon
 
     public string Url
     {
-        get { return ChapterManager.IsDownload(chapter) ? url : streamingUrl; }
+        get { return ChapterManager.IsDownload(chapter) && url != null ? url : streamingUrl; }
     }
 }

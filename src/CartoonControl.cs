@@ -59,6 +59,15 @@ public class CartoonControl : MonoBehaviour
         CartoonManager.UnloadImage(_data, _tx);
     }
 
+    void OnDestroy()
+    {
+        // The material copied on the first load belongs to this tile.
+        if (!_isFirst)
+        {
+            Destroy(GetComponent<Renderer>().sharedMaterial);
+        }
+    }
+
     private void OnTouch(Gesture gesture)
     {
         if (gesture.pickObject == gameObject)

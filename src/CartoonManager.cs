@@ -162,10 +162,11 @@ public class CartoonManager : MonoBehaviour
                 cartoon.number = (idx++).ToString();
 
                 // Without a "url" field the video defaults to <id>.mp4 in the pack's video folder.
-                // The image defaults to <id>.png in the same way.
+                // The image defaults to <id>.png in the same way. Without the file on disk url is
+                // null, and the cartoon streams.
                 cartoon.url = !cData.Contains("url") ? cartoon.id + ".mp4" : (string) cData["url"];
                 cartoon.url = dir + "video/" + cartoon.url;
-                if (File.Exists(cartoon.url))
+                if (!File.Exists(new Uri(cartoon.url).LocalPath))
                 {
                     cartoon.url = null;
                 }
@@ -190,10 +191,10 @@ public class CartoonManager : MonoBehaviour
             yield break;
         }
 
+        _download.Add(cartoon);
         WWW wwwObject = new WWW(cartoon.image);
         yield return wwwObject;
 
-        _download.Add(cartoon);
         // On an error or an empty response the entry is dropped, so a later request can retry.
         if (!string.IsNullOrEmpty(wwwObject.error) || wwwObject.bytesDownloaded == 0)
         {
@@ -289,7 +290,8 @@ public class CartoonManager : MonoBehaviour
         }
 
         OnPlay(cartoon);
-        // Url picks the local file for downloaded packs and the streaming address otherwise.
+        // Url picks the local file for downloaded packs that hold it and the streaming address
+        // otherwise.
         Play(cartoon.Url, callback);
     }
 

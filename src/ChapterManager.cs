@@ -159,7 +159,7 @@ public class ChapterManager : MonoBehaviour
 
         if (_config == null)
 	    {
-	        callback("Build config not found");
+	        OnStatus("Build config not found");
 	        return;
 	    }
 

@@ -51,9 +51,9 @@ public class DailyQuestControl : AbstractWindow
         {
             var last = DateTime.Parse(PlayerPrefs.GetString(KeyTime));
             // ToFileTime and TicksPerHour are both in 100-ns ticks. Finished at 23:00 and opened
-            // at 02:00 the next day gives a different Day but only 3 hours, so it is still
+            // at 02:00 the next day gives a different date but only 3 hours, so it is still
             // skipped.
-            if (last.Day == DateTime.Now.Day 
+            if (last.Date == DateTime.Now.Date 
                 || DateTime.Now.ToFileTime() - last.ToFileTime() < TimeSpan.TicksPerHour * 6)
             {
                 Destroy(gameObject);
@@ -102,7 +102,7 @@ public class DailyQuestControl : AbstractWindow
 
     private DailyQuest Get()
     {
-        var last = PlayerPrefs.GetInt(KeyQuest);
+        var last = PlayerPrefs.HasKey(KeyQuest) ? PlayerPrefs.GetInt(KeyQuest) : (int?) null;
         // Shuffled, then the first quest whose hash differs from the last completed one.
         return ShuffleUtil.Sort(_quests).Find(it => it.GetHashCode() != last);
     }

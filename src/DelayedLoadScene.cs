@@ -8,8 +8,8 @@ public class DelayedLoadScene : MonoBehaviour
     // Use this for initialization
     void Start ()
     {
-        // Skipped only when both are unset. Either one alone still schedules the load.
-        if (string.IsNullOrEmpty(SceneName) && Delay <= 0f)
+        // Skipped when no scene is named.
+        if (string.IsNullOrEmpty(SceneName))
         {
             return;
         }

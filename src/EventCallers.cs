@@ -16,7 +16,7 @@ public class EventCaller : MonoBehaviour
 		}
 		Events [id].Call ();
 		if (CallEventIsSetLastCalled) {
-			LastCalled = id;
+			LastCalled = (id + 1) % Events.Length;
 		}
 	}
 

@@ -31,8 +31,8 @@ public class PageScroll : MonoBehaviour
 
 	private int _currectPageId;
 	/// <summary>
-	/// Setting the current value returns early and fires no OnChange. Values are clamped to
-	/// 0..Pages.Count-1.
+	/// Values are clamped to 0..Pages.Count-1. A value that clamps to the current page returns
+	/// early and fires no OnChange.
 	/// </summary>
 	public int CurrectPageId {
 		get
@@ -41,10 +41,11 @@ public class PageScroll : MonoBehaviour
 		}
 		set
 		{
+			value = Math.Min(Math.Max(value, 0), Pages.Count - 1);
 			if (value == _currectPageId)
 				return;
 
-			_currectPageId = Math.Min(Math.Max(value, 0), Pages.Count - 1);
+			_currectPageId = value;
 
 			if (OnChange != null && CurrectPage != null)
 				OnChange(CurrectPage.GameObject);

@@ -228,6 +228,7 @@ public class Rewards : MonoBehaviour
         // On error the renderer stays disabled.
         if (!string.IsNullOrEmpty(www.error))
         {
+            www.Dispose();
             yield break;
         }
 

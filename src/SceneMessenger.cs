@@ -122,17 +122,27 @@ public class SceneMessenger
     private void SendMessage(string messageName, SceneMessage message = null)
     {
         _sending++;
-        // A message with no handlers is dropped silently, and the message may be null.
-        if (_handlers.ContainsKey(messageName))
+        try
         {
-            foreach (var handler in _handlers[messageName])
+            // A message with no handlers is dropped silently, and the message may be null.
+            if (_handlers.ContainsKey(messageName))
             {
-                handler.Invoke(message);
+                foreach (var handler in _handlers[messageName])
+                {
+                    handler.Invoke(message);
+                }
             }
         }
-        _sending--;
-        // Queued operations run in order after the send, so subscribing and then unsubscribing one
-        // handler leaves it unsubscribed.
+        finally
+        {
+            _sending--;
+        }
+        // Queued operations run in order after the outermost send, so subscribing and then
+        // unsubscribing one handler leaves it unsubscribed.
+        if (_sending > 0)
+        {
+            return;
+        }
         foreach (var operation in _lateOperations)
         {
             if (operation.Key)

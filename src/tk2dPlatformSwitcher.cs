@@ -8,7 +8,7 @@ public class tk2dPlatformSwitcher : MonoBehaviour
 	{
 		tk2dSystem.CurrentPlatform = "1x";
 		
-		if (bool.Parse(BuildConfigUtil.Get("tk2d.withoutRetina", string.Empty)))
+		if (bool.Parse(BuildConfigUtil.Get("tk2d.withoutRetina", bool.FalseString)))
 		{
 			return;
 		}

@@ -11,8 +11,9 @@ using Xunit;
 /// </summary>
 public class CartoonTests
 {
-	/// <summary>The managers, the chapters (id, downloaded, games JSON), then the load phase's end; returns the chapters' folders.</summary>
-	static string[] Load(params (string id, bool downloaded, string games)[] chapters)
+	/// <summary>The managers, the chapters (id, downloaded, video files on disk, games JSON), then the load phase's end; returns the
+	/// chapters' folders.</summary>
+	static string[] Load(params (string id, bool downloaded, string videos, string games)[] chapters)
 	{
 		Support.NewWorld();
 		Support.StartServer();
@@ -24,6 +25,10 @@ public class CartoonTests
 		{
 			var path = ChapterManager.DownloadPath + "/" + c.id;
 			Directory.CreateDirectory(path + "/video");
+			foreach (var video in c.videos.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+			{
+				File.WriteAllText(path + "/video/" + video, "movie");
+			}
 			File.WriteAllText(path + "/Model.json", "{\"id\":\"" + c.id + "\",\"games\":[" + c.games + "],\"achievements\":[]}");
 			ChapterManager.Chapters.Add(new Chapter { id = c.id, path = path, url = c.downloaded ? null : "http://127.0.0.1:1/" + c.id + ".zip" });
 			return path;
@@ -46,7 +51,7 @@ public class CartoonTests
 		Directory.CreateDirectory(Support.ServerRoot + "/cartoon");
 		File.WriteAllText(Support.ServerRoot + "/cartoon/s1.json", "{\"status\":200,\"data\":\"http://cdn/s1.mp4\"}");
 		File.WriteAllText(Support.ServerRoot + "/cartoon/s2.json", "{\"status\":404,\"data\":\"http://cdn/s2.mp4\"}");
-		var paths = Load(("d", true, Cartoon("f1")), ("n", false, Cartoon("s1") + "," + Cartoon("s2") + "," + Cartoon("s3")));
+		var paths = Load(("d", true, "f1.mp4", Cartoon("f1") + "," + Cartoon("s1")), ("n", false, "", Cartoon("s2") + "," + Cartoon("s3")));
 		var played = new System.Collections.Generic.List<string>();
 		Assert.Equal(new[] { "f1", "s1", "s2", "s3" }, CartoonManager.Cartoons.Select(c => c.id));
 
@@ -65,8 +70,8 @@ public class CartoonTests
 	[Fact]
 	public void OnlyCartoonGamesAreNumberedAcrossChaptersWithDefaultUrlAndImage()
 	{
-		var paths = Load(("a", true, Cartoon("a1") + ",{\"id\":\"p\",\"type\":\"puzzle\"}," + Cartoon("a2", ",\"url\":\"x.mp4\",\"image\":\"x.jpg\"")),
-			("b", false, "{\"id\":\"m\",\"type\":\"memory\"}," + Cartoon("b1")));
+		var paths = Load(("a", true, "a1.mp4 x.mp4", Cartoon("a1") + ",{\"id\":\"p\",\"type\":\"puzzle\"}," + Cartoon("a2", ",\"url\":\"x.mp4\",\"image\":\"x.jpg\"")),
+			("b", false, "", "{\"id\":\"m\",\"type\":\"memory\"}," + Cartoon("b1")));
 
 		var list = CartoonManager.Cartoons;
 		Assert.Equal(new[] { "a1", "a2", "b1" }, list.Select(c => c.id));
@@ -80,10 +85,10 @@ public class CartoonTests
 	}
 
 	[Fact]
-	public void ThumbnailsAreServedFromACacheOfAtMostSixteen()
+	public void ThumbnailsAreDownloadedOnceAndServedFromACacheOfAtMostSixteen()
 	{
 		var games = string.Join(",", Enumerable.Range(0, 18).Select(i => Cartoon("c" + i)));
-		var paths = Load(("a", true, games));
+		var paths = Load(("a", true, "", games));
 		for (var i = 0; i < 18; i++)
 		{
 			File.WriteAllBytes(paths[0] + "/video/c" + i + ".png", Support.Png);
@@ -91,11 +96,15 @@ public class CartoonTests
 		var loaded = 0;
 		var field = typeof(CartoonManager).GetField("OnLoadImage", BindingFlags.NonPublic | BindingFlags.Static);
 		field.SetValue(null, (Action<Cartoon, Texture2D>) ((c, t) => loaded++));
+		CartoonManager.LoadImage(CartoonManager.Cartoons[0]);
+		Host.Frame();
 		foreach (var cartoon in CartoonManager.Cartoons)
 		{
 			CartoonManager.LoadImage(cartoon);
 		}
-		Assert.True(Support.RunUntil(() => loaded == 18));
+		Assert.True(Support.RunUntil(() => loaded >= 18));
+		Host.Run(0.5f);
+		Assert.Equal(18, loaded);
 
 		Assert.Equal(16, CartoonManager.Cartoons.Count(c => CartoonManager.Image(c) != null));
 	}

@@ -83,6 +83,22 @@ public class MarketplaceTests
 		Assert.Equal("OpenURL http://rate", Host.Log[Host.Log.Count - 1]);
 	}
 
+	[Fact]
+	public void NoBigBannersBuildNoCarousel()
+	{
+		var camera = World(BigBannersStart + "]}");
+		var go = new GameObject("Carousel");
+		go.AddComponent<BoxCollider>();
+		Support.Set(go.AddComponent<Carousel>(), "_camera", camera, "_movedObjPrefab", Prefab(4, 2));
+		var run = System.Threading.Tasks.Task.Run(() =>
+		{
+			Support.RunUntil(() => Marketplace.IsLoad);
+			Host.Run(1);
+		});
+		Assert.True(run.Wait(20000));
+		Assert.Equal(0, go.transform.childCount);
+	}
+
 	/// <summary>8 banners 4 wide, 4.05 apart, banner 4 centred: a drag over 0.4 snaps to the neighbour on the side it came from,
 	/// a shorter one back to the nearest; the banner pushed past an edge goes one slot beyond the far end.</summary>
 	[Theory]
@@ -111,7 +127,7 @@ public class MarketplaceTests
 	}
 
 	/// <summary>Only "general"/"other" categories are shown; 5.12 units of screen take 3 banners a line. Each category
-	/// adds its header (0.25), 1.6 per line plus 0.1, and the title height (0.13) for each line after the first.</summary>
+	/// adds its header (0.45), 1.6 per line plus 0.1, and the title height (0.13) for each line after the first.</summary>
 	[Fact]
 	public void CategoriesLaidOutInLines()
 	{
@@ -133,9 +149,10 @@ public class MarketplaceTests
 
 		Assert.Equal(10, root.transform.childCount);
 		Assert.Null(root.transform.Find("Banner_featured_f"));
-		Assert.Equal(5.41f + 1.95f, scroll.ContentLength, 3);
+		Assert.Equal(5.81f + 1.95f, scroll.ContentLength, 3);
 		Transform first = root.transform.Find("Banner_general_g0"), last = root.transform.Find("Banner_general_g" + (perLine - 1));
 		Transform next = root.transform.Find("Banner_general_g" + perLine), other = root.transform.Find("Banner_other_o");
+		Assert.True(first.position.y + 0.75f < root.transform.GetChild(0).position.y - 0.2f);
 		Assert.Equal(first.position.y, last.position.y, 3);
 		Assert.Equal(first.position.x, next.position.x, 3);
 		Assert.True(next.position.y < first.position.y - 1.5f);

@@ -109,7 +109,75 @@ public class NavigationWidgetsTests
 		global.CallByid(5);
 		global.CallByid(1);
 		global.CallNext();
-		Assert.Equal(new[] { 0, 1, 0, 1, 1 }, calls);
+		global.CallByid(0);
+		global.CallNext();
+		Assert.Equal(new[] { 0, 1, 0, 1, 0, 1 }, calls);
+	}
+
+	/// <summary>The wheel turns by its step on each click, wherever it stands.</summary>
+	[Fact]
+	public void CarouselButtonsTurnByTheStepEachClick()
+	{
+		Support.NewWorld();
+		var wheel = Obj("Wheel").AddComponent<CarouselButtons>();
+		GameObject circle = Obj("Circle"), gear = Obj("Gear");
+		Obj("Button", circle);
+		Support.Set(wheel, "_gear", gear, "_gearShadow", Obj("GearShadow"), "_circle", circle, "_circleShadow", Obj("CircleShadow"),
+			"_circleOuterShadow", Obj("CircleOuterShadow"));
+		Host.Frame();
+		for (var n = 0; n < 2; n++)
+		{
+			wheel.CircleClick(false);
+			Host.Run(1.1f);
+		}
+		Assert.Equal((240, 120), (Mathf.RoundToInt(circle.transform.localRotation.eulerAngles.z), Mathf.RoundToInt(gear.transform.localRotation.eulerAngles.z)));
+	}
+
+	/// <summary>On a 10.24 x 7.68 view, a 1 x 1 box pinned to an edge keeps its other coordinate.</summary>
+	[Fact]
+	public void ScreenAnchorEdgesKeepTheOtherCoordinate()
+	{
+		Support.NewWorld();
+		Host.SetScreen(1024, 768);
+		var cam = Obj("Main Camera").AddComponent<Camera>();
+		cam.tag = "MainCamera";
+		cam.orthographicSize = 3.84f;
+		var type = typeof(Solbevel.ScreenAnchor).GetNestedType("AnchorPoint", BindingFlags.NonPublic);
+		var anchored = new List<Transform>();
+		foreach (var name in new[] { "Right", "Top", "Bottom" })
+		{
+			var go = Obj(name, null, 1, 2);
+			go.AddComponent<BoxCollider>();
+			Support.Set(go.AddComponent<Solbevel.ScreenAnchor>(), "_type", System.Enum.Parse(type, name));
+			anchored.Add(go.transform);
+		}
+		Host.Run(0.1f);
+		var expected = new[] { new Vector2(4.42f, 2), new Vector2(1, 3.14f), new Vector2(1, -3.14f) };
+		for (var i = 0; i < 3; i++)
+		{
+			Assert.Equal(expected[i].x, anchored[i].position.x, 3);
+			Assert.Equal(expected[i].y, anchored[i].position.y, 3);
+		}
+	}
+
+	/// <summary>A build config without the retina key still picks the platform: 2x on a large screen.</summary>
+	[Fact]
+	public void PlatformSwitcherWithoutRetinaKey()
+	{
+		Support.NewWorld();
+		Host.SetScreen(2048, 1536);
+		var parameters = BuildConfigLoader.LoadConfiguration().Parameters;
+		var retina = parameters["tk2d.withoutRetina"];
+		parameters.Remove("tk2d.withoutRetina");
+		try
+		{
+			Obj("Platform").AddComponent<tk2dPlatformSwitcher>();
+			Assert.Equal("2x", tk2dSystem.CurrentPlatform);
+		}
+		finally
+		{
+			parameters["tk2d.withoutRetina"] = retina;
+		}
 	}
 
 	[Fact]
@@ -195,6 +263,20 @@ public class NavigationWidgetsTests
 		log.Clear();
 		messenger.Send("m", null, 1);
 		Assert.Equal(new[] { "first", "late" }, log);
+
+		log.Clear();
+		messenger.Subscribe("outer", m =>
+		{
+			messenger.Subscribe("inner", x => log.Add("inner"));
+			messenger.Send("other");
+		});
+		messenger.Send("outer");
+		messenger.Send("inner");
+		messenger.Subscribe("boom", m => throw new System.FormatException());
+		Assert.Throws<System.FormatException>(() => messenger.Send("boom"));
+		messenger.Subscribe("after", m => log.Add("after"));
+		messenger.Send("after");
+		Assert.Equal(new[] { "inner", "after" }, log);
 	}
 
 	[Fact]

@@ -82,7 +82,7 @@ namespace AssetsCore
         {
             // With no big banners nothing is built and _movedObjs stays null, which every touch
             // handler checks first.
-            if (Marketplace.BigBanners == null)
+            if (Marketplace.BigBanners == null || Marketplace.BigBanners.Count == 0)
             {
                 return;
             }
@@ -105,8 +105,8 @@ namespace AssetsCore
             int bannersCount = Marketplace.BigBanners.Count;
             var banners = new System.Collections.Generic.List<Banner>(Marketplace.BigBanners);
             // Repeats the full list until there are at least 8 objects, so spares exist beyond the
-            // view for wrapping. For example, 3 banners give 9 objects. With no banners the count
-            // never grows.
+            // view for wrapping. For example, 3 banners give 9 objects. UpdateApps builds nothing
+            // without banners, as the count would never grow.
             while (bannersCount < 8)
             {
                 banners.AddRange(Marketplace.BigBanners);

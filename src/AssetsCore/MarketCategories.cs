@@ -76,7 +76,7 @@ namespace AssetsCore
                 // offset is the running depth below the root; each header is centred half its
                 // height below it.
                 go.transform.localPosition = new Vector3(0f, -(offset + go.GetComponent<Renderer>().bounds.extents.y), 0f);
-                offset += go.GetComponent<Renderer>().bounds.extents.y;
+                offset += go.GetComponent<Renderer>().bounds.size.y;
                 offset += _categorySpacing / 2;
 
                 var banners = category.Banners;

@@ -52,9 +52,9 @@ namespace AssetsCore
 					yield break;
 				}
 
-				// Drops by one frame's delta each pass, even when the pass also waits 0.15 seconds
-				// below.
-				time -= Time.deltaTime;
+				// Drops by the time each pass waits below: 0.15 seconds with startDownload, else one
+				// frame.
+				time -= startDownload != null ? 0.15f : Time.deltaTime;
 				
 				if (startDownload != null)
 				{

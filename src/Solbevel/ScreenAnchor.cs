@@ -125,7 +125,13 @@ namespace Solbevel
 					screenPos = new Vector3(-width + extent.x + _margin, screenPos.y);
 					break;
 				case AnchorPoint.Right:
-					screenPos = new Vector3(width - extent.x - _margin, 0);
+					screenPos = new Vector3(width - extent.x - _margin, screenPos.y);
+					break;
+				case AnchorPoint.Top:
+					screenPos = new Vector3(screenPos.x, height - extent.y - _margin);
+					break;
+				case AnchorPoint.Bottom:
+					screenPos = new Vector3(screenPos.x, -height + extent.y + _margin);
 					break;
 			}
 
