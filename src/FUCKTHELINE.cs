@@ -62,12 +62,12 @@ public class FUCKTHELINE : MonoBehaviour
 		
 						if(DrawDebugLines)
 						{
-							Debug.DrawLine(Points[i].position, Points[i].position + Vector3.ClampMagnitude(perv, -Interpolate), Color.red);
-							Debug.DrawLine(Points[i].position, Points[i].position + Vector3.ClampMagnitude(next, -Interpolate), Color.red);
+							Debug.DrawLine(Points[i].position, Points[i].position - Vector3.ClampMagnitude(perv, Interpolate), Color.red);
+							Debug.DrawLine(Points[i].position, Points[i].position - Vector3.ClampMagnitude(next, Interpolate), Color.red);
 						}
 						
-						_interpolatedPoints.Add(Points[i].position + Vector3.ClampMagnitude(perv, -Interpolate));
-						_interpolatedPoints.Add(Points[i].position + Vector3.ClampMagnitude(next, -Interpolate));
+						_interpolatedPoints.Add(Points[i].position - Vector3.ClampMagnitude(perv, Interpolate));
+						_interpolatedPoints.Add(Points[i].position - Vector3.ClampMagnitude(next, Interpolate));
 					}
 				}
 				else
@@ -96,21 +96,25 @@ public class FUCKTHELINE : MonoBehaviour
 			Vector3 prevPos = vertexPosA;
 			Vector3 currPos = vertexPosB;
 			
-			for (int seg = 1; seg < numSegments; seg++) 
+			for (int seg = 1; seg <= numSegments; seg++) 
 			{
 				// currPos lies seg/numSegments of the way from A to B. For example, distance 1 and
-				// SegmentSize 0.2 give numSegments 5 and points at 0.2, 0.4, 0.6 and 0.8.
+				// SegmentSize 0.2 give numSegments 5 and points at 0.2, 0.4, 0.6, 0.8 and 1; the last
+				// one, where tween has no finite value, is B itself.
 				float tween = (SegmentSize * seg) / ((numSegments * SegmentSize) - (SegmentSize * seg));
 				
 				currPos.x = (vertexPosA.x + (tween * vertexPosB.x)) / (1 + tween);
 				currPos.y = (vertexPosA.y + (tween * vertexPosB.y)) / (1 + tween);
 				currPos.z = (vertexPosA.z + (tween * vertexPosB.z)) / (1 + tween);		
+				if(seg == numSegments)
+					currPos = vertexPosB;
 				
 				float halfLineWidth = LineWidth / 2f;
 				
-				Vector3 normzal = Vector3.Cross(vertexPosA, vertexPosB);
+				// The map lies in the XY plane and is seen along +z, so the default normal faces the camera.
+				Vector3 normzal = Vector3.back;
 				
-				// A nonzero FixedNormal overrides the computed normal; the width is laid
+				// A nonzero FixedNormal overrides the default normal; the width is laid
 				// perpendicular to it and to the step direction.
 				if(FixedNormal != Vector3.zero)
 					normzal = FixedNormal;
@@ -154,7 +158,9 @@ public class FUCKTHELINE : MonoBehaviour
 				_triangles.Add(_vertices.Count - 3);
 				_triangles.Add(_vertices.Count - 1);
 				
-				Mesh _newMesh = new Mesh();
+				// One mesh per line, made on the first build and cleared and refilled after.
+				if(_newMesh == null)
+					_newMesh = new Mesh();
 				
 				_newMesh.name = "Way";
 				
@@ -196,6 +202,7 @@ public class FUCKTHELINE : MonoBehaviour
 	List<Vector3> _vertices;
 	List<Vector2> _uvs;
 	List<int> _triangles;
+	Mesh _newMesh;
 	
 	public bool DrawDebugLines;
 }

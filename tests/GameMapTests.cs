@@ -231,4 +231,27 @@ public class GameMapTests
 		Host.Run(2);
 		Assert.Equal(GameObject.Find("g2").transform.position, GameObject.Find("Marker").transform.position);
 	}
+
+	[Fact]
+	public void RoadLineRunsToItsEndWithItsWidthCutsACornerTowardANearNeighbourAndKeepsOneMesh()
+	{
+		Support.NewWorld();
+		var filter = Obj("Road").AddComponent<MeshFilter>();
+		var line = filter.gameObject.AddComponent<FUCKTHELINE>();
+		Transform At(float x, float y)
+		{
+			var point = Obj("P").transform;
+			point.position = new Vector3(x, y, 0);
+			return point;
+		}
+		line.Points = new[] { At(0, 0), At(1, 0) };
+		line.Build();
+		var mesh = filter.mesh;
+		Assert.Equal((1, 0.1), (System.Math.Round(mesh.bounds.max.x, 3), System.Math.Round(mesh.bounds.size.y, 3)));
+
+		line.Points = new[] { At(0, 0), At(0.5f, 0), At(0.5f, 3) };
+		line.Build();
+		Assert.Same(mesh, filter.mesh);
+		Assert.InRange(mesh.bounds.max.x, 0.5f, 0.6f);
+	}
 }

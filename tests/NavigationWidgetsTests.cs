@@ -160,16 +160,16 @@ public class NavigationWidgetsTests
 		line.FixedNormal = Vector3.forward;
 		line.Points = new[] { Obj("P0").transform, Obj("P1", null, 1).transform };
 		Host.Frame();
-		Assert.Equal((12, 18), (filter.mesh.vertices.Length, filter.mesh.triangles.Length));
+		Assert.Equal((16, 24), (filter.mesh.vertices.Length, filter.mesh.triangles.Length));
 
 		line.Points[1].position = new Vector3(2, 0, 0);
 		Host.Frame();
-		Assert.Equal(28, filter.mesh.vertices.Length);
+		Assert.Equal(32, filter.mesh.vertices.Length);
 
 		line.Interpolate = 0;
 		line.Points = new[] { line.Points[0], Obj("P1", null, 1).transform, Obj("P2", null, 1, 1).transform };
 		Host.Frame();
-		Assert.Equal(24, filter.mesh.vertices.Length);
+		Assert.Equal(32, filter.mesh.vertices.Length);
 	}
 
 	[Fact]
