@@ -189,27 +189,33 @@ public class TrainmanController : MonoBehaviour
             if (hit.gameObject.name == "BrickWall" && Bricks != null)
             {  
                 Bricks.emissionRate = 40f;
-                Car.emissionRate = 20f;
+                if (Car != null)
+                    Car.emissionRate = 20f;
             }
 
             if (hit.gameObject.name == "Wood" && Wood != null)
             {  
                 Wood.emissionRate = 40f;
-                Car.emissionRate = 20f;
+                if (Car != null)
+                    Car.emissionRate = 20f;
             }
 
             if (hit.gameObject.name == "Concrete" && Concrete != null)
             {  
                 Concrete.emissionRate = 40f;
-                Car.emissionRate = 20f;
+                if (Car != null)
+                    Car.emissionRate = 20f;
             }
 
             if (hit.gameObject.name == "Car" && Car != null)
             {  
                 Car.emissionRate = 20f;
-                Nuts.emissionRate = 20f;
-                Bolts.emissionRate = 20f;
-                Springs.emissionRate = 20f;
+                if (Nuts != null)
+                    Nuts.emissionRate = 20f;
+                if (Bolts != null)
+                    Bolts.emissionRate = 20f;
+                if (Springs != null)
+                    Springs.emissionRate = 20f;
             }
         }
 

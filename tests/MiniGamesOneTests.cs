@@ -96,6 +96,20 @@ public class MiniGamesOneTests
 		Assert.Equal(new[] { false, false, target > 0 }, pickups.ConvertAll(it => it.activeSelf));
 	}
 
+	[Fact]
+	public void FlappyCarObstacleBurstsTheDebrisThatIsAssigned()
+	{
+		Support.NewWorld();
+		var man = new GameObject("Trainman", typeof(Rigidbody), typeof(BoxCollider));
+		man.GetComponent<Rigidbody>().useGravity = false;
+		var arcady = man.AddComponent<TrainmanController>();
+		arcady.Car = Add<ParticleSystem>("Car", man);
+		arcady.Bolts = Add<ParticleSystem>("Bolts", man);
+		new GameObject("Car", typeof(BoxCollider)).layer = 31;
+		Host.Frame();
+		Assert.Equal((20f, 20f), (arcady.Car.emissionRate, arcady.Bolts.emissionRate));
+	}
+
 	[Theory]
 	[InlineData("memory", 2)]
 	[InlineData("logic", 4)]
