@@ -67,9 +67,9 @@ public class PaintGame : AbstractGame
 			// not rescale the picture a second time.
 			if (_blockScrollValueChanged)
 				return;
-			// Maps the scrollbar's 0..1 onto scale as (value + 0.4) * 3; for example 0.5 gives
-			// 2.7. Any value up to 0.001 gives 0, and the Max below raises that to scale 1.
-			var val = value > 0.001f ? ((value + 0.4f) / 0.01f) * 0.03f : 0;
+			// Maps the scrollbar's 0..1 onto scale 1..3 as 1 + value * 2, as the pinch handlers do;
+			// 0.5 gives 2. Any value up to 0.001 gives 0, and the Max below raises that to scale 1.
+			var val = value > 0.001f ? 1 + value * 2 : 0;
 			transform.localScale = new Vector3(Mathf.Max(val, 1), Mathf.Max(val, 1), 1);
 			// Re-clamps the last touch point against the new scale and snaps to it instead of
 			// easing in Update.
@@ -650,8 +650,6 @@ public class PaintGame : AbstractGame
 			best.SetTexture(_best);
 		best.GetComponent<BoxCollider>().enabled = false;
 
-		_locked = false;
-
 		var sw = new Stopwatch();
 		sw.Start();
 		var builder = new RegionBuilder();
@@ -670,6 +668,8 @@ public class PaintGame : AbstractGame
 		// Forwards the builder's yields so it runs inside this coroutine.
 		while (coroutine.MoveNext())
 			yield return coroutine.Current;
+		// Taps stay locked until the regions exist.
+		_locked = false;
 		_preloader.SetActive(false);
 		if (!_firstStart)
 			Invoke("Preview", 1f);
