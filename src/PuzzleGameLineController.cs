@@ -245,6 +245,8 @@ public class PuzzleGameLineController : MonoBehaviour
 					else
 					{
 						_appended = Number - 1;
+
+						lines[Number - 1].GetComponent<PuzzleGameLineController>()._appended = Number - 1;
 					}
 					
 				}
@@ -457,6 +459,8 @@ public class PuzzleGameLineController : MonoBehaviour
 					game.Complete();
 				}
 				_complete = true;
+				// Update stops calling Finish now, so the last step lands on the whole offset.
+				gameObject.GetComponent<MeshRenderer>().material.SetTextureOffset("_MainTex", new Vector2(Mathf.RoundToInt(offset.x), 0));
 			}
 
 		}
