@@ -52,7 +52,8 @@ public class FlappyGame : AbstractGame
         Numbers.LastCalled = 0;
         Bar.SetValue(0.00f);
 
-        // Uses 128 pixels per unit.
+        // Uses 128 pixels per unit. The previous round's sprite was made here too.
+        Destroy(sprite);
         sprite = Sprite.Create(Texture, new Rect(0, 0, Texture.width, Texture.height), new Vector2(0.5f, 0.5f), 128);
         Bar.SetSprite(sprite);
         if (Button)

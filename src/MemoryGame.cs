@@ -104,6 +104,7 @@ public class MemoryGame : AbstractGame
 			var www = new WWW((string)it);
 			yield return www;
 			textures.Add(www.texture);
+			www.Dispose();
 		}
 
 		Init(textures);

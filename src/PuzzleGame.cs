@@ -26,6 +26,7 @@ public class PuzzleGame : AbstractGame {
 		size = ((int)_model ["size"]);
 		_win = false;
 		mat.mainTexture = www.texture;
+		www.Dispose ();
 		Create ();
 	}
 	private void Create() {
@@ -133,6 +134,13 @@ public class PuzzleGame : AbstractGame {
 
 	private void Clear()
 	{
+		// Each quad's mesh and material were made in Create, so they go with the quads.
+		if(Quads != null){
+			foreach(var q in Quads){
+				Destroy(q.GetComponent<MeshFilter>().sharedMesh);
+				Destroy(q.GetComponent<MeshRenderer>().sharedMaterial);
+			}
+		}
 		// Destroy is deferred, so the old grid stays in place until the end of the frame.
 		var i = this.transform.childCount;
 		while(--i >= 0){

@@ -15,7 +15,9 @@ public class PuzzleRotatorGame : AbstractGame
 		WWW www = new WWW((string)this._model["texture"]);
 		yield return www;
 		_win = false;
+		Destroy(_texture);
 		_texture = www.texture as Texture2D;
+		www.Dispose();
 
 		Create();
 	}
@@ -175,6 +177,17 @@ public class PuzzleRotatorGame : AbstractGame
 
 	void Clear()
 	{
+		// The strips' meshes and materials were made in Create, so they go with the strips.
+		if (Lines != null)
+		{
+			foreach (var line in Lines)
+			{
+				Destroy(line.GetComponent<MeshFilter>().sharedMesh);
+				Destroy(line.GetComponent<MeshRenderer>().sharedMaterial);
+				Destroy(line.GetComponent<PuzzleGameLineController>().overlay.GetComponent<MeshFilter>().sharedMesh);
+			}
+		}
+
 		var tmp = transform.childCount;
 
 		while (--tmp >= 0)

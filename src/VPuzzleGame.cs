@@ -78,7 +78,7 @@ public class VPuzzleGame : AbstractGame
 
     void OnTouchDown(Gesture gesture)
     {
-        if (_currentIndex < 0 || _currentIndex < 0)
+        if (_currentIndex < 0 || gesture.fingerIndex != 0)
             return;
 
         // While dragged, the strip sits one unit in front of the puzzle plane.
@@ -88,7 +88,7 @@ public class VPuzzleGame : AbstractGame
 
     void OnTouchUp(Gesture gesture)
     {
-        if (_currentIndex < 0 || _currentIndex < 0)
+        if (_currentIndex < 0 || gesture.fingerIndex != 0)
             return;     
 
         var go = _current[_currentIndex];
@@ -192,6 +192,7 @@ public class VPuzzleGame : AbstractGame
         yield return www;
 
         _material.mainTexture = www.texture;
+        www.Dispose();
 
         Create();
     }
@@ -379,6 +380,17 @@ public class VPuzzleGame : AbstractGame
 
     private void Clean()
     {
+        // The strips' meshes and materials were made in Create, so they go with their strips.
+        if (_final != null)
+        {
+            foreach (var go in _final)
+            {
+                Destroy(go.GetComponent<MeshFilter>().sharedMesh);
+                Destroy(go.GetComponent<MeshRenderer>().sharedMaterial);
+                Destroy(FsmUtility.FindChild(go, "overlay", true).GetComponent<MeshFilter>().sharedMesh);
+            }
+        }
+
         for (int i = transform.childCount; --i >= 0; )
         {
             // Destroy is deferred to the end of the frame, so old children still exist while the

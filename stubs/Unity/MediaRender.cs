@@ -122,6 +122,8 @@ namespace UnityEngine
 	{
 		public Mesh mesh { get; set; }
 
+		public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
+
 		protected internal override string HostDescribe() => mesh != null ? "Mesh '" + mesh.name + "' " + mesh.vertices.Length + " vertices" : null;
 	}
 
