@@ -4,7 +4,7 @@ using UnityEngine;
 public static partial class Scenes
 {
 	/// <summary>
-	/// "GameMap/CartoonPanel" (hidden; its button's `call` is SetActive True): СartoonPart over a PageScroll with one
+	/// "GameMap/CartoonPanel" (hidden; its button's `call` is SetActive True): CartoonPart over a PageScroll with one
 	/// "Navigation" dot per chapter, reloaded on enable; the page prefab holds Cartoons, five CartoonControl tiles, the
 	/// lock, the two tickets and the download button. A CartoonCarousel of three slides beside it.
 	/// </summary>
@@ -21,7 +21,7 @@ public static partial class Scenes
 			Obj("On", Obj("Dot" + i, dots, i * 0.3f, 0)).AddComponent<MeshRenderer>().enabled = false;
 		}
 
-		var part = panel.AddComponent<СartoonPart>();
+		var part = panel.AddComponent<CartoonPart>();
 		Program.Set(part, "_pagePrefab", CartoonPage());
 		Program.Set(part, "_scroll", scroll);
 		Program.Set(part, "_pageNumber", Add<TextMesh>("PageNumber", panel, 0, 2.5f));

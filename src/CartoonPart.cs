@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// Builds one page per chapter inside the scroll view and tracks which page is current.
 /// </summary>
-public class СartoonPart : MonoBehaviour
+public class CartoonPart : MonoBehaviour
 {
     [SerializeField]
     private GameObject _pagePrefab;
