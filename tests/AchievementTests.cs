@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 9: AchievementManager loading a chapter's achievements with their pictures and sounds, counting actions,
+/// AchievementManager loading a chapter's achievements with their pictures and sounds, counting actions,
 /// completing and saving; ClearData clearing.
 /// </summary>
 public class AchievementTests

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 8: CartoonManager's list built from the chapters' models when the load phase completes, playback from a file or
+/// CartoonManager's list built from the chapters' models when the load phase completes, playback from a file or
 /// the streaming service, and the thumbnail cache.
 /// </summary>
 public class CartoonTests

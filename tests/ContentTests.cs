@@ -11,7 +11,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Issue 4: the update screen unpacks, downloads and loads chapters; the rules of unpack, download and delete.
+/// The update screen unpacks, downloads and loads chapters; the rules of unpack, download and delete.
 /// Content: in1 bundled (included), p3/p4/p5 paid; the server has p3's archive, none for p4, a broken one for p5.
 /// </summary>
 public class ContentTests
@@ -139,7 +139,7 @@ public class ContentTests
 		Assert.Equal("local", File.ReadAllText(background));
 	}
 
-	/// <summary>Issue 17: with the server sending 250 bytes a second, a replaced archive is still arriving after the
+	/// <summary>With the server sending 250 bytes a second, a replaced archive is still arriving after the
 	/// check's two seconds, so it is flagged; opening the chapter downloads it again.</summary>
 	[Fact]
 	public void ChangedArchiveStillArrivingAfterTwoSecondsIsFlaggedAndDownloadedAgain()

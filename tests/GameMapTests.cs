@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Issue 5: the game map (GameManager, stages, factory, final screen, marker) built as the example's GameMap holds it.
+/// The game map (GameManager, stages, factory, final screen, marker) built as the example's GameMap holds it.
 /// </summary>
 public class GameMapTests
 {

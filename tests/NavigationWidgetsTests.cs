@@ -14,7 +14,7 @@ using UnityEngine.UI;
 using Xunit;
 using Button = AssetsCore.Button;
 
-/// <summary>Issue 13: scene navigation, widgets and utilities, wired as the example's scenes wire them.</summary>
+/// <summary>Scene navigation, widgets and utilities, wired as the example's scenes wire them.</summary>
 public class NavigationWidgetsTests
 {
 	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;

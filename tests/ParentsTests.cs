@@ -170,7 +170,7 @@ public class ParentsTests
 		Assert.Equal(new byte[] { 0x89, 0x50 }, parts["png"]);
 	}
 
-	/// <summary>Issue 18: the splash starts the marketplace load, so the session's first high rating has its URL.</summary>
+	/// <summary>The splash starts the marketplace load, so the session's first high rating has its URL.</summary>
 	[Fact]
 	public void FirstHighRatingOfTheSessionOpensTheMarketsRatingUrl()
 	{

@@ -7,10 +7,10 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 7: the puzzle (rotating tiles), the puzzle rotator (sliding strips) and the vertical strip puzzle, each played
+/// The puzzle (rotating tiles), the puzzle rotator (sliding strips) and the vertical strip puzzle, each played
 /// to its win on a chapter of its own, as the example's scenes and the map's factory hold them.
 /// </summary>
-public class MiniGamesTwoTests
+public class PuzzleTests
 {
 	const string Png32x16 = "iVBORw0KGgoAAAANSUhEUgAAACAAAAAQCAIAAAD4YuoOAAAAHUlEQVR42mM4YWNDU8QwasGoBaMWjFowasFQsAAAj8uAH1lEQkQAAAAASUVORK5CYII=";
 	const string Png48x32 = "iVBORw0KGgoAAAANSUhEUgAAADAAAAAgCAIAAADbtmxLAAAAMElEQVR42u3OQQkAAAgEsAt2/TGWLcTHYAGWaV+JkJCQkJCQkJCQkJCQkJCQkNClBVYRgGpy0/A7AAAAAElFTkSuQmCC";

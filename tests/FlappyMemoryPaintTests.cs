@@ -11,9 +11,9 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Issue 6: flappy, memory (pairs and logic) and paint played to their wins, wired as the example's scenes hold them.
+/// Flappy, memory (pairs and logic) and paint played to their wins, wired as the example's scenes hold them.
 /// </summary>
-public class MiniGamesOneTests
+public class FlappyMemoryPaintTests
 {
 	static GameObject Child(string name, GameObject parent, float y = 0)
 	{
