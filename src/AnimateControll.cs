@@ -26,7 +26,7 @@ public class AnimateControll : MonoBehaviour
 
         // Static, so the next scene enabled leaves this one visible until its DisablePrevious
         // hides it.
-        Previous = transform.gameObject;
+        Previous = gameObject;
     }
 
     public void DisablePrevious()

@@ -41,14 +41,14 @@ public class CarouselButtons : MonoBehaviour
         }
     }
 
-    public void CircleClick(bool that)
+    public void CircleClick(bool twoSteps)
     {
         // Clicks during a spin are ignored.
         if (_switchOn) return;
 
         int multiply = 1;
         // true turns two steps, e.g. 240 degrees with the default angle.
-        if (that) multiply = 2;
+        if (twoSteps) multiply = 2;
 
         Disaster(false);
 

@@ -36,7 +36,7 @@ public class EventCallerGlobalListener : MonoBehaviour
 		if (caller == null)
 		{
 			if (Debug.isDebugBuild)
-				Debug.LogError("There is NotConvertedAttribute EventCaller component attached to Global Listener game object");
+				Debug.LogError("There is no EventCaller component attached to Global Listener game object");
 			return;
 		}
 		
@@ -49,7 +49,7 @@ public class EventCallerGlobalListener : MonoBehaviour
 		if (caller == null)
 		{
 			if (Debug.isDebugBuild)
-				Debug.LogError("There is NotConvertedAttribute EventCaller component attached to Global Listener game object");
+				Debug.LogError("There is no EventCaller component attached to Global Listener game object");
 			return;
 		}
 		

@@ -84,10 +84,10 @@ public class FUCKTHELINE : MonoBehaviour
 			}
 		}
 		
-		for (int i = 0; i < _interpolatedPoints.ToArray().Length - 1; i++) 
+		for (int i = 0; i < _interpolatedPoints.Count - 1; i++) 
 		{			
-			Vector3 vertexPosA = _interpolatedPoints.ToArray()[i];
-			Vector3 vertexPosB = _interpolatedPoints.ToArray()[i + 1];
+			Vector3 vertexPosA = _interpolatedPoints[i];
+			Vector3 vertexPosB = _interpolatedPoints[i + 1];
 			
 			float distance = Vector3.Distance(vertexPosA, vertexPosB);
 			

@@ -6,9 +6,9 @@ public class HelpToFuckTheLineForever : MonoBehaviour
 	void Update () 
 	{
 		// Rebuilds the mesh every frame, so moved waypoints show at once.
-		var fuckme = GetComponent<FUCKTHELINE>();
+		var line = GetComponent<FUCKTHELINE>();
 
-		if (fuckme)
-			fuckme.Build();
+		if (line)
+			line.Build();
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.Events;
 using System.Collections.Generic;
@@ -200,11 +199,10 @@ public class PageScroll : MonoBehaviour
 			return;
 
 		var pos = gesture.GetTouchToWorldPoint(0);
-		var start = _touchPos;
 
 		// _touchPos is set only at drag start, so this is the whole drag displacement divided by
 		// gesture.deltaTime.
-		var speed = (pos - start) / gesture.deltaTime;
+		var speed = (pos - _touchPos) / gesture.deltaTime;
 		// A MaxSpeed of zero or below disables the clamp.
 		if (MaxSpeed > 0)
 		{
@@ -222,7 +220,7 @@ public class PageScroll : MonoBehaviour
 		if (!string.IsNullOrEmpty(LeftStartName) && !string.IsNullOrEmpty(RightStartName))
 		foreach (var it in Pages)
 		{
-			var anim = it.GameObject.transform.GetComponent<Animator>();
+			var anim = it.GameObject.GetComponent<Animator>();
 			if (anim != null)
 			{
 				// Both triggers are reset so only one direction fires; a speed of exactly zero

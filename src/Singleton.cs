@@ -44,13 +44,13 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 	{
 		if (_instance == null)
 		{
-			GameObject targetComponent = new GameObject();
-			targetComponent.hideFlags = HideFlags.HideAndDontSave;
-			_instance = targetComponent.AddComponent<T>();
+			GameObject instanceObject = new GameObject();
+			instanceObject.hideFlags = HideFlags.HideAndDontSave;
+			_instance = instanceObject.AddComponent<T>();
 
-			targetComponent.name = typeof(T).Name;
+			instanceObject.name = typeof(T).Name;
 
-			DontDestroyOnLoad(targetComponent);
+			DontDestroyOnLoad(instanceObject);
 		}
 		
 		return _instance;

@@ -58,7 +58,7 @@ public class TrainmanStartpoint : MonoBehaviour {
 	{
 		_animationStart = true;
 
-		_lastStageID = PlayerPrefs.GetString("LastStage" + FindObjectOfType<GameManager>()._chapterId.ToString());
+		_lastStageID = PlayerPrefs.GetString("LastStage" + FindObjectOfType<GameManager>()._chapterId);
 		if (_gameUnit == null) return;
 		// Both checks read the scale captured here, so a fractional x such as 0.4 or -0.4 ends at
 		// 1 and the marker is never left collapsed.
@@ -136,15 +136,15 @@ public class TrainmanStartpoint : MonoBehaviour {
 				try {
 					StartPosition = _complitedLevels [0].transform;
 				} catch (Exception) {
-					StartPosition = _wayPointObject.transform.GetChild(0).transform;
+					StartPosition = _wayPointObject.transform.GetChild(0);
 				}
 			}
 			_firstStart = false;
 		}
 
 		if (!StartPosition)
-			StartPosition = _wayPointObject.transform.GetChild(0).transform;
-		_reward = StartPosition.gameObject.transform;
+			StartPosition = _wayPointObject.transform.GetChild(0);
+		_reward = StartPosition;
 		_endPosition = StartPosition.localPosition;
 		_gameUnit.transform.localPosition = new Vector3(_endPosition.x, BackStagePosition.y, BackStagePosition.z);
 		Moving ();
@@ -166,26 +166,25 @@ public class TrainmanStartpoint : MonoBehaviour {
 		
 	}
 
-	public void Winner(bool param)
+	public void Winner(bool won)
 	{
-		_winner = param;
-		if (param)
+		_winner = won;
+		if (won)
 			NextStage = true;
 	}
 
 	/// <summary>
 	/// The marker dips 0.5 below the target in DownSpeed seconds and rises back in half that. With
-	/// 0.8, that is 0.8 s down and 0.4 s up. The Vector2 cast sets local z to 0.
+	/// 0.8, that is 0.8 s down and 0.4 s up. The Vector2 sets local z to 0.
 	/// </summary>
 	private void Moving ()
 	{
-		Transform obj = _gameUnit.transform;
-		obj.DOLocalMove ((Vector2)new Vector2(_endPosition.x, _endPosition.y - 0.5f),DownSpeed,false).OnComplete(BackStep);
+		_gameUnit.transform.DOLocalMove (new Vector2(_endPosition.x, _endPosition.y - 0.5f),DownSpeed,false).OnComplete(BackStep);
 	}
 
 	private void BackStep ()
 	{
-		_gameUnit.transform.DOLocalMove ((Vector2)new Vector2(_endPosition.x , _endPosition.y),DownSpeed/2,false).OnComplete(AutoMove);
+		_gameUnit.transform.DOLocalMove (new Vector2(_endPosition.x , _endPosition.y),DownSpeed/2,false).OnComplete(AutoMove);
 		if (FirstTimeGame)
 		{
 			if (FindObjectOfType<ICode.ICodeBehaviour>().stateMachine.GetVariable("WinTheMiniGame").GetValue().ToString() == "True")

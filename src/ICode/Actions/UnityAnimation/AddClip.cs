@@ -10,15 +10,12 @@ namespace ICode.Actions.UnityAnimation {
 		[Tooltip("New name.")]
 		[InspectorLabel("Name")]
 		public FsmString _name;
-		public AddClip()
-		{
-		}
 
 		public override void OnEnter()
 		{
 			base.OnEnter();
 			// The cast throws if clip holds an object that is not an AnimationClip.
-			this.animation.AddClip((UnityEngine.AnimationClip)this.clip.Value, this._name.Value);
+			animation.AddClip((UnityEngine.AnimationClip)clip.Value, _name.Value);
 		}
 	}
 }

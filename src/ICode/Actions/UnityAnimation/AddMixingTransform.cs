@@ -13,16 +13,13 @@ namespace ICode.Actions.UnityAnimation {
 
 		[DefaultValue(true), Tooltip("If recursive is true all children of the mix transform will also be animated.")]
 		public FsmBool recursive;
-		public AddMixingTransform()
-		{
-		}
 
 		public override void OnEnter()
 		{
 			base.OnEnter();
 			// _name must name a clip already on the animation and mix must hold a game object, or
 			// this throws. With recursive, mix's children are animated too.
-			this.animation[this._name.Value].AddMixingTransform(this.mix.Value.transform, this.recursive.Value);
+			animation[_name.Value].AddMixingTransform(mix.Value.transform, recursive.Value);
 		}
 	}
 }

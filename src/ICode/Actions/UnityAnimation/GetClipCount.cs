@@ -8,25 +8,22 @@ namespace ICode.Actions.UnityAnimation {
 
 		[Tooltip("Execute the action every frame.")]
 		public bool everyFrame;
-		public GetClipCount()
-		{
-		}
 
 		public override void OnEnter()
 		{
 			base.OnEnter();
 			// Stores the count once on enter. Without everyFrame the action finishes here;
 			// otherwise OnUpdate refreshes it each frame.
-			this.store.Value = this.animation.GetClipCount();
-			if (!this.everyFrame)
+			store.Value = animation.GetClipCount();
+			if (!everyFrame)
 			{
-				this.Finish();
+				Finish();
 			}
 		}
 
 		public override void OnUpdate()
 		{
-			this.store.Value = this.animation.GetClipCount();
+			store.Value = animation.GetClipCount();
 		}
 	}
 }
