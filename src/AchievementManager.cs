@@ -91,7 +91,7 @@ public class AchievementManager : MonoBehaviour
             var www = new WWW(dir + "Model.json");
             yield return www;
             var root = JsonMapper.ToObject(www.text);
-            foreach (JsonData aData in (IEnumerable)root["achievements"])
+            foreach (JsonData aData in root["achievements"])
             {
                 var achievement = new Achievement();
                 achievement.chapterId = chapter.id;
@@ -143,7 +143,7 @@ public class AchievementManager : MonoBehaviour
                 {
                     // The clip is kept only when the download has no error; otherwise Clip stays
                     // null and Reward.Play stays silent.
-                    yield return StartCoroutine(AssetsCore.WWWUtil.Wait(soundWWW, 1f, null, null));
+                    yield return StartCoroutine(AssetsCore.WWWUtil.Wait(soundWWW));
                 }
                 if (string.IsNullOrEmpty(soundWWW.error))
                 {

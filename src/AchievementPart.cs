@@ -32,13 +32,13 @@ public class AchievementPart : MonoBehaviour
     /// <summary>
     /// Every page is deactivated, and only the page now shown is marked current.
     /// </summary>
-    private void ScrollOnOnChange(GameObject gameObject)
+    private void ScrollOnOnChange(GameObject page)
     {
         foreach (var it in pages)
         {
             var cmp = it.GetComponentInChildren<Rewards>();
             cmp.Deactivate();
-            cmp.IsCurrent = it == gameObject;
+            cmp.IsCurrent = it == page;
         }
     }
 

@@ -173,8 +173,7 @@ public class CartoonCarousel : MonoBehaviour
             return;
 
         var nowTouch = gesture.GetTouchToWorldPoint(0);
-        var oldTouch = _touchPos;
-        var speed = (nowTouch - oldTouch) / gesture.deltaTime;
+        var speed = (nowTouch - _touchPos) / gesture.deltaTime;
         speed.y = 0;
         // A SpeedToInvoke of 0 or less turns OnSpeed off.
         if (SpeedToInvoke > 0 && Mathf.Abs(speed.x) >= SpeedToInvoke)
@@ -184,7 +183,7 @@ public class CartoonCarousel : MonoBehaviour
 
         _status = Status.Normal;
 
-        var mmin = float.MaxValue;
+        var minDistance = float.MaxValue;
         int currectPage = 0;
         for (int i = 0; i < Pages.Count; ++i)
         {
@@ -192,9 +191,9 @@ public class CartoonCarousel : MonoBehaviour
             // Picks the page nearest the origin after 0.1 s of projected speed, so a flick lands
             // further along. Speed -50 shifts each page by -5.
             var mag = (page.GameObject.transform.localPosition + speed * 0.1f).magnitude;
-            if (mag < mmin)
+            if (mag < minDistance)
             {
-                mmin = mag;
+                minDistance = mag;
                 currectPage = i;
             }
         }

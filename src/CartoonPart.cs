@@ -47,20 +47,20 @@ public class CartoonPart : MonoBehaviour
         gameObject.transform.GetChild(0).gameObject.SetActive(false);
     }
 
-    private void ScrollOnOnChange(GameObject gameObject)
+    private void ScrollOnOnChange(GameObject page)
     {
         foreach (GameObject go in pages)
         {
             Cartoons cartoon = go.GetComponentInChildren<Cartoons>();
             cartoon.Deactivate();
             // Every page is deactivated, then only the page now in view accepts taps.
-            cartoon.IsCurrent = go == gameObject;
+            cartoon.IsCurrent = go == page;
         }
 
         // The label assumes five cartoons per page. With 4 pages and the second shown, it reads
         // "10 / 20".
         int i = pages.Count * 5;
-        int j = (pages.IndexOf(gameObject) + 1) * 5;
+        int j = (pages.IndexOf(page) + 1) * 5;
         _pageNumber.text = j + " / " + i;
     }
 
@@ -81,7 +81,7 @@ public class CartoonPart : MonoBehaviour
         pages.Clear();
 
         Vector3 size = new Vector3(_offset, _offset);
-        int lastUpdateChapter = -1;
+        int lastUpdatePage = -1;
 
         foreach (Chapter chapter in new List<Chapter>(ChapterManager.Chapters))
         {
@@ -106,7 +106,7 @@ public class CartoonPart : MonoBehaviour
             
             if(ChapterManager.LastUpdateChapter == chapter.id)
             {
-                lastUpdateChapter = pages.Count - 1;
+                lastUpdatePage = pages.Count - 1;
             }
         }
 
@@ -115,9 +115,9 @@ public class CartoonPart : MonoBehaviour
         // The marker is consumed on the first reload.
         ChapterManager.LastUpdateChapter = null;
         // Index 0 is already the first page, so only later pages are scrolled to, with a delay.
-        if(lastUpdateChapter > 0)
+        if(lastUpdatePage > 0)
         {
-            CoroutineUtil.Invoke(() => { _scroll.CurrectPageId = lastUpdateChapter; }, 3);
+            CoroutineUtil.Invoke(() => { _scroll.CurrectPageId = lastUpdatePage; }, 3);
         }       
     }
 }

@@ -198,7 +198,7 @@ public class ChapterManager : MonoBehaviour
 		}
 		else
 		{
-		    Unpack("main", true);
+		    Unpack("main");
             callbackMainData(null);
 		}
 	}
@@ -240,7 +240,7 @@ public class ChapterManager : MonoBehaviour
 				var chapterUrl = string.Format(CHAPTER_URL, _config.Version, chapter.alias);
 				string status = string.Empty;
 				CurrentDownloadChapter = chapter;
-				var job = DownloadData(chapterUrl, path, s => { status = s; }, false);
+				var job = DownloadData(chapterUrl, path, s => { status = s; });
 				while (job.MoveNext()) yield return null;
 				if (!string.IsNullOrEmpty(status))
 				{
@@ -265,7 +265,7 @@ public class ChapterManager : MonoBehaviour
 		Progress = null;
 		CurrentDownloadChapter = null;
 
-			Unpack("chapters", true);
+			Unpack("chapters");
 
             OnPreLoadPhase();
 
@@ -375,9 +375,9 @@ public class ChapterManager : MonoBehaviour
 			}
 		}
 
-		string erp = Application.streamingAssetsPath + "/" + tag + ".zip";
+		string archivePath = Application.streamingAssetsPath + "/" + tag + ".zip";
 
-		WWW www = new WWW(erp);
+		WWW www = new WWW(archivePath);
 		// Blocks until the bundled archive has been read completely, so the unpack finishes within
 		// this call.
 		while (!www.isDone)
@@ -602,7 +602,7 @@ public class ChapterManager : MonoBehaviour
 				    }
 				    catch (Exception e)
 				    {
-				        if (UnityEngine.Debug.isDebugBuild) Debug.Log(e);
+				        if (Debug.isDebugBuild) Debug.Log(e);
                     }
 				}
 
@@ -668,8 +668,7 @@ public class ChapterManager : MonoBehaviour
 
 	public static void CheckUpdate()
 	{
-		var url = MAIN_URL;
-		CoroutineUtil.Start(DoCheck(url, () => PlayerPrefs.SetInt("update", 1)));
+		CoroutineUtil.Start(DoCheck(MAIN_URL, () => PlayerPrefs.SetInt("update", 1)));
 
 		foreach (Chapter chapter in Chapters)
 		{
@@ -695,10 +694,10 @@ public class ChapterManager : MonoBehaviour
 
 		if (Debug.isDebugBuild) Debug.Log("Check Update: " + url + " version" + version);
 		var www = WWWUtil.CachedWWW(url, version);
-		var dt = 2f;
+		var timeLeft = 2f;
 		while (!www.isDone)
 		{
-			dt -= Time.deltaTime;
+			timeLeft -= Time.deltaTime;
             if (www.progress > 0.0001f && string.IsNullOrEmpty(www.error))
 			{
 				if (www.isDone && www.bytes.Length < 2048)
@@ -706,7 +705,7 @@ public class ChapterManager : MonoBehaviour
 					yield break;
 				}
 
-				if (dt > 0)
+				if (timeLeft > 0)
 				{
 					yield return null;
 				}
@@ -719,7 +718,7 @@ public class ChapterManager : MonoBehaviour
 			}
 			else
 			{
-	            if (dt < 0)
+	            if (timeLeft < 0)
 	            {
 	                if (Debug.isDebugBuild) Debug.Log("No Update: " + url + " progress: " + www.progress);
 	                yield break;
@@ -780,8 +779,7 @@ public class ChapterManager : MonoBehaviour
 	        return true;
 	    }
 		var versionKey = BitConverter.ToString(Encoding.Default.GetBytes(chapter.url));
-		var exists = _metadata.Contains(versionKey);
-		return exists;
+		return _metadata.Contains(versionKey);
 	}
 
 	/// <summary>

@@ -10,22 +10,22 @@ public class StarRnd : MonoBehaviour
         if (!Game || Game.sprite == null)
             return;
 
-        var sprite = transform.FindChild("Star");
-        if (sprite == null)            
+        var star = transform.FindChild("Star");
+        if (star == null)            
             return;
 
-        var component = sprite.GetComponent<SpriteRenderer>();
-        if (component == null)
+        var starRenderer = star.GetComponent<SpriteRenderer>();
+        if (starRenderer == null)
             return;
 
-        component.sprite = Game.sprite;
-        sprite.gameObject.SetActive(false);
+        starRenderer.sprite = Game.sprite;
+        star.gameObject.SetActive(false);
 
         // Range(0, 5) yields 0 to 4, so the star shows on 3 or 4, which is a 2-in-5 chance.
         int rnd = Random.Range(0, 5);
         if (rnd > 2)
         {
-            sprite.gameObject.SetActive( true );
+            star.gameObject.SetActive( true );
         }
     }
 }
