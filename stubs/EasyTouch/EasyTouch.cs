@@ -153,7 +153,7 @@ public static class EasyTouch
 			}
 		}
 		var g = new Gesture { pickObject = go, camera = cam };
-		g.position = cam != null ? (Vector2)cam.WorldToScreenPoint(worldPoint) : (Vector2)worldPoint;
+		g.position = cam != null ? cam.WorldToScreenPoint(worldPoint) : worldPoint;
 		g.deltaTime = Time.deltaTime;
 		return g;
 	}

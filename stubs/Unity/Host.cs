@@ -815,7 +815,7 @@ namespace UnityEngine
 			c.Done = true;
 			foreach (var w in Routines.ToArray())
 			{
-				if (!w.Done && !w.Running && w.Wait == (object)c)
+				if (!w.Done && !w.Running && w.Wait == c)
 				{
 					Resume(w);
 				}
