@@ -36,7 +36,7 @@ public class ForParentsController : MonoBehaviour
             for (var j = 0; j < 5; j++)
             {
                 if (tempStars[j].name.Contains(si))
-                    stars[i] = tempStars[j].gameObject;
+                    stars[i] = tempStars[j];
             }
         }
     }

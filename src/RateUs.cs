@@ -39,7 +39,7 @@ public class RateUs : MonoBehaviour
 		// Lights stars 0 to count - 1, so 3 lights the first three.
 		while (--i >= 0)
 		{
-			_stars[i].GetComponent<Image>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
+			_stars[i].GetComponent<Image>().color = Color.white;
 		}
 	}
 

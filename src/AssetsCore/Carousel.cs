@@ -116,24 +116,24 @@ namespace AssetsCore
             _movedObjs = new GameObject[banners.Count];
             for (int i = 0; i < banners.Count; i++)
             {
-                GameObject gameObject = _movedObjs[i] = Instantiate(_movedObjPrefab) as GameObject;
-                if (gameObject != null)
+                GameObject movedObj = _movedObjs[i] = Instantiate(_movedObjPrefab);
+                if (movedObj != null)
                 {
-                    gameObject.name = name + i;
+                    movedObj.name = name + i;
                 }
                 else
                 {
                     throw new Exception();
                 }
-                MeshUtil.SetTexture(gameObject, Marketplace.Texture(banners[i]), gameObject.GetComponent<Collider>().bounds.extents);
-                gameObject.GetComponent<BannerControl>().Set(banners[i]);
-                var textMesh = gameObject.transform.GetChild(0).GetComponent<TextMesh>();
+                MeshUtil.SetTexture(movedObj, Marketplace.Texture(banners[i]), movedObj.GetComponent<Collider>().bounds.extents);
+                movedObj.GetComponent<BannerControl>().Set(banners[i]);
+                var textMesh = movedObj.transform.GetChild(0).GetComponent<TextMesh>();
                 textMesh.text = Marketplace.Title(banners[i]);
                 // Titles wider than the banner plus 0.4 are cut to the collider width minus 0.4,
                 // with an ellipsis.
-                if (textMesh.GetComponent<Renderer>().bounds.size.x > gameObject.GetComponent<Renderer>().bounds.size.x + 0.4f)
+                if (textMesh.GetComponent<Renderer>().bounds.size.x > movedObj.GetComponent<Renderer>().bounds.size.x + 0.4f)
                 {
-                    CutText(textMesh, gameObject.GetComponent<Collider>().bounds.size.x - 0.4f);
+                    CutText(textMesh, movedObj.GetComponent<Collider>().bounds.size.x - 0.4f);
                 }
             }
 
@@ -226,22 +226,22 @@ namespace AssetsCore
                 return;
             }
 
-            Vector2 deltaPos = GetTouchToWordlPoint(transform.position.z, gesture.position, _camera);
+            Vector2 touchPoint = GetTouchToWordlPoint(transform.position.z, gesture.position, _camera);
 
             // Previous point minus current point: positive when the finger moved left. Banners are
             // moved by the negative of this, so they follow the finger.
-            Vector2 _deltaVector = _initTouchPos - deltaPos;
+            Vector2 deltaVector = _initTouchPos - touchPoint;
             // Movement that rounds to zero at two decimals keeps the previous direction, so tiny
             // jitter at release doesn't flip the snap target.
-            if (Math.Round(_deltaVector.x, 2) != 0)
+            if (Math.Round(deltaVector.x, 2) != 0)
             {
-                _deltaVectorSign = Math.Sign(_deltaVector.x);
+                _deltaVectorSign = Math.Sign(deltaVector.x);
             }
             // Signed drag distance since touch start; FindNearMovedGO uses it to tell a swipe from
             // a nudge.
-            _deviation += (float)Math.Round(_deltaVector.x, 4);
+            _deviation += (float)Math.Round(deltaVector.x, 4);
 
-            if (_deltaVector.x > 0)
+            if (deltaVector.x > 0)
             {
                 CheckMoveObjLeftOut();
             }
@@ -250,11 +250,11 @@ namespace AssetsCore
                 CheckMoveObjRightOut();
             }
 
-            _initTouchPos = deltaPos;
+            _initTouchPos = touchPoint;
 
             foreach (var obj in _movedObjs)
             {
-                obj.transform.position -= new Vector3(_deltaVector.x, 0f, 0f);
+                obj.transform.position -= new Vector3(deltaVector.x, 0f, 0f);
             }
         }
 

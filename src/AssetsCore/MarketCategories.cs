@@ -70,7 +70,7 @@ namespace AssetsCore
                 {
                     continue;
                 }
-                var go = Instantiate(_categoryPrefab) as GameObject;
+                var go = Instantiate(_categoryPrefab);
                 go.GetComponentInChildren<TextMesh>().text = Marketplace.Title(category);
                 go.transform.parent = _root.transform;
                 // offset is the running depth below the root; each header is centred half its
@@ -84,7 +84,7 @@ namespace AssetsCore
                 {
                     var banner = banners[i];
                     var texture = Marketplace.Texture(banner);
-                    var appGO = Instantiate(_bannerPrefab) as GameObject;
+                    var appGO = Instantiate(_bannerPrefab);
                     var textMesh = appGO.GetComponentInChildren<TextMesh>();
                     textMesh.text = Marketplace.Title(banner);
                     // The title sits below the icon centre by half the icon plus half its own
@@ -96,30 +96,29 @@ namespace AssetsCore
                     boxCollider.size = new Vector3(_txSize, _txSize, 1f);
                     MeshUtil.SetTexture(appGO, texture, boxCollider.bounds.extents);
 
-                    var textureSize = 0.3f;
+                    var textMargin = 0.3f;
                     if (textMesh.GetComponent<Renderer>().bounds.size.x > boxCollider.bounds.size.x)
                     {
-                        CutText(textMesh, boxCollider.bounds.size.x - textureSize);
+                        CutText(textMesh, boxCollider.bounds.size.x - textMargin);
                     }
                     appGO.GetComponent<BannerControl>().Set(banner);
                     
-                    // Here `column` is the line index and `row` the slot within the line. With 6
-                    // per line, i = 7 gives column 1, row 1.
-                    int column = i / bannersInCategory;
-                    int row = i - bannersInCategory * column;
+                    // With 6 per line, i = 7 gives row 1, column 1.
+                    int row = i / bannersInCategory;
+                    int column = i - bannersInCategory * row;
 
                     // Each line after the first adds one title height to offset, leaving room for
                     // the titles of the line above.
-                    if (row == 0)
+                    if (column == 0)
                     {
-                        if (column != 0 || row != 0)
+                        if (row != 0 || column != 0)
                         {
                             offset += textMesh.GetComponent<Renderer>().bounds.size.y;
                         }
                     }
                     
-                    var destX = _txSize/2 + _spacing + row * (_txSize + _spacing);
-                    var destY = -1*_txSize/2 - column * _txSize - 0.1f - column * 0.1f;
+                    var destX = _txSize/2 + _spacing + column * (_txSize + _spacing);
+                    var destY = -1*_txSize/2 - row * _txSize - 0.1f - row * 0.1f;
 
                     destY -= offset;
                     appGO.transform.localPosition = new Vector3(destX, destY, 0f);

@@ -60,8 +60,8 @@ namespace AssetsCore {
                 Texture2D texture = new Texture2D((ushort)decodedData["width"], (ushort)decodedData["height"]);
                 texture.LoadImage((byte[])decodedData["png"]);
 
-                GameObject button = Instantiate(_appButtonPrefab) as GameObject;
-                button.GetComponent<Image>().sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
+                GameObject button = Instantiate(_appButtonPrefab);
+                button.GetComponent<Image>().sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
 
                 button.name = "appButton_" + i;
 
@@ -72,7 +72,7 @@ namespace AssetsCore {
                 };
 
                 button.transform.SetParent(_root.transform);
-                button.transform.localScale = new Vector3(1, 1, 1);
+                button.transform.localScale = Vector3.one;
             }
         }
         private void DoViewApp() {

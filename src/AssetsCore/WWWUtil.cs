@@ -14,23 +14,22 @@ namespace AssetsCore
 		/// </summary>
 		public static WWW CachedWWW(string url, string version, Dictionary<string, string> header = null)
 		{
-			var www = new Dictionary<string, string>();
+			var headers = new Dictionary<string, string>();
 
 			if (!string.IsNullOrEmpty(version))
 			{
-				www.Add("If-None-Match", version);
+				headers.Add("If-None-Match", version);
 			}
 
 			if (header != null)
 			{
 				foreach (var item in header)
 				{
-					www[item.Key] = item.Value;
+					headers[item.Key] = item.Value;
 				}
 			}
 
-			var data = new WWW(url, null, www);
-			return data;
+			return new WWW(url, null, headers);
 		}
 
 		/// <summary>
@@ -94,8 +93,7 @@ namespace AssetsCore
 				header[item.Key] = item.Value;
 			}
 
-			var data = new WWW(url, form.data, header);
-			return data;
+			return new WWW(url, form.data, header);
 		}
 
 		public static WWW Create(string url, WWWForm form, Dictionary<string, string> header)
@@ -106,8 +104,7 @@ namespace AssetsCore
 				header[item.Key] = item.Value;
 			}
 
-			var data = new WWW(url, form.data, header);
-			return data;
+			return new WWW(url, form.data, header);
 		}
 
 		public static void Version(WWW www, ref string version)
