@@ -48,7 +48,7 @@ public class FlappyGame : AbstractGame
         
         // Create resets the score, collider, bar and number cycling so each round starts fresh.
         _score = 0;
-        Arcady.transform.gameObject.GetComponent<BoxCollider>().enabled = true;
+        Arcady.GetComponent<BoxCollider>().enabled = true;
         Numbers.LastCalled = 0;
         Bar.SetValue(0.00f);
 
@@ -89,7 +89,7 @@ public class FlappyGame : AbstractGame
             Win.Invoke();
             Debug.Log("FlappyGame Win");
             // Create re-enables the collider for the next round.
-            Arcady.transform.gameObject.GetComponent<BoxCollider>().enabled = false;
+            Arcady.GetComponent<BoxCollider>().enabled = false;
             if (Arcady)
             {
                 Arcady.Activated = false;

@@ -209,21 +209,21 @@ public class MemoryGame : AbstractGame
 	{
 		// Expects at least one unmatched pair; when the board is complete, Help is cancelled
 		// before it runs.
-		var not = _cellObjects.FindAll(it => !_complete.Contains(it));
-		GameObject got; 
+		var unmatched = _cellObjects.FindAll(it => !_complete.Contains(it));
+		GameObject card; 
 
 		if (_open.Count == 1)
 		{
-			got = _open[0];
+			card = _open[0];
 		}
 		else
 		{
-			got = ShuffleUtil.RandomGet(not);
-			got.GetComponent<Animator>().Play("Help");
+			card = ShuffleUtil.RandomGet(unmatched);
+			card.GetComponent<Animator>().Play("Help");
 		}
 
-		var c = _cells[ _cellObjects.IndexOf(got) ];
-		var other = ShuffleUtil.RandomGet(not.FindAll(it => it != got && c == _cells[ _cellObjects.IndexOf(it) ]));
+		var c = _cells[ _cellObjects.IndexOf(card) ];
+		var other = ShuffleUtil.RandomGet(unmatched.FindAll(it => it != card && c == _cells[ _cellObjects.IndexOf(it) ]));
 		other.GetComponent<Animator>().Play("Help");
 
 		CreateHelp();

@@ -553,7 +553,7 @@ public class PaintGame : AbstractGame
 					(hit.point.x - hit.collider.bounds.min.x) / hit.collider.bounds.size.x,
 					(hit.point.y - hit.collider.bounds.min.y) / hit.collider.bounds.size.y
 				);
-				var texture = (Texture2D)hit.transform.gameObject.GetComponent<Renderer>().sharedMaterial.mainTexture;
+				var texture = (Texture2D)hit.transform.GetComponent<Renderer>().sharedMaterial.mainTexture;
 				Fill((int)(point.x * texture.width), (int)(point.y * texture.height));
 			}
 		}
@@ -563,11 +563,11 @@ public class PaintGame : AbstractGame
 	{
 		if (_canvas == null)
 			return;
-		Color32 around = _canvas.GetPixel(x, y);
+		Color32 pixel = _canvas.GetPixel(x, y);
 		{
 			// Taps on line pixels are ignored. Only transparent (alpha 9 or less) or fully opaque
 			// filled pixels continue.
-			if (around.a != 255 && around.a > 9)
+			if (pixel.a != 255 && pixel.a > 9)
 				return;
 		}
 		var index = x + y * _canvas.width;
@@ -697,9 +697,7 @@ public class PaintGame : AbstractGame
 				// darker pixels stay as lines.
 				if (((Color)invert).grayscale > 0.3f)
 				{
-					float _gray = 1;
-					var _invert = new Color(_gray, _gray, _gray, 0);
-					pixels[i] = _invert;
+					pixels[i] = new Color(1, 1, 1, 0);
 				}
 				invert.r = 0;
 				invert.g = 0;

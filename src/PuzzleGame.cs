@@ -40,8 +40,8 @@ public class PuzzleGame : AbstractGame {
 
 		// Both axes use 1/size, so cells are square in local units and the grid is size2/size
 		// wide.
-		float cellSize = 1f / this.size;
-		float uvStep = 1f / this.size2;
+		float cellSize = 1f / size;
+		float uvStep = 1f / size2;
 		GameObject par = new GameObject();
 		var stardustPrefab = Instantiate(Resources.Load("StarDust", typeof(GameObject))) as GameObject;
 		var outerShadow = Instantiate(Resources.Load("QuadShadowOuter", typeof(GameObject))) as GameObject;
@@ -64,7 +64,7 @@ public class PuzzleGame : AbstractGame {
 
 				var overlayContainer = new GameObject("overlay");
 				overlayContainer.AddComponent<MeshFilter>().mesh = QuadMesh;
-				overlayContainer.AddComponent<MeshRenderer>().material = this.QuadOverlay;
+				overlayContainer.AddComponent<MeshRenderer>().material = QuadOverlay;
 				overlayContainer.transform.parent = g.transform;
 				overlayContainer.transform.localScale = new Vector3(0.5f, 0.5f, 1);
 				overlayContainer.transform.localPosition = Vector3.zero;
@@ -101,8 +101,8 @@ public class PuzzleGame : AbstractGame {
 				// Both values compensate for rounding size2. With 1000x700 and size 3: raw columns
 				// 4.29, size2 4, aspect 1.071, diff 0.071. When the raw count is whole, aspect is
 				// 1 and diff is 0.
-				float aspect = mat.mainTexture.width * 1f * this.size / mat.mainTexture.height / this.size2;
-				float diff = ((mat.mainTexture.width * 1f * this.size / mat.mainTexture.height) - this.size2) / this.size2;
+				float aspect = mat.mainTexture.width * 1f * size / mat.mainTexture.height / size2;
+				float diff = ((mat.mainTexture.width * 1f * size / mat.mainTexture.height) - size2) / size2;
 				mesh.uv = new Vector2[] {
 					new Vector2(x * uvStep / aspect + diff, y * cellSize),
 					new Vector2((x * uvStep + 1 * uvStep)/ aspect + diff, y * cellSize),
@@ -116,16 +116,16 @@ public class PuzzleGame : AbstractGame {
                         
 				g.AddComponent<MeshFilter> ().mesh = mesh;
 				// Each quad gets its own material copy.
-				Material quadMaterial = new Material(this.mat);
+				Material quadMaterial = new Material(mat);
                         
 				MeshRenderer rend = (MeshRenderer)g.AddComponent (typeof(MeshRenderer));
 				rend.material = quadMaterial;
 			}
 		}
-		par.transform.parent = this.gameObject.transform;
+		par.transform.parent = transform;
 		// Offsets by half the grid's unscaled width and height.
-		par.transform.localPosition = new Vector3 (-this.size2 * cellSize / 2f, -this.size * cellSize / 2f, 0);
-		par.transform.localScale = new Vector3 (this.Scale.x, this.Scale.y, 1);
+		par.transform.localPosition = new Vector3 (-size2 * cellSize / 2f, -size * cellSize / 2f, 0);
+		par.transform.localScale = new Vector3 (Scale.x, Scale.y, 1);
 		// These instances served only as clone templates, so they are removed once every quad has
 		// its copies.
 		Destroy (stardustPrefab);
@@ -142,9 +142,9 @@ public class PuzzleGame : AbstractGame {
 			}
 		}
 		// Destroy is deferred, so the old grid stays in place until the end of the frame.
-		var i = this.transform.childCount;
+		var i = transform.childCount;
 		while(--i >= 0){
-			Destroy(this.transform.GetChild(i).gameObject);
+			Destroy(transform.GetChild(i).gameObject);
 		}
 	}
 

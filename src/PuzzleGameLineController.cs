@@ -42,7 +42,7 @@ public class PuzzleGameLineController : MonoBehaviour
 	void OnDragEnd(Gesture Drag)
 	{
 		_locked = false;
-		PuzzleRotatorGame game=transform.parent.transform.parent.GetComponent<PuzzleRotatorGame>();
+		PuzzleRotatorGame game=transform.parent.parent.GetComponent<PuzzleRotatorGame>();
 		if(game != null)
 		{
 			game.Scrooled();
@@ -106,43 +106,43 @@ public class PuzzleGameLineController : MonoBehaviour
 			return;
 		}
 
-		var lines = transform.parent.transform.parent.GetComponent<PuzzleRotatorGame>().Lines;
+		var lines = transform.parent.parent.GetComponent<PuzzleRotatorGame>().Lines;
 
-		int tmp1 = -1;
-		int tmp2 = -1;
+		int firstMember = -1;
+		int lastMember = -1;
 
 		// Members hold the parent's index in _appended. The parent resizes its overlay, particles
-		// and collider to span members tmp1..tmp2, and 0.166667 is one strip height when size is
-		// 6. For example, members 2..4 with parent 2 give tmp3 = 3 and new_y = 1.5 - 1 + 0.5 = 1,
-		// so the centre moves up one strip to strip 3.
+		// and collider to span members firstMember..lastMember, and 0.166667 is one strip height
+		// when size is 6. For example, members 2..4 with parent 2 give memberCount = 3 and
+		// new_y = 1.5 - 1 + 0.5 = 1, so the centre moves up one strip to strip 3.
 		if (GroupParent)
 		{
 			for (int i = 0; i < lines.Length; i++)
 			{
-				if (tmp1 < 0 && lines[i].GetComponent<PuzzleGameLineController>()._appended == Number)
+				if (firstMember < 0 && lines[i].GetComponent<PuzzleGameLineController>()._appended == Number)
 				{
-					tmp1 = i;
+					firstMember = i;
 				}
 
 				if (lines[i].GetComponent<PuzzleGameLineController>()._appended == Number)
 				{
-					tmp2 = i;
+					lastMember = i;
 				}
 			}
 
-			if (tmp1 != tmp2)
+			if (firstMember != lastMember)
 			{
-				var tmp3 = tmp2 - tmp1 + 1;
-				var new_lenght = tmp3 * 0.5f;
+				var memberCount = lastMember - firstMember + 1;
+				var new_lenght = memberCount * 0.5f;
 
-				var new_y = new_lenght - (Number - tmp1 + 1) + 0.5f;
+				var new_y = new_lenght - (Number - firstMember + 1) + 0.5f;
 
 				overlay.transform.localPosition = new Vector3(0, new_y * 0.166667f, -0.05f);
 				stardust.transform.localPosition = new Vector3(0, new_y * 0.166667f, -1);
 				GetComponent<BoxCollider>().center = new Vector3(0, new_y * 0.166667f, 0f);
-				overlay.transform.localScale = new Vector3(1, tmp3, 1);
-				stardust.transform.localScale = new Vector3(1.48f, 0.166667f*tmp3,1);
-				GetComponent<BoxCollider>().size = new Vector3(1.5f, 0.166667f * tmp3,0.01f);
+				overlay.transform.localScale = new Vector3(1, memberCount, 1);
+				stardust.transform.localScale = new Vector3(1.48f, 0.166667f*memberCount,1);
+				GetComponent<BoxCollider>().size = new Vector3(1.5f, 0.166667f * memberCount,0.01f);
 			}
 			else
 			{
@@ -252,7 +252,7 @@ public class PuzzleGameLineController : MonoBehaviour
 				}
 				else
 				{
-					var tmp = _appended;
+					var oldGroup = _appended;
 
 					// Both are grouped. Every member of this group moves to the neighbour's parent
 					// and loses its parent flag, which merges the groups.
@@ -260,7 +260,7 @@ public class PuzzleGameLineController : MonoBehaviour
 					{
 						for (int i = 0; i < lines.Length; i++)
 						{
-							if (lines[i].GetComponent<PuzzleGameLineController>()._appended == tmp)
+							if (lines[i].GetComponent<PuzzleGameLineController>()._appended == oldGroup)
 							{
 								lines[i].GetComponent<PuzzleGameLineController>()._appended = lines[Number - 1].GetComponent<PuzzleGameLineController>()._appended;
 								lines[i].GetComponent<PuzzleGameLineController>().GroupParent = false;
@@ -276,7 +276,7 @@ public class PuzzleGameLineController : MonoBehaviour
 
 				}
 
-				PuzzleRotatorGame game=transform.parent.transform.parent.GetComponent<PuzzleRotatorGame>();
+				PuzzleRotatorGame game=transform.parent.parent.GetComponent<PuzzleRotatorGame>();
 				// Create sets EnabledOnStart on every strip it builds, so those strips skip this
 				// call.
 				if(game != null && !EnabledOnStart)
@@ -287,7 +287,7 @@ public class PuzzleGameLineController : MonoBehaviour
 
 			// Runs on every aligned frame, not only on a new join. CheckResult returns early once
 			// won.
-			PuzzleRotatorGame game2=transform.parent.transform.parent.GetComponent<PuzzleRotatorGame>();
+			PuzzleRotatorGame game2=transform.parent.parent.GetComponent<PuzzleRotatorGame>();
 				if (game2 != null)
 				{
 					game2.CheckResult();
@@ -315,13 +315,13 @@ public class PuzzleGameLineController : MonoBehaviour
 				}
 				else
 				{
-					var tmp = _appended;
+					var oldGroup = _appended;
 
 					if (lines[Number + 1].GetComponent<PuzzleGameLineController>()._appended >= 0)
 					{
 						for (int i = 0; i < lines.Length; i++)
 						{
-							if (lines[i].GetComponent<PuzzleGameLineController>()._appended == tmp)
+							if (lines[i].GetComponent<PuzzleGameLineController>()._appended == oldGroup)
 							{
 								lines[i].GetComponent<PuzzleGameLineController>()._appended = lines[Number + 1].GetComponent<PuzzleGameLineController>()._appended;
 								lines[i].GetComponent<PuzzleGameLineController>().GroupParent = false;
@@ -334,14 +334,14 @@ public class PuzzleGameLineController : MonoBehaviour
 					}
 				}
 
-				PuzzleRotatorGame game=transform.parent.transform.parent.GetComponent<PuzzleRotatorGame>();
+				PuzzleRotatorGame game=transform.parent.parent.GetComponent<PuzzleRotatorGame>();
 				if(game != null && !EnabledOnStart)
 				{
 					game.Placed();
 				}
 			}
 
-			PuzzleRotatorGame game2=transform.parent.transform.parent.GetComponent<PuzzleRotatorGame>();
+			PuzzleRotatorGame game2=transform.parent.parent.GetComponent<PuzzleRotatorGame>();
 				if (game2 != null)
 				{
 					game2.CheckResult();
@@ -419,7 +419,7 @@ public class PuzzleGameLineController : MonoBehaviour
 
 	void DoRandom()
 	{
-		PuzzleRotatorGame game=transform.parent.transform.parent.GetComponent<PuzzleRotatorGame>();
+		PuzzleRotatorGame game=transform.parent.parent.GetComponent<PuzzleRotatorGame>();
 
 		if(game!=null)
 		{
@@ -446,11 +446,11 @@ public class PuzzleGameLineController : MonoBehaviour
 		// Eases toward the nearest whole offset, where the picture shows unshifted.
 		gameObject.GetComponent<MeshRenderer>().material.SetTextureOffset("_MainTex", Vector2.Lerp(offset, new Vector2(Mathf.RoundToInt(offset.x), 0), Time.deltaTime * 4));
 
-		var tmp = Mathf.Abs(offset.x - Mathf.RoundToInt(offset.x));
+		var distance = Mathf.Abs(offset.x - Mathf.RoundToInt(offset.x));
 
-		if (tmp < 0.05f)
+		if (distance < 0.05f)
 		{
-			PuzzleRotatorGame game=transform.parent.transform.parent.GetComponent<PuzzleRotatorGame>();
+			PuzzleRotatorGame game=transform.parent.parent.GetComponent<PuzzleRotatorGame>();
 
 			if (game != null)
 			{
@@ -476,9 +476,9 @@ public class PuzzleGameLineController : MonoBehaviour
 			return;
 		}
 
-		var tmp = gameObject.GetComponent<MeshRenderer>().material.GetTextureOffset("_MainTex").x;
+		var offsetX = gameObject.GetComponent<MeshRenderer>().material.GetTextureOffset("_MainTex").x;
 
-		gameObject.GetComponent<MeshRenderer>().material.SetTextureOffset("_MainTex", new Vector2(tmp + 0.1f, 0));
+		gameObject.GetComponent<MeshRenderer>().material.SetTextureOffset("_MainTex", new Vector2(offsetX + 0.1f, 0));
 
 		if (transform.rotation.z == 0 && LockIfZeroAngle)
 		{

@@ -20,14 +20,14 @@ public class PuzzleGameQuadController : MonoBehaviour {
 		// Any nonzero angle fades the overlay in. Upright fades it out, and the first upright
 		// frame also plays the sound and starts the stardust.
 		if(ang.z != 0){
-			this.SetOverlayOpacity(1f);
+			SetOverlayOpacity(1f);
 			if(stardust != null)
 				stardust.gameObject.SetActive(false);
 		} else {
-			this.SetOverlayOpacity(0);
+			SetOverlayOpacity(0);
 			if(!AtPlace){
 				// Quads sit under a container, so the game is the grandparent.
-				PuzzleGame g = transform.parent.transform.parent.GetComponent<PuzzleGame>();
+				PuzzleGame g = transform.parent.parent.GetComponent<PuzzleGame>();
 				// Stays silent while a turn is still animating.
 				if(g != null && !_locked)
 					g.PlayCorrectSound();
@@ -56,7 +56,7 @@ public class PuzzleGameQuadController : MonoBehaviour {
 				transform.rotation = Quaternion.Euler(0, 0, Mathf.RoundToInt(_targetAngle.eulerAngles.z));
 				transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, 0);
 				transform.localScale = new Vector3(1, 1, 1);
-				PuzzleGame g = transform.parent.transform.parent.GetComponent<PuzzleGame>();
+				PuzzleGame g = transform.parent.parent.GetComponent<PuzzleGame>();
 				if(g != null)
 					g.CheckResult();
 			}
@@ -105,7 +105,7 @@ public class PuzzleGameQuadController : MonoBehaviour {
 		// Each tap is one quarter-turn from the current angle.
 		_targetAngle = Quaternion.Euler(0, 0, transform.rotation.eulerAngles.z - 90);
 
-		PuzzleGame g = transform.parent.transform.parent.GetComponent<PuzzleGame>();
+		PuzzleGame g = transform.parent.parent.GetComponent<PuzzleGame>();
 		if(g != null){
 			g.PlaySound();
 		}

@@ -3,7 +3,7 @@ using System.Collections;
 
 public class PuzzleGameTest : MonoBehaviour {
 	void Start () {
-		Debug.Log (this.name);
+		Debug.Log (name);
 		StartCoroutine (Load ());
 	}
 

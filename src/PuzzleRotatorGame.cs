@@ -12,11 +12,11 @@ public class PuzzleRotatorGame : AbstractGame
 	/// </summary>
 	protected override IEnumerator DoLoad()
 	{
-		WWW www = new WWW((string)this._model["texture"]);
+		WWW www = new WWW((string)_model["texture"]);
 		yield return www;
 		_win = false;
 		Destroy(_texture);
-		_texture = www.texture as Texture2D;
+		_texture = www.texture;
 		www.Dispose();
 
 		Create();
@@ -25,11 +25,11 @@ public class PuzzleRotatorGame : AbstractGame
 	public void Test()
 	{
 		string TestData = "{ 'id': 'puzzle3-5', 'texture': '2.png', 'size': 2, 'type': 'rpuzzle' } ";
-		this._model = JsonMapper.ToObject(TestData);
-		this._model["root"] = AssetsCore.FileUtil.Path(Application.dataPath.Replace("/Assets", string.Empty) + "/Bundles/season3/rpuzzle/");
-		this._model["texture"] = (string)this._model["root"] + "2.png";
-		Debug.Log(this._model["root"]);
-		this.Restart();
+		_model = JsonMapper.ToObject(TestData);
+		_model["root"] = AssetsCore.FileUtil.Path(Application.dataPath.Replace("/Assets", string.Empty) + "/Bundles/season3/rpuzzle/");
+		_model["texture"] = (string)_model["root"] + "2.png";
+		Debug.Log(_model["root"]);
+		Restart();
 	}
 
 	public void Placed()
@@ -156,18 +156,18 @@ public class PuzzleRotatorGame : AbstractGame
 
 			overlaymesh.RecalculateNormals();
 
-			var tmpmesh = new GameObject("overlay");
-			tmpmesh.AddComponent<MeshFilter>().mesh = overlaymesh;
-			tmpmesh.AddComponent<MeshRenderer>().material = LineOverlay;
-			tmpmesh.transform.parent = line.transform;
-			tmpmesh.transform.localScale = new Vector3(1, 1, 1);
-			tmpmesh.transform.localPosition = new Vector3(0, 0, -0.05f);
-			line.GetComponent<PuzzleGameLineController>().overlay = tmpmesh;
+			var overlay = new GameObject("overlay");
+			overlay.AddComponent<MeshFilter>().mesh = overlaymesh;
+			overlay.AddComponent<MeshRenderer>().material = LineOverlay;
+			overlay.transform.parent = line.transform;
+			overlay.transform.localScale = new Vector3(1, 1, 1);
+			overlay.transform.localPosition = new Vector3(0, 0, -0.05f);
+			line.GetComponent<PuzzleGameLineController>().overlay = overlay;
 
 			line.GetComponent<PuzzleGameLineController>().Randomize();
 		}
 
-		lineRoot.transform.parent = transform.gameObject.transform;
+		lineRoot.transform.parent = transform;
 		lineRoot.transform.localPosition = new Vector3(-size * ex / 2, -size * ex / 2, 0);
 		lineRoot.transform.localScale = new Vector3(Scale.x, Scale.y, 1);
 
@@ -188,11 +188,11 @@ public class PuzzleRotatorGame : AbstractGame
 			}
 		}
 
-		var tmp = transform.childCount;
+		var i = transform.childCount;
 
-		while (--tmp >= 0)
+		while (--i >= 0)
 		{
-			Destroy(transform.GetChild(tmp).gameObject);
+			Destroy(transform.GetChild(i).gameObject);
 		}
 	}
 

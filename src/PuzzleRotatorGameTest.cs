@@ -5,8 +5,8 @@ public class PuzzleRotatorGameTest : MonoBehaviour
 {
 	private void Start()
 	{
-		Debug.Log(this.name);
-		StartCoroutine(this.Load());
+		Debug.Log(name);
+		StartCoroutine(Load());
 	}
 
 	private IEnumerator Load()

@@ -309,7 +309,7 @@ public class VPuzzleGame : AbstractGame
             overlayGO.transform.localPosition = new Vector3(0f, 0f, -0.005f);
             overlayGO.SetActive(false);
 
-            var particle = Instantiate(starParticle) as GameObject;
+            var particle = Instantiate(starParticle);
             particle.transform.parent = go.transform;
             particle.transform.localPosition = new Vector3(0f, 0f, -0.01f);
             particle.transform.localScale = new Vector3(0.11f, 0.97f, 1f);
@@ -317,7 +317,7 @@ public class VPuzzleGame : AbstractGame
             var overlayPartComp = overlayGO.AddComponent<vpuzzlepart>();
             overlayPartComp.Particle = particle;
 
-            var particle2 = Instantiate(overlayParticle) as GameObject;
+            var particle2 = Instantiate(overlayParticle);
             particle2.transform.parent = go.transform;
             particle2.transform.localPosition = new Vector3(0.02f, -0.01f, 0.05f);
             particle2.transform.localScale = new Vector3(0.2f, 1.9f, 0f);
