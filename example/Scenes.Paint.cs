@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -54,7 +53,7 @@ public static partial class Scenes
 		complete.AddComponent<Button>().onClick.AddListener(game.Complete);
 
 		var scrollbar = Add<Scrollbar>("Zoom", root, -4, 0);
-		scrollbar.onValueChanged.AddListener((UnityAction<float>)Delegate.CreateDelegate(typeof(UnityAction<float>), game, typeof(PaintGame).GetProperty("Zoom").SetMethod));
+		scrollbar.onValueChanged.AddListener(v => game.Zoom = v);
 
 		var zoomHelp = Obj("ZoomHelp", root);
 		zoomHelp.SetActive(false);

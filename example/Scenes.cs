@@ -97,7 +97,7 @@ public static partial class Scenes
 	/// </summary>
 	public static Camera MainCamera()
 	{
-		var camera = Add<Camera>("Main Camera", null, 0, 0);
+		var camera = Add<Camera>("Main Camera");
 		camera.transform.localPosition = new Vector3(0, 0, -10);
 		camera.gameObject.tag = "MainCamera";
 		camera.orthographic = true;
